@@ -1,0 +1,19 @@
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+namespace LanveLio
+{
+    /// <summary>
+    /// Names the storage operation being requested.
+    /// </summary>
+    public enum STORAGE_WORK
+    {
+        NONE,
+        READ,
+        WRITE,
+        ERASE,
+    };
+}
