@@ -29,5 +29,15 @@ namespace LanveLio
         INVISIBLE,      //transparent, usefull for Climbing, "Level Exit", Start Places etc..
         SPAWNPOINT,     //such a blue transparent wall, were you spawn (enemy/ Player)
         COLLISION_BOX,  //not supported
+        // Names the play library uses for the types above.
+        NO_OBSTACLE = SPAWNPOINT,
+        LOW_OBSTACLE = COLLISION,
+        INVIS_OBSTACLE = INVISIBLE,
+        CHARACTER = PLAYER_ELLIPSE,
+        SKINNED = PLAYER_ELLIPSE,
+        BULLET = NO_COLLISION,
+        MISSILE = NO_COLLISION,
+        TYPE_TARGET_SEARCH_BULLET = COLLISION,
+        ANY = NO_COLLISION,
     };
 }

@@ -166,7 +166,7 @@ namespace LanveLio
         }
 
         // Load an vector from a binary stream with scaling
-        public static void VectorFromStream(BinaryReader binaryReader, ref Vector2 vector, float scale)
+        public static void VectorFromStream(BinaryReader binaryReader, ref Vector2 vector, float scale = 1f)
         {
             vector.X = binaryReader.ReadSingle();
             vector.X *= scale;
@@ -183,7 +183,7 @@ namespace LanveLio
         }
 
         // Load an vector from a binary stream with scaling
-        public static void VectorFromStream(BinaryReader binaryReader, ref Vector3 vector, float scale)
+        public static void VectorFromStream(BinaryReader binaryReader, ref Vector3 vector, float scale = 1f)
         {
             vector.X = binaryReader.ReadSingle();
             vector.X *= scale;
@@ -203,7 +203,7 @@ namespace LanveLio
         }
 
         // Load an vector from a binary stream with scaling
-        public static void VectorFromStream(BinaryReader binaryReader, ref Vector4 vector, float scale)
+        public static void VectorFromStream(BinaryReader binaryReader, ref Vector4 vector, float scale = 1f)
         {
             vector.X = binaryReader.ReadSingle();
             vector.X *= scale;

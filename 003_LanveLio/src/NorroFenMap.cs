@@ -32,6 +32,16 @@ namespace LanveLio
 			SPAWNPOINTS = 10
 		}
 
+		/// <summary>
+		/// Map numbers as the game's map list orders them.
+		/// </summary>
+		public const short MAPTYPE_PELLICON_TOWN = 0;
+		public const short MAPTYPE_SHIPMUNT = 1;
+		public const short MAPTYPE_PRIPYAT = 2;
+		public const short MAPTYPE_CHIMERA = 3;
+		public const short MAPTYPE_NAVADA = 4;
+		public const short MAPTYPE_MINES = 5;
+
 		public static NorroFenMap gameMap;
 
 		public bool nightSky;

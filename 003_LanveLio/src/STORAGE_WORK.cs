@@ -15,5 +15,9 @@ namespace LanveLio
         READ,
         WRITE,
         ERASE,
+        LOAD = READ,
+        SAVE = WRITE,
+        STORAGE_WORK_LOAD = READ,
+        STORAGE_WORK_SAVE = WRITE,
     };
 }

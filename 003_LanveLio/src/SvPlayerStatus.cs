@@ -136,7 +136,7 @@ namespace LanveLio
             else
                 return "Control" + (((int)playerIndex) + 1);
         }
-        public enum PlayerLoginState { Empty, SignedOut, SignedInLocal, SignedInLIVESilver, SignedInLIVEGold }
+        public enum PlayerLoginState { Empty, SignedOut, SignedInLocal, SignedInLIVESilver, SignedInLIVEGold, SignedInGuest, SignedIn = SignedInLocal, SignedInLive = SignedInLIVEGold }
 
         #region Get current status of specified playerIndex
         /// <summary>
