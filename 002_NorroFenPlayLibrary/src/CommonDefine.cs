@@ -15,7 +15,11 @@ namespace NorroFenPlayLibrary
 		/// </summary>
 		BUNGE = 0x01,
 		AREA51 = 0x02,
-		DONARIUM = 0x04
+		DONARIUM = 0x04,
+
+		BRONZE = BUNGE,
+		SILVER = AREA51,
+		GOLD = DONARIUM
 	};
 
 	/// <summary>
@@ -140,13 +144,22 @@ namespace NorroFenPlayLibrary
         GRENADE,				// 1105
         KNIFE,					// 1106
         LASERBEAM,              // 1107
+        BULLETPANETRAT = 1108,
+        BULLETMACHINEGUN = 1109,
 
         // EFFECTS
         BACKGROUND_EXPLOSION1 = 2000,	// spawned from explosion particles
         BACKGROUND_EXPLOSION2,			// brown houses
         BACKGROUND_EXPLOSION3,			// brown trees
 
-        PICKITEM
+        PICKITEM,
+
+        NULL = NONE,
+        GEMITEM_MED_KIT = MEDKIT,
+        // mission pick-up items of the Bunge, Area 51 and Donarium missions
+        WEAPON_AK74 = PLANEBOMB,
+        WEAPON_FNC = ENERYJAR,
+        WEAPON_FNC_ACOGT = ASTECGOLD_PYRAMID
 	}
 
 	public enum WEAPONTYPE
@@ -173,6 +186,8 @@ namespace NorroFenPlayLibrary
 		WEAPON_HAND_GRENADE = 9,
 		WEAPON_HAND_KNIFE = 10,
         WEAPON_L96 = 11,
-		WEAPON_LAST
+		WEAPON_LAST,
+
+		Machinegun = WEAPON_RIFLE
 	}
 }

@@ -304,6 +304,11 @@ namespace NorroFenPlayLibrary
             MenuEntries.Add(new MenuItem(menuId, menuText, menuHelpText, menuOption, minValue, maxValue, currValue));
         }
 
+        public void MenuItemAdd(int menuId, string menuText, string menuHelpText)
+        {
+            MenuEntries.Add(new MenuItem(menuId, menuText, menuHelpText, MenuValueType.Menu, null, 0));
+        }
+
         public MenuItem GetMenuItem(int menuId)
         {
             foreach (var item in MenuEntries)
@@ -485,7 +490,7 @@ namespace NorroFenPlayLibrary
 
         public void FadeBackBufferToBlack(SpriteBatch spriteBatch, int alpha)
         {
-            spriteBatch.Draw(blackTexture, this.viewPort, new Color(0, 0, 0, (byte)alpha));
+            spriteBatch.Draw(blackTexture, this.viewPort, new Color(0, 0, 0, (int)(byte)alpha));
         }
 
         public void DrawMenu(SpriteBatch spriteBatch, GameTime gameTime)

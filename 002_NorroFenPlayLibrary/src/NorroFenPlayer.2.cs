@@ -363,11 +363,11 @@ namespace NorroFenPlayLibrary
                 tryAgain = false;
                 if (playerType == PLAYERTYPE.ENEMY)
                 {
-                     startPos = mapGame.mapSpawnRandomEnemyPoints.GetRandomSpawnPosition(out cameraLeftRightAngle);
+                     startPos = mapGame.mapSpawnRandomEnemyPoints.GetRandomSpawnPosition(ref cameraLeftRightAngle);
                 }
                 else
                 {
-                    startPos = mapGame.mapSpawnRandomPlayerPoints.GetRandomSpawnPosition(out cameraLeftRightAngle);
+                    startPos = mapGame.mapSpawnRandomPlayerPoints.GetRandomSpawnPosition(ref cameraLeftRightAngle);
                 }
                 // A zero result from the random spawn list means no point was available. The
                 // player is then placed at a random map position, just above the terrain height
@@ -546,7 +546,7 @@ namespace NorroFenPlayLibrary
             {
                 case PLAYERMENU.START:
                     float optionValue = 0.0f;
-                    switch (playerGameMenu.UpdateGameInput(playerInput, elapsedTimeSeconds, out optionValue))
+                    switch (playerGameMenu.UpdateGameInput(playerInput, elapsedTimeSeconds, ref optionValue))
                     {
                         case SvPlayerGameMenu.MenuListItemType.Exit:
                             inGameMenu = PLAYERMENU.PLAY;

@@ -242,7 +242,7 @@ namespace NorroFenPlayLibrary
             int primaryBulletCount = 0;
             int secondaryBulletCount = 0;
             int extraBulletCount = 0;
-            SvWeapon.SplitBulletsFromInt16(combinedBulletCount, out primaryBulletCount, out secondaryBulletCount, out extraBulletCount);
+            SvWeapon.SplitBulletsFromInt16(combinedBulletCount, ref primaryBulletCount, ref secondaryBulletCount, ref extraBulletCount);
             if (primaryBulletCount > 0 && playerWeapon.GetAmmoFull(primaryValidWeapon, secondaryValidWeapon) == false)
             {
                 return true;
@@ -306,7 +306,7 @@ namespace NorroFenPlayLibrary
             int primaryBulletCount = 0;
             int secondaryBulletCount = 0;
             int extraBulletCount = 0;
-            SvWeapon.SplitBulletsFromInt16(combinedBulletCount, out primaryBulletCount, out secondaryBulletCount, out extraBulletCount);
+            SvWeapon.SplitBulletsFromInt16(combinedBulletCount, ref primaryBulletCount, ref secondaryBulletCount, ref extraBulletCount);
             int bulletsNotAdded;
             // Ammo goes first to the weapon in hand, and what is left over goes to the other one.
             if (playerWeapon.weaponNumber == primaryValidWeapon)
@@ -824,7 +824,7 @@ namespace NorroFenPlayLibrary
         {
             // Players who are alive, or dead but with no cause set yet, take hits. Corpses ignore
             // bullets.
-            if (playerState != PLAYERSTATE.DEAD || deadCause == PLAYERDEAD.NONE)
+            if (playerState != PLAYERSTATE.DEAD || deadCause == PLAYERDEAD.ALIVE)
             {
                 // Team 0 has friendly fire; on any other team, hits from teammates are ignored and
                 // count as a miss.
@@ -848,7 +848,7 @@ namespace NorroFenPlayLibrary
                     hitScoreValue = 50;
                     // Only non-penetrating bullets count as headshots, so penetrating and
                     // machine-gun kills never show the headshot death.
-                    if (bulletType == (int)MODELITEM.BULLETNOPANETRAT)
+                    if (bulletType == (int)MODELITEM.BULLET)
                     {
                         headShot = true;
                     }
@@ -876,7 +876,7 @@ namespace NorroFenPlayLibrary
                 if (playerHP <= 0)
                 {
                     playerHP = 0;
-                    if (bulletType == (int)MODELITEM.BULLETNOPANETRAT)
+                    if (bulletType == (int)MODELITEM.BULLET)
                     {
                         Vector3 bloodPosShoot = position;
                         // Blood spawns at the hit height on a model about 2 units tall: hitPoint

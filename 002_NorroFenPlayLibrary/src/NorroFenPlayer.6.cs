@@ -189,7 +189,7 @@ namespace NorroFenPlayLibrary
         /// <summary>
         /// Player is In Lobby ready for start.
         /// </summary>
-        public bool IsReady { get { return playerState == PLAYERSTATE.LOBBY_READY ? true : false; } set { playerState = value ? PLAYERSTATE.LOBBY_READY : PLAYERSTATE.LBBY_NOT_READY; } }
+        public bool IsReady { get { return playerState == PLAYERSTATE.LOBBY_READY ? true : false; } set { playerState = value ? PLAYERSTATE.LOBBY_READY : PLAYERSTATE.LOBBY; } }
 
         /// <summary>
         /// Move player to position (only Local Player)

@@ -71,7 +71,7 @@ namespace NorroFenPlayLibrary
                            Vector3.One * playerScale, GAMEOBJECT_TYPE.SKINNED, -1, 0.1f, 16f);
 
             // Only the first player spawns immediately. The others wait for a spawn slot.
-            playerState = first ? PLAYERSTATE.SPAWN : PLAYERSTATE.WAIT_SPAWN;
+            playerState = first ? PLAYERSTATE.IDLE : PLAYERSTATE.NONE;
             inGameMenu = PLAYERMENU.PLAY;
             playerEyeHeight = PLAYER_EYE;
 
@@ -493,6 +493,27 @@ namespace NorroFenPlayLibrary
 
         public WEAPONITEM playerLastPrimaryWeapon;
         public WEAPONITEM playerLastSecondaryWeapon;
+
+        // bot levels as the menu shows them: Friendly (no score), Easy, Normal, Hard, Very Hard
+        public const short BOT_LEVEL_HIDE = 0;
+        public const short BOT_LEVEL_PACIFIST = 1;
+        public const short BOT_LEVEL_NORMAL = 2;
+        public const short BOT_LEVEL_ENEMY_HARD = 3;
+        public const short BOT_LEVEL_ENEMY_SNIPER = 4;
+
+        // player id ranges: gamers and their local subscribers below 2048, then bots, then enemies
+        public const short PARENT_ID_NULL = -1;
+        public const short PARENT_ID_BOT = 2048;
+        public const short PARENT_ID_ENEMY = 4096;
+
+        // lobby change byte: 0 adds or updates the player at the receiver
+        public const byte PLAYER_LOBBY_INFORMED_GAMER_JOINED = 0;
+
+        // hit height (0..100) of a close-range hit: body
+        public enum HitType : byte
+        {
+            HitType_Hit = 50
+        }
 
         // hit feed
         public const int HIT_FEED_TIME_SHOW = 8000;

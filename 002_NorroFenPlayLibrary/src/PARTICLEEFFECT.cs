@@ -25,6 +25,8 @@ namespace NorroFenPlayLibrary
         SMALLSMOKE,
         SMALLDIRT,
         DIRT,
-        LARGEDIRT
+        LARGEDIRT,
+
+        EXPLOSION_1 = EXPLOSION
 	};
 }

@@ -9,7 +9,14 @@ namespace NorroFenPlayLibrary
 		LOCAL,
 		REMOTE,
 		BOT,
-		ENEMY
+		ENEMY,
+
+		HUMAN_LOCAL = LOCAL,
+		HUMAN_REMOTE = REMOTE,
+		BOT_MACHINE = BOT,
+		ENEMY_MACHINE = ENEMY,
+		Local = LOCAL,
+		Remote = REMOTE
 	};
 
 	/// <summary>
@@ -29,7 +36,14 @@ namespace NorroFenPlayLibrary
 		RUN = 11,
 		JUMP = 12,
 		SLID = 13,
-		DEAD = 14
+		DEAD = 14,
+		DYING = 15,
+		ENDURINGPLEASURE = 16,
+		EXIT = 17,
+
+		NULL = NONE,
+		WON = GAMEOVER,
+		WaitForSelection = IDLE
 	};
 
 	/// <summary>

@@ -13,6 +13,11 @@ namespace NorroFenPlayLibrary
 	/// </summary>
 	public class SvMissionLevel
 	{
+		// medal given for completing the Bunge, Area 51 and Donarium missions
+		public const int REWARD_CALENDAR_SHIPMENT = (int)RANK_MEDALS.BUNGE;
+		public const int REWARD_CALENDAR_TSUNAMI = (int)RANK_MEDALS.AREA51;
+		public const int REWARD_CALENDAR_ELKTAPIR = (int)RANK_MEDALS.DONARIUM;
+
 		public short				missionIndex;
 		public short				timeLimit;
 		public int					enemyMaxCount;

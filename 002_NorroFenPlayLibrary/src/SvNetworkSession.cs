@@ -24,6 +24,29 @@ namespace NorroFenPlayLibrary
         public static bool eventsDone = false;                                    // Valid thread2 events
         public static bool endGame = false;
 
+        // Lobby causes passed to the lobby callback (numbered by GAMESTATE)
+        public const int LOBBY_INIT = (int)GAMESTATE.LOAD_LOBBY_SCREEN;
+        public const int LOBBY_RETRY = (int)GAMESTATE.LOAD_QUICK_MATCH_INIT;
+        public const int LOBBY_RETURN = (int)GAMESTATE.LOAD_LOBBY_RETURN;
+        public const int LOBBY_HOST_CONGESTION = (int)GAMESTATE.LOAD_LOBBY_HOST_CONGESTION;
+
+        // joinInProgress values beyond 0..3, and the quick match state that starts loading
+        public const int JOIN_IN_PROGRESS_NULL = 0;
+        public const int JOIN_AFTER_GAME_START = 1;
+        public const int JOIN_IN_PROGRESS_INTERRUPT_HOST_CONGESTION = 4;
+        public const int JOIN_INTERRUPT_RECEIVE_WORLD_INFO = 5;
+        public const int JOIN_QUICK_MATCH_IN_LOBBY_SCREEN = 20;
+
+        // Session property slots
+        public const int SessionPropertyMapId = (int)NetworkSessionIndexs.MAP_ID;
+        public const int SessionPropertyTimeLimit = (int)NetworkSessionIndexs.TIME;
+        public const int SessionPropertyKillLimit = (int)NetworkSessionIndexs.KILLS;
+        public const int SessionPropertyGlobalData = (int)NetworkSessionIndexs.BOTS;
+        public const int SessionPropertyMatchType = (int)NetworkSessionIndexs.TYPE_OF_GAME;
+        public const int SessionPropertyGameStart = (int)NetworkSessionIndexs.STARTED;
+        public const int SESSIONPROPS_GAMEMODE = (int)NetworkSessionIndexs.STARTED;
+        public const int GAMEMODE_NULL = 0;
+
         /// <summary>
         /// Used by slot updates and migration rules. These defaults hold until CreateSession stores
         /// the host's chosen limits.

@@ -322,7 +322,7 @@ namespace NorroFenPlayLibrary
         /// <summary>
         /// Runs the ParticleEffect.
         /// </summary>
-        static public SvParticleEffect RunParticleEffect(PARTICLEEFFECT particleEffectType, ref Vector3 position, Vector3 velocity, float startDelay)
+        static public SvParticleEffect RunParticleEffect(PARTICLEEFFECT particleEffectType, ref Vector3 position, Vector3 velocity, float startDelay = 0)
         {
             SvParticleEffect effect = null;
 

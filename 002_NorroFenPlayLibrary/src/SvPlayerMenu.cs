@@ -149,7 +149,7 @@ namespace NorroFenPlayLibrary
 
             // 255 * TransitionAlpha / 255 is just TransitionAlpha as a byte, so the window fades
             // with the transition.
-            Color colorTransition = new Color(255, 255, 255, (Byte)(255.0f * TransitionAlpha / 255.0f));
+            Color colorTransition = new Color(255, 255, 255, (int)(Byte)(255.0f * TransitionAlpha / 255.0f));
             spriteBatch.Draw(menuTexture, new Vector2(rectWindow.X, rectWindow.Y), null, colorTransition, 0.0f, Vector2.Zero, viewPortScale, SpriteEffects.None, 0.0f);
             {   // Draw rank texture and draw text info
                 string text;
@@ -685,7 +685,7 @@ namespace NorroFenPlayLibrary
             // Always fade the game screen behind a popup dialog
             FadeBackBufferToBlack(spriteBatch, TransitionAlpha * 2 / 3);
 
-            Color colorTransition = new Color(255, 255, 255, (Byte)(255.0f * TransitionAlpha / 255.0f));
+            Color colorTransition = new Color(255, 255, 255, (int)(Byte)(255.0f * TransitionAlpha / 255.0f));
             spriteBatch.Draw(menuTexture, rectWindow, colorTransition);
             {
                 string text;

@@ -15,7 +15,7 @@ namespace NorroFenPlayLibrary
 	/// Holds one weapon's setup plus the models, textures and animation state loaded for it, all
 	/// built in the constructor.
 	/// </summary>
-	public struct WeaponData
+	public class WeaponData
 	{
 		public WEAPONITEM modelEnum;
 		public WEAPONTYPE weaponType;
