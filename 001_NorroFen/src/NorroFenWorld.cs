@@ -2944,12 +2944,12 @@ namespace NorroFen
 								}
 							}
 
-							NorroFenPlayer player = new NorroFenPlayer(content, gamer, 
+							NorroFenPlayer newPlayer = new NorroFenPlayer(content, gamer, 
 								PLAYERTYPE.HUMAN_REMOTE, 
 								false, (short)gamer.Id, (short)-1, gamer.Gamertag, -1);
 
-							player.IsReady = gamer.IsReady;
-							NorroFenPlayer.playerLobbyList.Add(player);
+							newPlayer.IsReady = gamer.IsReady;
+							NorroFenPlayer.playerLobbyList.Add(newPlayer);
 						}
 					}
 				}

@@ -21,6 +21,7 @@ namespace NorroFen
 	public class SvMenuScreen : SvScreenBase
 	{
 		private static bool playerProfilesLoaded = false;
+		public const int CMD_NETWORKLOBBY = 1;
 
 		// The various textures that make up this screen
 		Texture2D bkgTexture;
@@ -364,7 +365,7 @@ namespace NorroFen
 			}
 
 			// Update game
-			if (NorroFenWorld.loadedResources < LOADED.GAME_CREATEWORLD)
+			if (NorroFenWorld.loadedResources < LOADED.COMM)
 			{
 				menuLoadingText = "Loading..................";
 				// The length grows from 10 to 19 characters and then wraps, one step per second.
@@ -3078,7 +3079,7 @@ namespace NorroFen
 					return;
 				}
 			}
-			else if (NorroFenWorld.loadedResources < LOADED.GAME_CREATEWORLD)
+			else if (NorroFenWorld.loadedResources < LOADED.COMM)
 			{
 				// Alternative load graphics on fly, because of a bug in monogame and content manager dispose issue
 
@@ -3512,7 +3513,7 @@ namespace NorroFen
 					pulsate = (Single)Math.Abs(Math.Sin(timePulateSelectedMenu * 6e-3));
 					localScaleMenuFont += pulsateS * 0.05f;
 					clr = Color.DarkGoldenrod;
-					clr = new Color(clr.R, (byte)(clr.G * pulsate), clr.B, 255);
+					clr = new Color(clr.R, (byte)(clr.G * pulsate), clr.B, (byte)255);
 				}
 				else
 				{
@@ -4346,7 +4347,7 @@ namespace NorroFen
 				pulsate = (Single)Math.Abs(Math.Sin(timePulateSelectedMenu * 6e-3));
 				scale = scale + pulsateS * 0.05f;
 				clr = Color.DarkGoldenrod;
-				clr = new Color(clr.R, (byte)(clr.G * pulsate), clr.B, 255);
+				clr = new Color(clr.R, (byte)(clr.G * pulsate), clr.B, (byte)255);
 			}
 			return clr;
 		}

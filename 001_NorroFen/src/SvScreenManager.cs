@@ -355,7 +355,7 @@ namespace NorroFen
 			// alpha is cast to byte, so values outside 0..255 wrap (256 becomes 0).
 			spriteBatch.Draw(whiteTexture,
 					new Rectangle(0, 0, viewport.Width, viewport.Height),
-					new Color(0, 0, 0, (byte)alpha));
+					new Color(0, 0, 0, (int)(byte)alpha));
 
 			spriteBatch.End();
 		}

@@ -277,7 +277,7 @@ namespace NorroFen
                     else
                     {
                         Rectangle titleSafeArea = screenManager.titleSafeArea;
-                        Color colorMineBackGroundNormal = new Color(255, 255, 255, (byte)(255 * TransitionAlpha / 255));
+                        Color colorMineBackGroundNormal = new Color(255, 255, 255, (int)(byte)(255 * TransitionAlpha / 255));
                         Vector2 scaleGUI = new Vector2(1.0f, 1.0f);
                         scaleGUI *= fScale;
                         float menuFontScaleSmall = 0.45f * fScale;

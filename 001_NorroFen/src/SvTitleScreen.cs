@@ -46,7 +46,7 @@ namespace NorroFen
             // Read input status, update the player controllers                
             base.gameInput.ReadInputStatus();            
 
-            if (NorroFenWorld.loadedResources >= NorroFenWorld.LOAD_STATE.SCREEN)
+            if (NorroFenWorld.loadedResources >= LOADED.COMM)
             {
                 // Seconds is the whole-second part, so this fires once 6 full seconds have passed.
                 if (base.gameInput.GameStart || base.gameInput.btPressedButtonA() || this.timoutScreen.Seconds > 5)

@@ -1,0 +1,10 @@
+namespace NorroFen
+{
+	public enum MenuItemType
+	{
+		Root,
+		Item,
+		Setting,
+		Hide
+	};
+}
