@@ -13,17 +13,15 @@ namespace NorroFen.Tests.Start
         [Fact]
         public void StartGoesFromBlackScreenThroughSplashAndTitleToMainMenu()
         {
-            NorroFenFileStore.storeFolder = Path.Combine(Path.GetTempPath(), "NorroFenStartTests", Guid.NewGuid().ToString("N"));
-            using (SvMainGame game = new SvMainGame())
+            using (SvMainGame game = GameDriver.Start())
             {
-                Stopwatch clock = Stopwatch.StartNew();
                 bool splashSeen = false, titleSeen = false;
-                while (!(SvScreenManager.instance?.currentScreen is SvMenuScreen) && clock.Elapsed < TimeSpan.FromSeconds(90))
+                GameDriver.RunUntil(game, () =>
                 {
-                    game.RunOneFrame();
                     splashSeen |= SvScreenManager.instance.currentScreen is SvSplashScreen;
-                    titleSeen |= SvScreenManager.instance.currentScreen.GetType().Name == "SvTitleScreen";
-                }
+                    titleSeen |= SvScreenManager.instance.currentScreen?.GetType().Name == "SvTitleScreen";
+                    return SvScreenManager.instance.currentScreen is SvMenuScreen;
+                }, 90);
                 Assert.True(splashSeen && titleSeen);
                 Assert.IsType<SvMenuScreen>(SvScreenManager.instance.currentScreen);
                 Assert.True(NorroFenWorld.loadedResources >= LOADED.COMM);
