@@ -158,7 +158,10 @@ namespace NorroFen
 					// Read the input of every local player still in the game
 					foreach (NorroFenPlayer player in NorroFenPlayer.playerLocalList)
 					{
-						if (player.playerState != PLAYERSTATE.DEAD)
+						// A dead player waits for the respawn; one ended by GameEnd (NONE) is out.
+						if (player.playerState == PLAYERSTATE.DEAD)
+							activePlayer = player;
+						else if (player.playerState != PLAYERSTATE.NONE)
 						{
 							player.playerInput.ReadInputStatus();
 							int inputResult = player.HandleInput((float)gameTime.ElapsedGameTime.TotalSeconds);

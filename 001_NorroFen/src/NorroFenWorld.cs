@@ -709,7 +709,13 @@ namespace NorroFen
                 sw.Reset();
                 sw.Start();
 
-                updateTime = WorldWorkerThreadUpdate(elapsedTimeSeconds);
+                // A tick's graphics calls run on the main thread, which runs them only while it
+                // waits for this lock, never while it waits on a player lock this tick holds.
+                if (gameState == WORLDSTATE.CREATEWORLD)
+                    updateTime = WorldWorkerThreadUpdate(elapsedTimeSeconds);
+                else
+                    lock (NorroFenLib.lockGDILoadContent)
+                        updateTime = WorldWorkerThreadUpdate(elapsedTimeSeconds);
             }
 
 

@@ -623,8 +623,8 @@ namespace NorroFenPlayLibrary
                 damagedHud = NorroFenLib.LoadTextureThreadSafe(content, "Hud/damaged");
                 hitFeedHeadShoot = NorroFenLib.LoadTextureThreadSafe(content, "Misc/headshotfeed");
                 hitFeedSkullDeath = NorroFenLib.LoadTextureThreadSafe(content, "Misc/skulldeathfeed");
-                hitFeedThrowAxe = NorroFenLib.LoadTextureThreadSafe(content, "Misc/snap_throwaxe");
-                hitFeedGrenade = NorroFenLib.LoadTextureThreadSafe(content, "Misc/snap_grenade");
+                hitFeedThrowAxe = NorroFenLib.LoadTextureThreadSafe(content, "misc/snap_throwaxe");
+                hitFeedGrenade = NorroFenLib.LoadTextureThreadSafe(content, "misc/snap_grenade");
                 
                 throwAxeHud = NorroFenLib.LoadTextureThreadSafe(content, "Hud/throwaxe");
                 grenadeHud = NorroFenLib.LoadTextureThreadSafe(content, "Hud/grenade");

@@ -39,7 +39,7 @@ namespace NorroFenPlayLibrary
 		DEAD = 14,
 		DYING = 15,
 		ENDURINGPLEASURE = 16,
-		EXIT = 17,
+		EXIT = READYTOSTART,
 
 		NULL = NONE,
 		WON = GAMEOVER,

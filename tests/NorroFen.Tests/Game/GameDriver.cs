@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using LanveLio;
+using NorroFen;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -53,6 +54,42 @@ namespace NorroFen.Tests.Start
         {
             for (int i = 0; i < count; i++)
                 game.RunOneFrame();
+        }
+
+        static T Field<T>(object owner, string name) => (T)owner.GetType()
+            .GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+
+        /// <summary>The menu page on show.</summary>
+        public static SvMenuItem MenuPage => Field<SvMenuItem>(SvScreenManager.instance.currentScreen, "selectedMenu");
+
+        /// <summary>Moves the focus down to the entry with this id and, unless it is a setting row, selects it.</summary>
+        public static void SelectMenu(SvMainGame game, MenuId id)
+        {
+            for (int i = 0; MenuPage.focusMenuId != id; i++)
+            {
+                Assert.True(i < 20, "no menu entry " + id);
+                Press(game, Keys.Down);
+            }
+            if (MenuPage.MenuItemExist(id).itemType != MenuItemType.Setting)
+                Press(game, Keys.Enter);
+        }
+
+        /// <summary>
+        /// From the program's start by keys: DeathMatch, Local, the settings (sets these, then Start
+        /// DeathMatch), the lobby, X for ready, then the loading until the play screen runs.
+        /// </summary>
+        public static SvMainGame StartLocalDeathmatch(Action<SvMainGame> settings = null, Action<SvMainGame> lobby = null)
+        {
+            SvMainGame game = StartToMainMenu();
+            SelectMenu(game, MenuId.DeathMatch);
+            SelectMenu(game, MenuId.LocalPlay);
+            settings?.Invoke(game);
+            SelectMenu(game, MenuId.StartGameLocal);
+            Assert.Equal(MenuId.Lobby, MenuPage.menuId);
+            lobby?.Invoke(game);
+            Press(game, Keys.X);
+            RunUntil(game, () => SvScreenManager.instance.currentScreen?.GetType().Name == "NorroFenPlayScreen", 120);
+            return game;
         }
 
         /// <summary>Holds the keys down for a few frames, then lets them go.</summary>
