@@ -244,7 +244,7 @@ namespace NorroFen
 			// Load options values
 			if (NorroFenFileStore.fileStoreWorkOptions != null && NorroFenFileStore.fileStoreWorkOptions.workDone)
 			{
-				NorroFenOptions.gameOptions = NorroFenOptions.LoadGameOptionsFromStreamWork(NorroFenFileStore.fileStoreWorkOptions, 0);
+				NorroFenOptions.gameOptions = NorroFenOptions.LoadGameOptionsFromStreamWork(NorroFenFileStore.fileStoreWorkOptions, screenManager.screenSize.Width / 10);
 				SvSoundPlayList.volumeSoundBackground = NorroFenOptions.gameOptions.volumeSoundBackground;
 				SvSoundPlayList.volumeSoundEffect = NorroFenOptions.gameOptions.volumeSoundEffect;
 				SvSoundPlayList.soundBackground.SetVolume(NorroFenOptions.gameOptions.volumeSoundBackground);

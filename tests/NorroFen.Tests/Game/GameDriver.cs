@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using LanveLio;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -20,20 +21,28 @@ namespace NorroFen.Tests.Start
         static readonly List<Keys> heldKeys = (List<Keys>)typeof(Keyboard)
             .GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
-        public static SvMainGame StartToMainMenu()
+        /// <summary>Runs to the root menu; a first start's Screen Area page is left with B.</summary>
+        public static SvMainGame StartToMainMenu(string folder = null)
         {
-            SvMainGame game = Start();
+            SvMainGame game = Start(folder);
             RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen, 90);
+            if ((bool)Field(SvScreenManager.instance.currentScreen, "showScreenSafeAreFirstTime"))
+                Press(game, Keys.B);
             return game;
         }
 
-        /// <summary>Makes the game and runs its first frame (Initialize, LoadContent).</summary>
-        public static SvMainGame Start()
+        /// <summary>Makes the game and runs its first frame (Initialize, LoadContent); the files are
+        /// kept in folder (a new one if null).</summary>
+        public static SvMainGame Start(string folder = null)
         {
-            NorroFenFileStore.storeFolder = Path.Combine(Path.GetTempPath(), "NorroFenTests", Guid.NewGuid().ToString("N"));
-            // A game run earlier in this process left the loader stopped and its resources marked loaded.
+            NorroFenFileStore.storeFolder = folder ?? Path.Combine(Path.GetTempPath(), "NorroFenTests", Guid.NewGuid().ToString("N"));
+            // A game run earlier in this process left the loader stopped and its resources marked
+            // loaded, the profiles read and gamers signed in.
             NorroFenWorld.exitLoadContentThread = false;
             NorroFenWorld.loadedResources = NorroFenWorld.loadToResources = LOADED.NULL;
+            typeof(SvMenuScreen).GetField("playerProfilesLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            typeof(Gamer).GetField("signedIn", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
+                Activator.CreateInstance(typeof(SignedInGamerCollection), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { new SignedInGamer[0] }, null));
             SvMainGame game = new SvMainGame();
             game.RunOneFrame();
             return game;
@@ -53,6 +62,12 @@ namespace NorroFen.Tests.Start
         {
             for (int i = 0; i < count; i++)
                 game.RunOneFrame();
+        }
+
+        /// <summary>A private field of obj, read by reflection.</summary>
+        public static object Field(object obj, string name)
+        {
+            return obj.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(obj);
         }
 
         /// <summary>Holds the keys down for a few frames, then lets them go.</summary>

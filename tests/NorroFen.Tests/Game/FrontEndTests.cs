@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Linq;
+using LanveLio;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using NorroFenPlayLibrary;
+using Xunit;
+
+namespace NorroFen.Tests.Start
+{
+    public class FrontEndTests
+    {
+        static SvScreenBase Screen => SvScreenManager.instance.currentScreen;
+        static SvMenuItem Menu => (SvMenuItem)GameDriver.Field(Screen, "selectedMenu");
+        static string TempFolder() => Path.Combine(Path.GetTempPath(), "NorroFenTests", Guid.NewGuid().ToString("N"));
+
+        static void Press(SvMainGame game, params Keys[] keys)
+        {
+            foreach (Keys key in keys)
+                GameDriver.Press(game, key);
+        }
+
+        // Each screen counts its time only while it takes input, and uses that count to tell a key
+        // from its time-out (splash 3 s, title 6 s).
+        [Fact]
+        public void SplashAndTitleGoOnWhenSpaceIsPressed()
+        {
+            using (SvMainGame game = GameDriver.Start())
+            {
+                Func<SvScreenBase, TimeSpan> counted = screen => (TimeSpan)GameDriver.Field(screen, "timoutScreen");
+                GameDriver.RunUntil(game, () => Screen is SvSplashScreen && counted(Screen) > TimeSpan.Zero, 30);
+                SvScreenBase splash = Screen;
+                GameDriver.Press(game, Keys.Space);
+                GameDriver.RunUntil(game, () => Screen.GetType().Name == "SvTitleScreen", 30);
+                Assert.True(counted(splash).Seconds <= 2);
+
+                SvScreenBase title = Screen;
+                GameDriver.RunUntil(game, () => NorroFenWorld.loadedResources >= LOADED.COMM && counted(title) > TimeSpan.Zero, 60);
+                GameDriver.Press(game, Keys.Space);
+                Assert.IsType<SvMenuScreen>(Screen);
+                Assert.True(counted(title).Seconds <= 5);
+            }
+        }
+
+        // One session: the root menu moves and wraps, enters Credit and its pages and comes back,
+        // and Escape at the root opens the exit page, where Space quits.
+        [Fact]
+        public void MenuMovesEntersCreditPagesBacksOutAndExitQuits()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                bool exiting = false;
+                game.Exiting += (sender, args) => exiting = true;
+                Assert.Equal(new[] { MenuId.UnlockFullGame, MenuId.DeathMatch, MenuId.Mission, MenuId.Customize, MenuId.Options, MenuId.CreditMenu, MenuId.Exit },
+                    Menu.childMenuItems.Select(item => item.menuId));
+                Assert.Equal(MenuId.UnlockFullGame, Menu.focusMenuId);
+                Press(game, Keys.Down);
+                Assert.Equal(MenuId.DeathMatch, Menu.focusMenuId);
+                Press(game, Keys.Up, Keys.Up);
+                Assert.Equal(MenuId.Exit, Menu.focusMenuId);
+
+                // Credits scrolls, Review Game is a page; B goes back one level.
+                Press(game, Keys.Up, Keys.Enter, Keys.Enter);
+                Assert.Equal(MenuId.Credits, Menu.menuId);
+                float top = ((Vector2)GameDriver.Field(Screen, "creditPosition")).Y;
+                GameDriver.Frames(game, 10);
+                Assert.True(((Vector2)GameDriver.Field(Screen, "creditPosition")).Y < top);
+                Press(game, Keys.B);
+                Assert.Equal(MenuId.CreditMenu, Menu.menuId);
+
+                // Tell A Friend signs a LIVE gamer in first (which rebuilds the root menu), then
+                // opens the message and comes straight back to Credit.
+                Press(game, Keys.Down, Keys.Enter);
+                Assert.True(Gamer.SignedInGamers[PlayerIndex.One].IsSignedInToLive);
+                Assert.Equal(MenuId.Empty, Menu.menuId);
+                Press(game, Keys.Up, Keys.Up, Keys.Enter, Keys.Down, Keys.Enter);
+                Assert.Equal(MenuId.CreditMenu, Menu.menuId);
+                Assert.Equal(MenuId.TellAFriend, Menu.focusMenuId);
+                Press(game, Keys.Down, Keys.Enter);
+                Assert.Equal(MenuId.ReviewGame, Menu.menuId);
+                GameDriver.Frames(game, 5);
+                Press(game, Keys.B, Keys.Down, Keys.Enter);
+                Assert.Equal(MenuId.Empty, Menu.menuId);
+
+                Press(game, Keys.Escape);
+                Assert.Equal(MenuId.Exit, Menu.menuId);
+                Assert.False(exiting);
+                Press(game, Keys.Space);
+                Assert.True(exiting);
+            }
+        }
+    }
+}
