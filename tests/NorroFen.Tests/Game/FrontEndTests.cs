@@ -91,5 +91,87 @@ namespace NorroFen.Tests.Start
                 Assert.True(exiting);
             }
         }
+
+        // Sign In (DeathMatch, shown while signed out) signs a local gamer in; Get Full Game opens
+        // the marketplace, which buys nothing, so the trial and its locks stay.
+        [Fact]
+        public void SignInSignsAGamerInAndGetFullGameLeavesTheTrial()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                Press(game, Keys.Down, Keys.Enter);
+                Assert.Equal(MenuId.SignIn, Menu.focusMenuId);
+                Press(game, Keys.Enter);
+                Assert.False(Gamer.SignedInGamers[PlayerIndex.One].IsSignedInToLive);
+                Assert.Equal("Gamer1", SvPlayerStatus.GetSignedInGamerTag());
+                Assert.Equal(MenuId.Empty, Menu.menuId);
+                Press(game, Keys.Down, Keys.Enter);
+                Assert.Equal(MenuId.XboxLIVENetwork, Menu.focusMenuId);
+
+                Press(game, Keys.B, Keys.Up, Keys.Enter);
+                Assert.True(Guide.IsTrialMode);
+                Assert.Equal(MenuId.Empty, Menu.menuId);
+                Assert.Equal(MenuId.UnlockFullGame, Menu.focusMenuId);
+                Press(game, Keys.Down, Keys.Enter, Keys.Enter);
+                Assert.Equal(MenuId.Empty, Menu.menuId);
+                Assert.Equal(MenuId.UnlockFullGame, Menu.focusMenuId);
+            }
+        }
+
+        // The first start finds no options, so Screen Area opens by itself at the widest margin.
+        // Screen Area and Audio save on B; the 3D mode goes with that save. The next start uses them.
+        [Fact]
+        public void OptionsPagesChangeSaveAndAreUsedAtTheNextStart()
+        {
+            string folder = TempFolder();
+            int margin;
+            using (SvMainGame game = GameDriver.Start(folder))
+            {
+                GameDriver.RunUntil(game, () => Screen is SvMenuScreen, 90);
+                Assert.Equal(MenuId.ScreenSafeArea, Menu.menuId);
+                Assert.Equal(128, SvScreenManager.instance.titleSafeArea.X);
+                Press(game, Keys.Up, Keys.Left);
+                int grown = SvScreenManager.instance.titleSafeArea.X;
+                Assert.True(grown < 128 && NorroFenLib.titleSafeArea.Width > 1024);
+                Press(game, Keys.Down);
+                margin = SvScreenManager.instance.titleSafeArea.X;
+                Assert.True(margin > grown);
+                Press(game, Keys.B);
+                Assert.Equal(MenuId.Empty, Menu.menuId);
+
+                Press(game, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+                Assert.Equal(MenuId.DDDDisplay, Menu.menuId);
+                Press(game, Keys.Down);
+                Assert.Equal(1, NorroFenOptions.gameOptions.typeOf3DView);
+                Press(game, Keys.B, Keys.Up, Keys.Enter);
+                Assert.Equal(MenuId.Controls, Menu.menuId);
+                GameDriver.Frames(game, 5);
+                Press(game, Keys.B, Keys.Up, Keys.Enter, Keys.Left, Keys.Down, Keys.Right, Keys.Right);
+                Assert.Equal(MenuId.Audio, Menu.menuId);
+                Assert.Equal(0.45f, SvSoundPlayList.volumeSoundBackground, 3);
+                Assert.Equal(0.6f, SvSoundPlayList.volumeSoundEffect, 3);
+                Press(game, Keys.B);
+                Assert.Equal(MenuId.Options, Menu.menuId);
+            }
+            using (SvMainGame game = GameDriver.Start(folder))
+            {
+                GameDriver.RunUntil(game, () => Screen is SvMenuScreen, 90);
+                Assert.Equal(MenuId.Empty, Menu.menuId);
+                Assert.Equal(margin, NorroFenLib.titleSafeArea.X);
+                Assert.Equal(0.45f, NorroFenOptions.gameOptions.volumeSoundBackground, 3);
+                Assert.Equal(0.6f, SvSoundPlayList.volumeSoundEffect, 3);
+                Assert.Equal(1, NorroFenOptions.gameOptions.typeOf3DView);
+
+                // The play screen lays its views out by the mode: one local player gets a stereo pair
+                // of half-width views, inside the saved margin.
+                SvScreenBase play = (SvScreenBase)Activator.CreateInstance(typeof(SvMenuScreen).Assembly.GetType("NorroFen.NorroFenPlayScreen"));
+                play.screenManager = SvScreenManager.instance;
+                play.LoadContent();
+                NorroFenRenderTarget target = (NorroFenRenderTarget)GameDriver.Field(play, "renderTarget");
+                Assert.Equal(NorroFenRenderTarget.VIEWOPTION.ONEPLAYER_3D_VLVR, GameDriver.Field(target, "typeOfView"));
+                Assert.Equal(640, target.playerViewPort[0].viewPort.Width);
+                Assert.Equal(margin / 2, target.playerViewPort[0].safeArea.X);
+            }
+        }
     }
 }
