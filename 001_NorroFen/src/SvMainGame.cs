@@ -31,6 +31,8 @@ namespace NorroFen
 		public SvMainGame()
 		{
 			graphics = new GraphicsDeviceManager(this);
+			// The console ran HiDef; the players' 32-bit index buffers need it.
+			graphics.GraphicsProfile = GraphicsProfile.HiDef;
 			graphics.PreferredBackBufferWidth = 1280;
 			graphics.PreferredBackBufferHeight = 720;
 			Content.RootDirectory = "Content";

@@ -173,5 +173,74 @@ namespace NorroFen.Tests.Start
                 Assert.Equal(margin / 2, target.playerViewPort[0].safeArea.X);
             }
         }
+
+        // Customize writes to the gamer's profile, saved on B only out of trial mode; the next start
+        // reads it back, and Erase (A, Y, A) clears and saves options and profiles.
+        [Fact]
+        public void CustomizeSavesTheProfileOutOfTrialAndEraseClearsIt()
+        {
+            string folder = TempFolder();
+            try
+            {
+                using (SvMainGame game = GameDriver.StartToMainMenu(folder))
+                {
+                    Press(game, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
+                    Assert.Equal(MenuId.Customize, Menu.menuId);
+                    SvProfileData profile = (SvProfileData)GameDriver.Field(Screen, "currentProfile");
+                    Assert.Equal("Control1", profile.name);
+                    Press(game, Keys.Right, Keys.Down, Keys.Right, Keys.Down, Keys.Left, Keys.Down, Keys.Right, Keys.B);
+                    Assert.Equal(1.05f, profile.playerRotationSensitivity, 3);
+                    Assert.True(profile.playerUpDownInvert);
+                    Assert.False(profile.playerVibration);
+                    Assert.Equal(1, profile.playerSkinType);
+                    GameDriver.Frames(game, 30);
+                    Assert.False(File.Exists(Path.Combine(folder, "PlayerProfiles")));
+
+                    // Out of trial the root loses Get Full Game and keeps the focus. The page draws
+                    // the rank and medals too.
+                    Guide.SimulateTrialMode = false;
+                    profile.playerRank = 12;
+                    profile.playerMedals = (int)(RANK_MEDALS.BUNGE | RANK_MEDALS.DONARIUM);
+                    profile.playerOverAllScore = 4321;
+                    GameDriver.Frames(game, 2);
+                    Assert.Equal(MenuId.Customize, Menu.focusMenuId);
+                    Press(game, Keys.Enter);
+                    GameDriver.Frames(game, 5);
+                    Press(game, Keys.B);
+                    GameDriver.RunUntil(game, () => File.Exists(Path.Combine(folder, "PlayerProfiles")), 5);
+                }
+                using (SvMainGame game = GameDriver.StartToMainMenu(folder))
+                {
+                    GameDriver.Frames(game, 2);
+                    SvProfileData back = SvPlayerProfiles.GetProfileExisting("Control1", PLAYERTYPE.LOCAL);
+                    Assert.Equal(1.05f, back.playerRotationSensitivity, 3);
+                    Assert.Equal((true, false, 1), (back.playerUpDownInvert, back.playerVibration, back.playerSkinType));
+                    Assert.Equal((12, 5, 4321), (back.playerRank, back.playerMedals, back.playerOverAllScore));
+                    Press(game, Keys.Down, Keys.Down, Keys.Enter);
+                    Assert.True(NorroFenOptions.gameOptions.playerUpDownInvert);
+
+                    Press(game, Keys.B, Keys.Down, Keys.Enter, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Space, Keys.Y);
+                    Assert.Equal(MenuId.EraseGame, Menu.menuId);
+                    Assert.Same(back, SvPlayerProfiles.GetProfileExisting("Control1", PLAYERTYPE.LOCAL));
+                    Press(game, Keys.Space);
+                    Assert.Equal(MenuId.Options, Menu.menuId);
+                    Assert.Equal(0, SvPlayerProfiles.GetProfileExisting("Control1", PLAYERTYPE.LOCAL).playerRank);
+                    Assert.Equal(0, NorroFenLib.titleSafeArea.X);
+                }
+                SvPlayerProfiles.LoadPlayerProfilesFromStreamWork(Loaded(SvPlayerProfiles.StartLoadPlayerProfilesFromFile()));
+                Assert.Empty(SvPlayerProfiles.playersProfileList);
+                Assert.Equal(0, NorroFenOptions.LoadGameOptionsFromStreamWork(Loaded(NorroFenOptions.StartLoadGameOptionsFromFile()), 128).titleSafeAreaX);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
+        static SvFileStoreWork Loaded(SvFileStoreWork work)
+        {
+            System.Threading.SpinWait.SpinUntil(() => { lock (work) return work.workDone; }, 5000);
+            return work;
+        }
     }
 }

@@ -6,6 +6,7 @@ using System.Reflection;
 using LanveLio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using NorroFenPlayLibrary;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,7 +19,8 @@ namespace NorroFen.Tests.Start
     /// </summary>
     public static class GameDriver
     {
-        static readonly List<Keys> heldKeys = (List<Keys>)typeof(Keyboard)
+        // Each game's window hands MonoGame a new list.
+        static List<Keys> heldKeys => (List<Keys>)typeof(Keyboard)
             .GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
         /// <summary>Runs to the root menu; a first start's Screen Area page is left with B.</summary>
@@ -37,9 +39,11 @@ namespace NorroFen.Tests.Start
         {
             NorroFenFileStore.storeFolder = folder ?? Path.Combine(Path.GetTempPath(), "NorroFenTests", Guid.NewGuid().ToString("N"));
             // A game run earlier in this process left the loader stopped and its resources marked
-            // loaded, the profiles read and gamers signed in.
+            // loaded (with the content of its own device), the profiles read and gamers signed in.
             NorroFenWorld.exitLoadContentThread = false;
             NorroFenWorld.loadedResources = NorroFenWorld.loadToResources = LOADED.NULL;
+            foreach (Type loader in new[] { typeof(SvWeapon), typeof(NorroFenPlayer), typeof(SvSoundPlayList) })
+                loader.GetField("contentLoadStage", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
             typeof(SvMenuScreen).GetField("playerProfilesLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             typeof(Gamer).GetField("signedIn", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
                 Activator.CreateInstance(typeof(SignedInGamerCollection), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { new SignedInGamer[0] }, null));
