@@ -254,7 +254,7 @@ namespace NorroFen
 			if (NorroFenOptions.gameOptions.titleSafeAreaX < 0)
 			{
 				// A negative stored X marks a value that has not been confirmed on this display.
-				// Its magnitude is used (and saved on back), and the Screen Area page opens first. Pressing back from
+				// Its magnitude is used, and the Screen Area page opens first. Pressing back from
 				// that page goes to the root menu, because the menu stack is empty at this point.
 				screenManager.titleSafeArea.X = NorroFenOptions.gameOptions.titleSafeAreaX *= -1;
 				selectedMenu = new SvMenuItem("Screen Area", MenuId.ScreenSafeArea, MenuItemType.Root);
