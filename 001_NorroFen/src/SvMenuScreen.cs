@@ -244,7 +244,7 @@ namespace NorroFen
 			// Load options values
 			if (NorroFenFileStore.fileStoreWorkOptions != null && NorroFenFileStore.fileStoreWorkOptions.workDone)
 			{
-				NorroFenOptions.gameOptions = NorroFenOptions.LoadGameOptionsFromStreamWork(NorroFenFileStore.fileStoreWorkOptions, 0);
+				NorroFenOptions.gameOptions = NorroFenOptions.LoadGameOptionsFromStreamWork(NorroFenFileStore.fileStoreWorkOptions, screenManager.screenSize.Width / 10);
 				SvSoundPlayList.volumeSoundBackground = NorroFenOptions.gameOptions.volumeSoundBackground;
 				SvSoundPlayList.volumeSoundEffect = NorroFenOptions.gameOptions.volumeSoundEffect;
 				SvSoundPlayList.soundBackground.SetVolume(NorroFenOptions.gameOptions.volumeSoundBackground);
@@ -256,7 +256,7 @@ namespace NorroFen
 				// A negative stored X marks a value that has not been confirmed on this display.
 				// Its magnitude is used, and the Screen Area page opens first. Pressing back from
 				// that page goes to the root menu, because the menu stack is empty at this point.
-				screenManager.titleSafeArea.X = NorroFenOptions.gameOptions.titleSafeAreaX * -1;
+				screenManager.titleSafeArea.X = NorroFenOptions.gameOptions.titleSafeAreaX *= -1;
 				selectedMenu = new SvMenuItem("Screen Area", MenuId.ScreenSafeArea, MenuItemType.Root);
 				menuHelpText = textBackToMenu;
 				showScreenSafeAreFirstTime = true;
