@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using LanveLio;
 using NorroFen;
 using NorroFenPlayLibrary;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -9,6 +11,24 @@ namespace NorroFen.Tests.Start
 {
     public class DeathmatchTests
     {
+        static NorroFenPlayer Me => NorroFenPlayer.playerLocalList[0];
+
+        static void Setting(SvMainGame game, MenuId row, Keys key, int times)
+        {
+            GameDriver.SelectMenu(game, row);
+            for (int i = 0; i < times; i++)
+                GameDriver.Press(game, key);
+        }
+
+        static void NoBots(SvMainGame game) => Setting(game, MenuId.BotsCount, Keys.Left, 7);
+
+        /// <summary>Runs one pad action through the code the pad read calls (HandleInputCommon).</summary>
+        static void Pad(NorroFenPlayer player, bool jump = false, int fire = 0, float zoom = 0, int extra = 0)
+        {
+            Vector2 move = Vector2.Zero, look = Vector2.Zero;
+            GameDriver.InWorld(() => { lock (player) player.HandleInputCommon(ref move, ref look, false, jump, false, false, fire, zoom, extra, 1 / 60f); });
+        }
+
         // J18/J24: DeathMatch > Local > Start DeathMatch > lobby > X > loading > the match runs.
         [Fact]
         public void KeysReachALocalDeathmatchWithBots()
@@ -20,6 +40,71 @@ namespace NorroFen.Tests.Start
                 Assert.Equal(WORLDSTATE.RUNNING, NorroFenWorld.gameState);
                 Assert.Single(NorroFenPlayer.playerLocalList);
                 Assert.Equal(7, NorroFenPlayer.playerBotList.Count);
+            }
+        }
+
+        // J25-J28: moving, looking and jumping on the terrain; firing, zoom, reload; Y swaps the
+        // weapon, the in-game menu queues a loadout; axe, grenade and knife.
+        [Fact]
+        public void PlayerMovesLooksJumpsShootsSwitchesAndThrows()
+        {
+            using (SvMainGame game = GameDriver.StartLocalDeathmatch(NoBots))
+            {
+                GameDriver.Frames(game, 10);
+                Assert.Equal(PLAYERMENU.START, Me.inGameMenu);     // opens by itself at the first spawn
+                GameDriver.Press(game, Keys.B);
+                Assert.Equal(PLAYERMENU.PLAY, Me.inGameMenu);
+                Vector3 start = Me.position;
+                GameDriver.Hold(game, 40, Keys.Up);
+                Assert.True(Vector3.Distance(start, Me.position) > 0.5f, "walked");
+                float yaw = Me.cameraLeftRightAngle;
+                GameDriver.Hold(game, 20, Keys.LeftShift, Keys.Left);
+                Assert.NotEqual(yaw, Me.cameraLeftRightAngle);
+                GameDriver.RunUntil(game, () => { Pad(Me, jump: true); return Me.playerState == PLAYERSTATE.JUMP; }, 10);
+                GameDriver.Frames(game, 60);
+
+                // Loadout: the menu (Space) queues the next primary, Respawn (Enter) equips it.
+                Me.playerRank = 5;
+                GameDriver.Press(game, Keys.Space);
+                Assert.Equal(PLAYERMENU.START, Me.inGameMenu);
+                GameDriver.Press(game, Keys.Right);
+                GameDriver.Press(game, Keys.Right);
+                Assert.Equal(WEAPONITEM.WEAPON_SNIPER, Me.nextPrimaryValidWeapon);
+                GameDriver.SelectMenuOf(game, Me, 2);
+                GameDriver.RunUntil(game, () => Me.playerState != PLAYERSTATE.DEAD && Me.playerWeapon.weaponNumber == WEAPONITEM.WEAPON_SNIPER, 20);
+                if (Me.inGameMenu == PLAYERMENU.START)
+                    GameDriver.Press(game, Keys.B);
+                GameDriver.Hold(game, 30, Keys.Down);    // any input ends the hidden spawn
+                SvWeapon weapon = Me.playerWeapon;
+                int Loaded(WEAPONITEM w) => weapon.bulletLoadedCount[(int)w - 1];
+
+                int full = Loaded(WEAPONITEM.WEAPON_SNIPER);
+                GameDriver.RunUntil(game, () => { Pad(Me, fire: 2); return Loaded(WEAPONITEM.WEAPON_SNIPER) == full - 1; }, 5);
+                Assert.NotEmpty(SvBulletShot.bulletList);
+                GameDriver.Frames(game, 30);
+                float fov = Me.cameraFieldOfViewAngle;
+                for (int i = 0; i < 8; i++) Pad(Me, zoom: 1);     // the trigger held over 8 reads
+                Assert.True(Me.cameraFieldOfViewAngle < fov * 0.5f, "zoomed");
+                GameDriver.Frames(game, 20);
+                GameDriver.Press(game, Keys.X);
+                GameDriver.RunUntil(game, () => Loaded(WEAPONITEM.WEAPON_SNIPER) == full, 10);
+                GameDriver.Frames(game, 60);
+
+                GameDriver.Press(game, Keys.Y);
+                GameDriver.Frames(game, 60);
+                Assert.Equal(WEAPONITEM.WEAPON_PISTOL, weapon.weaponNumber);
+
+                // Axe, grenade, knife: held down until the throw is ready, let go by the frame's own read.
+                foreach (var (button, item) in new[] { (1, WEAPONITEM.WEAPON_HAND_THROWAXE), (2, WEAPONITEM.WEAPON_HAND_GRENADE), (3, WEAPONITEM.WEAPON_HAND_KNIFE) })
+                {
+                    int count = Loaded(item), i = 0;
+                    Func<bool> done = () => SvBulletShot.bulletList.Count > 0 || GameDriver.Field(weapon, "animState").ToString().StartsWith("STAB");
+                    for (; i < 60 && !done(); i++) { Pad(Me, extra: button); GameDriver.Frames(game, 1); }
+                    Assert.True(i < 60, item + " thrown");
+                    if (count > 0)
+                        Assert.Equal(count - 1, Loaded(item));
+                    GameDriver.RunUntil(game, () => SvBulletShot.bulletList.Count == 0, 10);
+                }
             }
         }
     }

@@ -107,6 +107,31 @@ namespace NorroFen.Tests.Start
             return game;
         }
 
+        /// <summary>Moves the in-game menu of this player down to the entry and selects it (Enter).</summary>
+        public static void SelectMenuOf(SvMainGame game, NorroFenPlayer player, int entry)
+        {
+            for (int i = 0; i < entry; i++)
+                Press(game, Keys.Down);
+            Press(game, Keys.Enter);
+        }
+
+        /// <summary>Runs code on the match as a frame does: holding the lock the world worker ticks under.</summary>
+        public static void InWorld(Action action)
+        {
+            typeof(SvMainGame).GetMethod("EnterLoadContentLock", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            try { action(); }
+            finally { System.Threading.Monitor.Exit(NorroFenLib.lockGDILoadContent); }
+        }
+
+        /// <summary>Holds the keys down for this many frames, then lets them go.</summary>
+        public static void Hold(SvMainGame game, int frames, params Keys[] keys)
+        {
+            heldKeys.AddRange(keys);
+            Frames(game, frames);
+            heldKeys.Clear();
+            Frames(game, 3);
+        }
+
         /// <summary>Holds the keys down for a few frames, then lets them go.</summary>
         public static void Press(SvMainGame game, params Keys[] keys)
         {
