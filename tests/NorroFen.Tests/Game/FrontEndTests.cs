@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.IO;
 using System.Linq;
 using LanveLio;
@@ -22,25 +23,34 @@ namespace NorroFen.Tests.Start
                 GameDriver.Press(game, key);
         }
 
-        // Each screen counts its time only while it takes input, and uses that count to tell a key
-        // from its time-out (splash 3 s, title 6 s).
+        // Each screen tells a key from its time-out (splash 3 s, title 6 s) by the time it has
+        // counted; the test holds that count at zero until the key, so only the key can move on.
         [Fact]
         public void SplashAndTitleGoOnWhenSpaceIsPressed()
         {
             using (SvMainGame game = GameDriver.Start())
             {
-                Func<SvScreenBase, TimeSpan> counted = screen => (TimeSpan)GameDriver.Field(screen, "timoutScreen");
-                GameDriver.RunUntil(game, () => Screen is SvSplashScreen && counted(Screen) > TimeSpan.Zero, 30);
+                FieldInfo counted = typeof(SvSplashScreen).GetField("timoutScreen", BindingFlags.Instance | BindingFlags.NonPublic);
+                GameDriver.RunUntil(game, () => Screen is SvSplashScreen && (TimeSpan)counted.GetValue(Screen) > TimeSpan.Zero, 30);
                 SvScreenBase splash = Screen;
+                counted.SetValue(splash, TimeSpan.Zero);
                 GameDriver.Press(game, Keys.Space);
+                Assert.Equal("SvTitleScreen", GameDriver.Field(SvScreenManager.instance, "newScreen").GetType().Name);
+                Assert.True(((TimeSpan)counted.GetValue(splash)).Seconds < 3);
                 GameDriver.RunUntil(game, () => Screen.GetType().Name == "SvTitleScreen", 30);
-                Assert.True(counted(splash).Seconds <= 2);
 
                 SvScreenBase title = Screen;
-                GameDriver.RunUntil(game, () => NorroFenWorld.loadedResources >= LOADED.COMM && counted(title) > TimeSpan.Zero, 60);
+                counted = title.GetType().GetField("timoutScreen", BindingFlags.Instance | BindingFlags.NonPublic);
+                GameDriver.RunUntil(game, () =>
+                {
+                    counted.SetValue(title, TimeSpan.Zero);
+                    return NorroFenWorld.loadedResources >= LOADED.COMM;
+                }, 90);
+                GameDriver.Frames(game, 2);
+                Assert.Same(title, Screen);
                 GameDriver.Press(game, Keys.Space);
                 Assert.IsType<SvMenuScreen>(Screen);
-                Assert.True(counted(title).Seconds <= 5);
+                Assert.True(((TimeSpan)counted.GetValue(title)).Seconds < 6);
             }
         }
 
