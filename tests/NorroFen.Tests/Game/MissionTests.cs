@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using LanveLio;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using NorroFen;
+using NorroFenPlayLibrary;
+using Xunit;
+
+namespace NorroFen.Tests.Start
+{
+    public class MissionTests
+    {
+        static SvMenuItem Page => (SvMenuItem)GameDriver.Field(SvScreenManager.instance.currentScreen, "selectedMenu");
+        static NorroFenPlayer Me => NorroFenPlayer.playerLocalList[0];
+        static bool Running => SvScreenManager.instance.currentScreen?.GetType().Name == "NorroFenPlayScreen" && NorroFenWorld.gameState == WORLDSTATE.RUNNING;
+
+        static void Select(SvMainGame game, MenuId id)
+        {
+            for (int i = 0; Page.focusMenuId != id; i++)
+            {
+                Assert.True(i < 20, "no menu entry " + id);
+                GameDriver.Press(game, Keys.Down);
+            }
+            if (Page.MenuItemExist(id).itemType != MenuItemType.Setting)
+                GameDriver.Press(game, Keys.Enter);
+        }
+
+        /// <summary>Mission, Local, each setting row moved right the given times, Start Mission, X in the lobby.</summary>
+        static SvMainGame StartLocalMission(string folder, int mapRight, int levelRight, int botsRight)
+        {
+            SvMainGame game = GameDriver.StartToMainMenu(folder);
+            Select(game, MenuId.Mission);
+            Select(game, MenuId.LocalPlay);
+            foreach ((MenuId row, int right) in new[] { (MenuId.MissionMap, mapRight), (MenuId.MissionLevel, levelRight), (MenuId.MissionAddBots, botsRight) })
+            {
+                Select(game, row);
+                for (int i = 0; i < right; i++)
+                    GameDriver.Press(game, Keys.Right);
+            }
+            Select(game, MenuId.StartGameLocal);
+            Assert.Equal(MenuId.Lobby, Page.menuId);
+            GameDriver.Press(game, Keys.X);
+            GameDriver.RunUntil(game, () => Running, 120);
+            return game;
+        }
+
+        static bool OnTeamSpawnPoint(NorroFenPlayer player, int stage)
+        {
+            return NorroFenWorld.gameWorld.mapGame.mapSpawnPlayerPoints.Any(s => s.optionTeam == stage + 1 &&
+                Math.Abs(s.position.X - player.playerPos.X) < 0.01f && Math.Abs(s.position.Z - player.playerPos.Z) < 0.01f);
+        }
+
+        /// <summary>
+        /// The local player shoots the enemies (through the bullet hit call) and walks onto the
+        /// objectives until the stage ends. The world's worker ticks under the lock taken here.
+        /// </summary>
+        static void PlayStage(SvMainGame game)
+        {
+            GameDriver.RunUntil(game, () =>
+            {
+                lock (NorroFenLib.lockGDILoadContent)
+                {
+                    if (NorroFenWorld.gameState != WORLDSTATE.RUNNING)
+                        return true;
+                    NorroFenPlayer enemy = NorroFenPlayer.playerList.FirstOrDefault(p => p.playerType == PLAYERTYPE.ENEMY && p.playerState != PLAYERSTATE.DEAD && p.collision.objectActive);
+                    short hitId = -1;
+                    enemy?.ObjectHitByBulletCallBack(Me, (int)MODELITEM.BULLET, 90, ref hitId, 1000);
+                    SvGemItem item = SvGemItem.gemItemList.FirstOrDefault(g => g.gemItemType == MODELITEM.PICKITEM && g.pickItemModelType == MODELITEM.WEAPON_AK74 && g.gemItemState == GEMITEMSTATE.ACTIVE);
+                    if (item != null)
+                        Me.MovePlayerPosition(item.position);
+                    return false;
+                }
+            }, 60);
+        }
+
+        // J19, J31, J39: Bunge, Normal, 3 bots; two stages of enemies and bomb charges; the medal is
+        // saved to the profile out of trial mode and the game returns to the lobby.
+        [Fact]
+        public void LocalMissionIsPlayedThroughItsStagesToTheMedal()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "NorroFenTests", Guid.NewGuid().ToString("N"));
+            try
+            {
+                Guide.SimulateTrialMode = false;
+                using (SvMainGame game = StartLocalMission(folder, 0, 1, 1))
+                {
+                    NorroFenWorld world = NorroFenWorld.gameWorld;
+                    Assert.Equal((GAMETYPE.MISSION, "Maps/Bunge", true), (NorroFenWorld.typeOfGame, (string)GameDriver.Field(world, "mapFileName"), (bool)GameDriver.Field(world, "worldNight")));
+                    Assert.Equal(new[] { PLAYERTYPE.LOCAL, PLAYERTYPE.BOT, PLAYERTYPE.BOT, PLAYERTYPE.BOT }, NorroFenPlayer.playerList.Where(p => p.teamId == 1 && p.playerMaxHP == 1000).Select(p => p.playerType));
+                    Assert.Equal(9, NorroFenPlayer.playerList.Count(p => p.playerType == PLAYERTYPE.ENEMY && p.teamId == 10));
+                    Assert.True(OnTeamSpawnPoint(Me, 0));
+                    Assert.Equal(("0/20", "0/9"), (NorroFenPlayer.missionLevel.displayStringEnemyCount, NorroFenPlayer.missionLevel.displayStringItemCount));
+
+                    // Enemies and bots hunt each other and fight.
+                    // An enemy brought near the team finds a team-mate in sight, closes in and fires.
+                    lock (NorroFenLib.lockGDILoadContent)
+                    {
+                        NorroFenPlayer bot = NorroFenPlayer.playerList[1];
+                        NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY).MovePlayerPosition(bot.playerPos + new Vector3(8, 0, 0));
+                    }
+                    GameDriver.RunUntil(game, () => NorroFenPlayer.playerList.Any(p => p.teamId == 1 && p.playerHP < p.playerMaxHP), 30);
+
+                    PlayStage(game);
+                    Assert.Equal("Attack 1/2 done", GameDriver.Field(Me, "gameOverText"));
+                    GameDriver.RunUntil(game, () => Running, 15);
+                    Assert.Equal((1, "0/7"), (NorroFenPlayer.missionLevel.missionIndex, NorroFenPlayer.missionLevel.displayStringItemCount));
+                    Assert.True(OnTeamSpawnPoint(Me, 1));
+
+                    PlayStage(game);
+                    Assert.Equal("Mission Success", GameDriver.Field(Me, "gameOverText"));
+                    Assert.Equal((int)RANK_MEDALS.BUNGE, Me.playerMedals);
+                    Assert.Equal(500, Me.playerOverAllScore);
+                    GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && Page.menuId == MenuId.Lobby, 20);
+                    GameDriver.RunUntil(game, () => File.Exists(Path.Combine(folder, "PlayerProfiles")), 5);
+                    Assert.Equal((int)RANK_MEDALS.BUNGE, SvPlayerProfiles.GetProfileExisting("Control1", PLAYERTYPE.LOCAL).playerMedals);
+                }
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+    }
+}
