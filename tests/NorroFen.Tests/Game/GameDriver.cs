@@ -74,6 +74,39 @@ namespace NorroFen.Tests.Start
             return obj.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(obj);
         }
 
+        /// <summary>The menu page on show.</summary>
+        public static SvMenuItem MenuPage => (SvMenuItem)Field(SvScreenManager.instance.currentScreen, "selectedMenu");
+
+        /// <summary>Moves the focus down to the entry with this id and, unless it is a setting row, selects it.</summary>
+        public static void SelectMenu(SvMainGame game, MenuId id)
+        {
+            for (int i = 0; MenuPage.focusMenuId != id; i++)
+            {
+                Assert.True(i < 20, "no menu entry " + id);
+                Press(game, Keys.Down);
+            }
+            if (MenuPage.MenuItemExist(id).itemType != MenuItemType.Setting)
+                Press(game, Keys.Enter);
+        }
+
+        /// <summary>
+        /// From the program's start by keys: DeathMatch, Local, the settings (sets these, then Start
+        /// DeathMatch), the lobby, X for ready, then the loading until the play screen runs.
+        /// </summary>
+        public static SvMainGame StartLocalDeathmatch(Action<SvMainGame> settings = null, Action<SvMainGame> lobby = null)
+        {
+            SvMainGame game = StartToMainMenu();
+            SelectMenu(game, MenuId.DeathMatch);
+            SelectMenu(game, MenuId.LocalPlay);
+            settings?.Invoke(game);
+            SelectMenu(game, MenuId.StartGameLocal);
+            Assert.Equal(MenuId.Lobby, MenuPage.menuId);
+            lobby?.Invoke(game);
+            Press(game, Keys.X);
+            RunUntil(game, () => SvScreenManager.instance.currentScreen?.GetType().Name == "NorroFenPlayScreen", 120);
+            return game;
+        }
+
         /// <summary>Holds the keys down for a few frames, then lets them go.</summary>
         public static void Press(SvMainGame game, params Keys[] keys)
         {
