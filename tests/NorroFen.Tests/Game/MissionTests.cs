@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using LanveLio;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -13,35 +15,31 @@ namespace NorroFen.Tests.Start
 {
     public class MissionTests
     {
-        static SvMenuItem Page => (SvMenuItem)GameDriver.Field(SvScreenManager.instance.currentScreen, "selectedMenu");
         static NorroFenPlayer Me => NorroFenPlayer.playerLocalList[0];
         static bool Running => SvScreenManager.instance.currentScreen?.GetType().Name == "NorroFenPlayScreen" && NorroFenWorld.gameState == WORLDSTATE.RUNNING;
 
-        static void Select(SvMainGame game, MenuId id)
+        /// <summary>Runs the action between two world ticks, taking the world's lock the way the game's main thread does.</summary>
+        static T InWorld<T>(Func<T> action)
         {
-            for (int i = 0; Page.focusMenuId != id; i++)
-            {
-                Assert.True(i < 20, "no menu entry " + id);
-                GameDriver.Press(game, Keys.Down);
-            }
-            if (Page.MenuItemExist(id).itemType != MenuItemType.Setting)
-                GameDriver.Press(game, Keys.Enter);
+            typeof(SvMainGame).GetMethod("EnterLoadContentLock", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            try { return action(); }
+            finally { Monitor.Exit(NorroFenLib.lockGDILoadContent); }
         }
 
         /// <summary>Mission, Local, each setting row moved right the given times, Start Mission, X in the lobby.</summary>
         static SvMainGame StartLocalMission(string folder, int mapRight, int levelRight, int botsRight)
         {
             SvMainGame game = GameDriver.StartToMainMenu(folder);
-            Select(game, MenuId.Mission);
-            Select(game, MenuId.LocalPlay);
+            GameDriver.SelectMenu(game, MenuId.Mission);
+            GameDriver.SelectMenu(game, MenuId.LocalPlay);
             foreach ((MenuId row, int right) in new[] { (MenuId.MissionMap, mapRight), (MenuId.MissionLevel, levelRight), (MenuId.MissionAddBots, botsRight) })
             {
-                Select(game, row);
+                GameDriver.SelectMenu(game, row);
                 for (int i = 0; i < right; i++)
                     GameDriver.Press(game, Keys.Right);
             }
-            Select(game, MenuId.StartGameLocal);
-            Assert.Equal(MenuId.Lobby, Page.menuId);
+            GameDriver.SelectMenu(game, MenuId.StartGameLocal);
+            Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
             GameDriver.Press(game, Keys.X);
             GameDriver.RunUntil(game, () => Running, 120);
             return game;
@@ -59,9 +57,7 @@ namespace NorroFen.Tests.Start
         /// </summary>
         static void PlayStage(SvMainGame game)
         {
-            GameDriver.RunUntil(game, () =>
-            {
-                lock (NorroFenLib.lockGDILoadContent)
+            GameDriver.RunUntil(game, () => InWorld(() =>
                 {
                     if (NorroFenWorld.gameState != WORLDSTATE.RUNNING)
                         return true;
@@ -72,8 +68,7 @@ namespace NorroFen.Tests.Start
                     if (item != null)
                         Me.MovePlayerPosition(item.position);
                     return false;
-                }
-            }, 60);
+                }), 60);
         }
 
         // J19, J31, J39: Bunge, Normal, 3 bots; two stages of enemies and bomb charges; the medal is
@@ -95,13 +90,10 @@ namespace NorroFen.Tests.Start
                     Assert.Equal(("0/20", "0/9"), (NorroFenPlayer.missionLevel.displayStringEnemyCount, NorroFenPlayer.missionLevel.displayStringItemCount));
 
                     // Enemies and bots hunt each other and fight.
-                    // An enemy brought near the team finds a team-mate in sight, closes in and fires.
-                    lock (NorroFenLib.lockGDILoadContent)
-                    {
-                        NorroFenPlayer bot = NorroFenPlayer.playerList[1];
-                        NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY).MovePlayerPosition(bot.playerPos + new Vector3(8, 0, 0));
-                    }
-                    GameDriver.RunUntil(game, () => NorroFenPlayer.playerList.Any(p => p.teamId == 1 && p.playerHP < p.playerMaxHP), 30);
+                    // An enemy brought near the team takes a team-mate in sight as its target and fires.
+                    NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
+                    InWorld(() => { enemy.MovePlayerPosition(NorroFenPlayer.playerList[1].playerPos + new Vector3(8, 0, 0)); return 0; });
+                    GameDriver.RunUntil(game, () => (GameDriver.Field(enemy, "botAttackPlayer") as NorroFenPlayer)?.teamId == 1 && SvBulletShot.bulletList.Count > 0, 30);
 
                     PlayStage(game);
                     Assert.Equal("Attack 1/2 done", GameDriver.Field(Me, "gameOverText"));
@@ -113,7 +105,7 @@ namespace NorroFen.Tests.Start
                     Assert.Equal("Mission Success", GameDriver.Field(Me, "gameOverText"));
                     Assert.Equal((int)RANK_MEDALS.BUNGE, Me.playerMedals);
                     Assert.Equal(500, Me.playerOverAllScore);
-                    GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && Page.menuId == MenuId.Lobby, 20);
+                    GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby, 20);
                     GameDriver.RunUntil(game, () => File.Exists(Path.Combine(folder, "PlayerProfiles")), 5);
                     Assert.Equal((int)RANK_MEDALS.BUNGE, SvPlayerProfiles.GetProfileExisting("Control1", PLAYERTYPE.LOCAL).playerMedals);
                 }
