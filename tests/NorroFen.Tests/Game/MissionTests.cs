@@ -115,5 +115,42 @@ namespace NorroFen.Tests.Start
                 Guide.SimulateTrialMode = true;
             }
         }
+
+        // J32, J33: on the Area-51 mission the world's events come when due, the big ship and its
+        // aliens too, and are shot down; with the whole team dead the mission is lost, back to the lobby.
+        [Fact]
+        public void MissionEventsAreShotDownAndTheMissionIsLostWhenTheTeamIsDead()
+        {
+            using (SvMainGame game = StartLocalMission(null, 1, 0, 0))
+            {
+                NorroFenWorld world = NorroFenWorld.gameWorld;
+                Assert.Equal("Maps/Navada", GameDriver.Field(world, "mapFileName"));
+                InWorld(() =>
+                {
+                    foreach (string timer in new[] { "timerBkgExplosionEvent", "timerDroneEvent", "timerDronePlaneEvent", "timerJetPlaneEvent", "timerSpaceShipBigEvent", "timerSpaceShipAlienEvent" })
+                        typeof(NorroFenWorld).GetField(timer, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(world, 0f);
+                    return 0;
+                });
+                MODELITEM[] events = { MODELITEM.DRONE, MODELITEM.DRONEPLANE, MODELITEM.JETPLANE, MODELITEM.SPACESHIP_BIG };
+                GameDriver.RunUntil(game, () => events.All(e => SvGemItem.gemItemList.ToArray().Any(g => g.gemItemType == e)), 20);
+                InWorld(() => SvGemItem.gemItemSpaceShipBig.animTimer = 0f);     // the ship stops over the map
+                GameDriver.RunUntil(game, () => SvGemItem.gemItemList.ToArray().Any(g => g.gemItemType == MODELITEM.SPACESHIP_ALIEN), 20);
+
+                foreach (MODELITEM shot in new[] { MODELITEM.DRONE, MODELITEM.SPACESHIP_ALIEN })
+                {
+                    SvGemItem target = SvGemItem.gemItemList.ToArray().First(g => g.gemItemType == shot);
+                    short hitId = -1;
+                    Assert.True(InWorld(() => target.ObjectHitByBulletCallBack(Me, (int)MODELITEM.BULLET, 50, ref hitId, 1000)));
+                    GameDriver.RunUntil(game, () => !SvGemItem.gemItemList.Contains(target), 20);
+                }
+
+                NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
+                InWorld(() => { short hitId = -1; return Me.ObjectHitByBulletCallBack(enemy, (int)MODELITEM.BULLET, 90, ref hitId, 1000); });
+                GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER, 5);
+                Assert.Equal("Mission failed", GameDriver.Field(Me, "gameOverText"));
+                Assert.Equal(PLAYERSTATE.DEAD, Me.playerState);
+                GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby, 20);
+            }
+        }
     }
 }
