@@ -2302,7 +2302,7 @@ namespace NorroFen
 				case MenuId.StartGameLocal:
 
 					// Check map owned
-					if (IsGameMapValid(NorroFenOptions.gameOptions.gameMapIndex) != true)
+					if (NorroFenOptions.gameOptions.gameTypeOfGame != (int)GAMETYPE.MISSION && IsGameMapValid(NorroFenOptions.gameOptions.gameMapIndex) != true)
 					{
 						OnSelectedMenu(MenuId.Back);
 						break;

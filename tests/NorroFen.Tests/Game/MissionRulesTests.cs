@@ -63,6 +63,23 @@ namespace NorroFen.Tests.Start
             Assert.Equal(night, (bool)GameDriver.Field(world, "worldNight"));
         }
 
+        [Fact]
+        public void DroneShotDownInDeathmatchScoresForTheLocalPlayer()
+        {
+            NorroFenPlayer.settingTypeOfGame = GAMETYPE.DEATHMATCH;
+            NorroFenPlayer me = TestPlayers.Make(PLAYERTYPE.LOCAL, 0);
+            me.playerRank = 25;
+            SvGemItem drone = (SvGemItem)RuntimeHelpers.GetUninitializedObject(typeof(SvGemItem));
+            drone.gemItemType = MODELITEM.DRONE;
+            drone.gemItemState = GEMITEMSTATE.ACTIVE;
+            drone.itemHP = 100;
+            short hitId = -1;
+
+            Assert.True(drone.ObjectHitByBulletCallBack(me, (int)MODELITEM.BULLET, 50, ref hitId, 200));
+            Assert.Equal(2, drone.itemHit);        // falls
+            Assert.Equal(150, me.playerScore);
+        }
+
         // Pad-only: RB while dead steps the camera through the living team-mates; the pad read is set below.
         [Fact]
         public void DeadPlayerSpectatesTeamMatesWithRightBumper()

@@ -26,10 +26,23 @@ namespace NorroFen.Tests.Start
             finally { Monitor.Exit(NorroFenLib.lockGDILoadContent); }
         }
 
-        /// <summary>Mission, Local, each setting row moved right the given times, Start Mission, X in the lobby.</summary>
-        static SvMainGame StartLocalMission(string folder, int mapRight, int levelRight, int botsRight)
+        /// <summary>
+        /// Mission, Local, each setting row moved right the given times, Start Mission, X in the lobby;
+        /// first, if asked, the deathmatch map is left on Freight (locked at rank 0).
+        /// </summary>
+        static SvMainGame StartLocalMission(string folder, int mapRight, int levelRight, int botsRight, bool lockedDeathmatchMap = false)
         {
             SvMainGame game = GameDriver.StartToMainMenu(folder);
+            if (lockedDeathmatchMap)
+            {
+                GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                GameDriver.SelectMenu(game, MenuId.LocalPlay);
+                GameDriver.SelectMenu(game, MenuId.GameMap);
+                GameDriver.Press(game, Keys.Right);
+                GameDriver.Press(game, Keys.B);
+                GameDriver.Press(game, Keys.B);
+                Assert.Equal((short)MapListOrder.Freight, NorroFenOptions.gameOptions.gameMapIndex);
+            }
             GameDriver.SelectMenu(game, MenuId.Mission);
             GameDriver.SelectMenu(game, MenuId.LocalPlay);
             foreach ((MenuId row, int right) in new[] { (MenuId.MissionMap, mapRight), (MenuId.MissionLevel, levelRight), (MenuId.MissionAddBots, botsRight) })
@@ -116,12 +129,12 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J32, J33: on the Area-51 mission the world's events come when due, the big ship and its
+        // J32, J33 (and a locked deathmatch map does not stop the mission): on the Area-51 mission the world's events come when due, the big ship and its
         // aliens too, and are shot down; with the whole team dead the mission is lost, back to the lobby.
         [Fact]
         public void MissionEventsAreShotDownAndTheMissionIsLostWhenTheTeamIsDead()
         {
-            using (SvMainGame game = StartLocalMission(null, 1, 0, 0))
+            using (SvMainGame game = StartLocalMission(null, 1, 0, 0, true))
             {
                 NorroFenWorld world = NorroFenWorld.gameWorld;
                 Assert.Equal("Maps/Navada", GameDriver.Field(world, "mapFileName"));
