@@ -68,7 +68,7 @@ namespace NorroFen.Tests.Start
         {
             NorroFenPlayer.settingTypeOfGame = GAMETYPE.DEATHMATCH;
             NorroFenPlayer me = TestPlayers.Make(PLAYERTYPE.LOCAL, 0);
-            me.playerRank = 25;
+            me.playerRank = 25;        // top rank: no rank-up sound
             SvGemItem drone = (SvGemItem)RuntimeHelpers.GetUninitializedObject(typeof(SvGemItem));
             drone.gemItemType = MODELITEM.DRONE;
             drone.gemItemState = GEMITEMSTATE.ACTIVE;

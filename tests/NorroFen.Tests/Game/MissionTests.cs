@@ -96,13 +96,13 @@ namespace NorroFen.Tests.Start
                 using (SvMainGame game = StartLocalMission(folder, 0, 1, 1))
                 {
                     NorroFenWorld world = NorroFenWorld.gameWorld;
-                    Assert.Equal((GAMETYPE.MISSION, "Maps/Bunge", true), (NorroFenWorld.typeOfGame, (string)GameDriver.Field(world, "mapFileName"), (bool)GameDriver.Field(world, "worldNight")));
+                    Assert.Equal((GAMETYPE.MISSION, "Maps/Bunge", true, (short)NorroFenPlayer.BOT_LEVEL_NORMAL), (NorroFenWorld.typeOfGame,
+                        (string)GameDriver.Field(world, "mapFileName"), (bool)GameDriver.Field(world, "worldNight"), (short)GameDriver.Field(world, "botLevel")));
                     Assert.Equal(new[] { PLAYERTYPE.LOCAL, PLAYERTYPE.BOT, PLAYERTYPE.BOT, PLAYERTYPE.BOT }, NorroFenPlayer.playerList.Where(p => p.teamId == 1 && p.playerMaxHP == 1000).Select(p => p.playerType));
                     Assert.Equal(9, NorroFenPlayer.playerList.Count(p => p.playerType == PLAYERTYPE.ENEMY && p.teamId == 10));
                     Assert.True(OnTeamSpawnPoint(Me, 0));
                     Assert.Equal(("0/20", "0/9"), (NorroFenPlayer.missionLevel.displayStringEnemyCount, NorroFenPlayer.missionLevel.displayStringItemCount));
 
-                    // Enemies and bots hunt each other and fight.
                     // An enemy brought near the team takes a team-mate in sight as its target and fires.
                     NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
                     InWorld(() => { enemy.MovePlayerPosition(NorroFenPlayer.playerList[1].playerPos + new Vector3(8, 0, 0)); return 0; });
@@ -129,8 +129,9 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J32, J33 (and a locked deathmatch map does not stop the mission): on the Area-51 mission the world's events come when due, the big ship and its
-        // aliens too, and are shot down; with the whole team dead the mission is lost, back to the lobby.
+        // J32, J33: on the Area-51 mission (started while the deathmatch map is a locked one) the
+        // world's events come when due, the big ship and its aliens too, and are shot down; with the
+        // whole team dead the mission is lost, back to the lobby.
         [Fact]
         public void MissionEventsAreShotDownAndTheMissionIsLostWhenTheTeamIsDead()
         {
