@@ -61,6 +61,7 @@ namespace NorroFen.Tests.Start
             world.SelectWorldParams(type, map, 3, 2, 0, 0);
             Assert.Equal(events, (int)GameDriver.Field(world, "worldEvents"));
             Assert.Equal(night, (bool)GameDriver.Field(world, "worldNight"));
+            NorroFenObject.useGlobalFogEffect = false;      // Area-51's fog is static
         }
 
         [Fact]

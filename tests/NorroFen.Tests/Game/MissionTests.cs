@@ -165,6 +165,7 @@ namespace NorroFen.Tests.Start
                 Assert.Equal(PLAYERSTATE.DEAD, Me.playerState);
                 GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby, 20);
             }
+            NorroFenObject.useGlobalFogEffect = false;      // Area-51's fog is static
         }
     }
 }
