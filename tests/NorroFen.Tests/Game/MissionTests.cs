@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using LanveLio;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using NorroFen;
+using NorroFenPlayLibrary;
+using Xunit;
+
+namespace NorroFen.Tests.Start
+{
+    public class MissionTests
+    {
+        static NorroFenPlayer Me => NorroFenPlayer.playerLocalList[0];
+        static bool Running => SvScreenManager.instance.currentScreen?.GetType().Name == "NorroFenPlayScreen" && NorroFenWorld.gameState == WORLDSTATE.RUNNING;
+
+        /// <summary>Runs the action between two world ticks, taking the world's lock the way the game's main thread does.</summary>
+        static T InWorld<T>(Func<T> action)
+        {
+            typeof(SvMainGame).GetMethod("EnterLoadContentLock", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            try { return action(); }
+            finally { Monitor.Exit(NorroFenLib.lockGDILoadContent); }
+        }
+
+        /// <summary>
+        /// Mission, Local, each setting row moved right the given times, Start Mission, X in the lobby;
+        /// first, if asked, the deathmatch map is left on Freight (locked at rank 0).
+        /// </summary>
+        static SvMainGame StartLocalMission(string folder, int mapRight, int levelRight, int botsRight, bool lockedDeathmatchMap = false)
+        {
+            SvMainGame game = GameDriver.StartToMainMenu(folder);
+            if (lockedDeathmatchMap)
+            {
+                GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                GameDriver.SelectMenu(game, MenuId.LocalPlay);
+                GameDriver.SelectMenu(game, MenuId.GameMap);
+                GameDriver.Press(game, Keys.Right);
+                GameDriver.Press(game, Keys.B);
+                GameDriver.Press(game, Keys.B);
+                Assert.Equal((short)MapListOrder.Freight, NorroFenOptions.gameOptions.gameMapIndex);
+            }
+            GameDriver.SelectMenu(game, MenuId.Mission);
+            GameDriver.SelectMenu(game, MenuId.LocalPlay);
+            foreach ((MenuId row, int right) in new[] { (MenuId.MissionMap, mapRight), (MenuId.MissionLevel, levelRight), (MenuId.MissionAddBots, botsRight) })
+            {
+                GameDriver.SelectMenu(game, row);
+                for (int i = 0; i < right; i++)
+                    GameDriver.Press(game, Keys.Right);
+            }
+            GameDriver.SelectMenu(game, MenuId.StartGameLocal);
+            Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+            GameDriver.Press(game, Keys.X);
+            GameDriver.RunUntil(game, () => Running, 120);
+            return game;
+        }
+
+        static bool OnTeamSpawnPoint(NorroFenPlayer player, int stage)
+        {
+            return NorroFenWorld.gameWorld.mapGame.mapSpawnPlayerPoints.Any(s => s.optionTeam == stage + 1 &&
+                Math.Abs(s.position.X - player.playerPos.X) < 0.01f && Math.Abs(s.position.Z - player.playerPos.Z) < 0.01f);
+        }
+
+        /// <summary>
+        /// The local player shoots the enemies (through the bullet hit call) and walks onto the
+        /// objectives until the stage ends. The world's worker ticks under the lock taken here.
+        /// </summary>
+        static void PlayStage(SvMainGame game)
+        {
+            GameDriver.RunUntil(game, () => InWorld(() =>
+                {
+                    if (NorroFenWorld.gameState != WORLDSTATE.RUNNING)
+                        return true;
+                    NorroFenPlayer enemy = NorroFenPlayer.playerList.FirstOrDefault(p => p.playerType == PLAYERTYPE.ENEMY && p.playerState != PLAYERSTATE.DEAD && p.collision.objectActive);
+                    short hitId = -1;
+                    enemy?.ObjectHitByBulletCallBack(Me, (int)MODELITEM.BULLET, 90, ref hitId, 1000);
+                    SvGemItem item = SvGemItem.gemItemList.FirstOrDefault(g => g.gemItemType == MODELITEM.PICKITEM && g.pickItemModelType == MODELITEM.WEAPON_AK74 && g.gemItemState == GEMITEMSTATE.ACTIVE);
+                    if (item != null)
+                        Me.MovePlayerPosition(item.position);
+                    return false;
+                }), 60);
+        }
+
+        // J19, J31, J39: Bunge, Normal, 3 bots; two stages of enemies and bomb charges; the medal is
+        // saved to the profile out of trial mode and the game returns to the lobby.
+        [Fact]
+        public void LocalMissionIsPlayedThroughItsStagesToTheMedal()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "NorroFenTests", Guid.NewGuid().ToString("N"));
+            try
+            {
+                Guide.SimulateTrialMode = false;
+                using (SvMainGame game = StartLocalMission(folder, 0, 1, 1))
+                {
+                    NorroFenWorld world = NorroFenWorld.gameWorld;
+                    Assert.Equal((GAMETYPE.MISSION, "Maps/Bunge", true, (short)NorroFenPlayer.BOT_LEVEL_NORMAL), (NorroFenWorld.typeOfGame,
+                        (string)GameDriver.Field(world, "mapFileName"), (bool)GameDriver.Field(world, "worldNight"), (short)GameDriver.Field(world, "botLevel")));
+                    Assert.Equal(new[] { PLAYERTYPE.LOCAL, PLAYERTYPE.BOT, PLAYERTYPE.BOT, PLAYERTYPE.BOT }, NorroFenPlayer.playerList.Where(p => p.teamId == 1 && p.playerMaxHP == 1000).Select(p => p.playerType));
+                    Assert.Equal(9, NorroFenPlayer.playerList.Count(p => p.playerType == PLAYERTYPE.ENEMY && p.teamId == 10));
+                    Assert.True(OnTeamSpawnPoint(Me, 0));
+                    Assert.Equal(("0/20", "0/9"), (NorroFenPlayer.missionLevel.displayStringEnemyCount, NorroFenPlayer.missionLevel.displayStringItemCount));
+
+                    // An enemy brought near the team takes a team-mate in sight as its target and fires.
+                    NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
+                    InWorld(() => { enemy.MovePlayerPosition(NorroFenPlayer.playerList[1].playerPos + new Vector3(8, 0, 0)); return 0; });
+                    GameDriver.RunUntil(game, () => (GameDriver.Field(enemy, "botAttackPlayer") as NorroFenPlayer)?.teamId == 1 && SvBulletShot.bulletList.Count > 0, 30);
+
+                    PlayStage(game);
+                    Assert.Equal("Attack 1/2 done", GameDriver.Field(Me, "gameOverText"));
+                    GameDriver.RunUntil(game, () => Running, 15);
+                    Assert.Equal((1, "0/7"), (NorroFenPlayer.missionLevel.missionIndex, NorroFenPlayer.missionLevel.displayStringItemCount));
+                    Assert.True(OnTeamSpawnPoint(Me, 1));
+
+                    PlayStage(game);
+                    Assert.Equal("Mission Success", GameDriver.Field(Me, "gameOverText"));
+                    Assert.Equal((int)RANK_MEDALS.BUNGE, Me.playerMedals);
+                    Assert.Equal(500, Me.playerOverAllScore);
+                    GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby, 20);
+                    GameDriver.RunUntil(game, () => File.Exists(Path.Combine(folder, "PlayerProfiles")), 5);
+                    Assert.Equal((int)RANK_MEDALS.BUNGE, SvPlayerProfiles.GetProfileExisting("Control1", PLAYERTYPE.LOCAL).playerMedals);
+                }
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
+        // J32, J33: on the Area-51 mission (started while the deathmatch map is a locked one) the
+        // world's events come when due, the big ship and its aliens too, and are shot down; with the
+        // whole team dead the mission is lost, back to the lobby.
+        [Fact]
+        public void MissionEventsAreShotDownAndTheMissionIsLostWhenTheTeamIsDead()
+        {
+            using (SvMainGame game = StartLocalMission(null, 1, 0, 0, true))
+            {
+                NorroFenWorld world = NorroFenWorld.gameWorld;
+                Assert.Equal("Maps/Navada", GameDriver.Field(world, "mapFileName"));
+                InWorld(() =>
+                {
+                    foreach (string timer in new[] { "timerBkgExplosionEvent", "timerDroneEvent", "timerDronePlaneEvent", "timerJetPlaneEvent", "timerSpaceShipBigEvent", "timerSpaceShipAlienEvent" })
+                        typeof(NorroFenWorld).GetField(timer, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(world, 0f);
+                    return 0;
+                });
+                MODELITEM[] events = { MODELITEM.DRONE, MODELITEM.DRONEPLANE, MODELITEM.JETPLANE, MODELITEM.SPACESHIP_BIG };
+                GameDriver.RunUntil(game, () => events.All(e => SvGemItem.gemItemList.ToArray().Any(g => g.gemItemType == e)), 20);
+                InWorld(() => SvGemItem.gemItemSpaceShipBig.animTimer = 0f);     // the ship stops over the map
+                GameDriver.RunUntil(game, () => SvGemItem.gemItemList.ToArray().Any(g => g.gemItemType == MODELITEM.SPACESHIP_ALIEN), 20);
+
+                foreach (MODELITEM shot in new[] { MODELITEM.DRONE, MODELITEM.SPACESHIP_ALIEN })
+                {
+                    SvGemItem target = SvGemItem.gemItemList.ToArray().First(g => g.gemItemType == shot);
+                    short hitId = -1;
+                    Assert.True(InWorld(() => target.ObjectHitByBulletCallBack(Me, (int)MODELITEM.BULLET, 50, ref hitId, 1000)));
+                    GameDriver.RunUntil(game, () => !SvGemItem.gemItemList.Contains(target), 20);
+                }
+
+                NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
+                InWorld(() => { short hitId = -1; return Me.ObjectHitByBulletCallBack(enemy, (int)MODELITEM.BULLET, 90, ref hitId, 1000); });
+                GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER, 5);
+                Assert.Equal("Mission failed", GameDriver.Field(Me, "gameOverText"));
+                Assert.Equal(PLAYERSTATE.DEAD, Me.playerState);
+                GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby, 20);
+            }
+            NorroFenObject.useGlobalFogEffect = false;      // Area-51's fog is static
+        }
+    }
+}
