@@ -2869,7 +2869,7 @@ namespace NorroFen
 					}
 
 					//select lobby, cease of error in quick match that does not update global game data !
-					if (lobbyCause == (Int16)OnScreenCmdCause.CAUSE_JOINING_STARTED)
+					if (lobbyCause == (Int16)OnScreenCmdCause.CAUSE_JOINING_STARTED && SvNetworkSession.invitedSession != null)
 					{
 						// Handle always join game
 						OnSelectedMenu(MenuId.Empty);

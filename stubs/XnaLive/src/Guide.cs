@@ -1,4 +1,5 @@
 // Stand-in for XNA 4.0 Microsoft.Xna.Framework.GamerServices.Guide (no system guide on desktop).
+// ShowGameInvite invites to the session of the gamer at that pad; recipients signed in here accept at once.
 using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.GamerServices
@@ -27,6 +28,9 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static void ShowComposeMessage(PlayerIndex player, string text, IEnumerable<Gamer> recipients) { }
 
-        public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients) { }
+        public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients)
+        {
+            Microsoft.Xna.Framework.Net.NetworkSession.Invite(player, recipients);
+        }
     }
 }

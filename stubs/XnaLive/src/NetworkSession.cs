@@ -1,4 +1,6 @@
 // Stand-in for XNA 4.0 Microsoft.Xna.Framework.Net.NetworkSession: no LIVE or System Link; sessions live inside this process.
+// Invites: Guide.ShowGameInvite marks the session of the gamer at that pad as invited to; each signed-in
+// recipient named accepts at once (InviteAccepted), and BeginJoinInvited joins the invited session.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -50,7 +52,19 @@ namespace Microsoft.Xna.Framework.Net
             hub.sessions.Add(this);
         }
 
-        public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted { add { } remove { } }
+        private static SessionHub invited;
+
+        public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
+
+        internal static void Invite(PlayerIndex player, IEnumerable<Gamer> recipients)
+        {
+            lock (Sync) invited = SessionHub.registry.Find(h => h.sessions.Exists(s => s.local.SignedInGamer.PlayerIndex == player));
+            if (invited != null && recipients != null)
+                foreach (Gamer gamer in recipients)
+                    if (gamer is SignedInGamer)
+                        InviteAccepted?.Invoke(null, new InviteAcceptedEventArgs((SignedInGamer)gamer,
+                            invited.sessions.Exists(s => s.local.SignedInGamer == gamer)));
+        }
 
         public event EventHandler<GamerJoinedEventArgs> GamerJoined;
         public event EventHandler<GamerLeftEventArgs> GamerLeft;
@@ -128,25 +142,25 @@ namespace Microsoft.Xna.Framework.Net
         // Joins through a new session object, with the first signed-in gamer not yet in that session.
         public static IAsyncResult BeginJoin(AvailableNetworkSession availableSession, AsyncCallback callback, object asyncState)
         {
-            return Complete(callback, asyncState, () =>
-            {
-                SessionHub hub = availableSession.hub;
-                if (!SessionHub.registry.Contains(hub))
-                    throw new NetworkSessionJoinException(NetworkSessionJoinError.SessionNotFound);
-                if (hub.state == NetworkSessionState.Playing && !hub.allowJoinInProgress)
-                    throw new NetworkSessionJoinException(NetworkSessionJoinError.SessionNotJoinable);
-                if (hub.sessions.Count >= hub.maxGamers)
-                    throw new NetworkSessionJoinException(NetworkSessionJoinError.SessionFull);
-                return new NetworkSession(hub, PickGamer(hub.type, hub));
-            });
+            return Complete(callback, asyncState, () => Join(availableSession.hub));
         }
 
         public static NetworkSession EndJoin(IAsyncResult result) { return End<NetworkSession>(result); }
 
-        // No invites exist here.
         public static IAsyncResult BeginJoinInvited(int maxLocalGamers, AsyncCallback callback, object asyncState)
         {
-            return Complete(callback, asyncState, () => { throw new NetworkSessionJoinException(NetworkSessionJoinError.SessionNotFound); });
+            return Complete(callback, asyncState, () => Join(invited));
+        }
+
+        private static NetworkSession Join(SessionHub hub)
+        {
+            if (hub == null || !SessionHub.registry.Contains(hub))
+                throw new NetworkSessionJoinException(NetworkSessionJoinError.SessionNotFound);
+            if (hub.state == NetworkSessionState.Playing && !hub.allowJoinInProgress)
+                throw new NetworkSessionJoinException(NetworkSessionJoinError.SessionNotJoinable);
+            if (hub.sessions.Count >= hub.maxGamers)
+                throw new NetworkSessionJoinException(NetworkSessionJoinError.SessionFull);
+            return new NetworkSession(hub, PickGamer(hub.type, hub));
         }
 
         public static NetworkSession EndJoinInvited(IAsyncResult result) { return End<NetworkSession>(result); }

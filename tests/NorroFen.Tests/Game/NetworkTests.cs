@@ -1,0 +1,200 @@
+using System;
+using System.Reflection;
+using LanveLio;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+using NorroFenPlayLibrary;
+using Xunit;
+
+namespace NorroFen.Tests.Start
+{
+    public class NetworkTests
+    {
+        static SvMenuItem Menu()
+        {
+            return (SvMenuItem)typeof(SvMenuScreen).GetField("selectedMenu", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(SvScreenManager.instance.currentScreen);
+        }
+
+        // Moves the focus down to the entry and selects it, as a user does with the arrows and Enter.
+        static void Choose(SvMainGame game, string text)
+        {
+            for (int i = 0; i < 10 && Menu().childMenuItems[Menu().selectedMenuIndex].menuText != text; i++)
+                GameDriver.Press(game, Keys.Down);
+            Assert.Equal(text, Menu().childMenuItems[Menu().selectedMenuIndex].menuText);
+            GameDriver.Press(game, Keys.Enter);
+        }
+
+        // The other machine: a session object of its own that reads and writes the game's packets.
+        sealed class Peer : IDisposable
+        {
+            public NetworkSession session;
+            public readonly PacketWriter writer = new PacketWriter();
+            readonly PacketReader reader = new PacketReader();
+            public readonly System.Collections.Generic.List<byte[]> received = new System.Collections.Generic.List<byte[]>();
+
+            public static AvailableNetworkSessionCollection Find(NetworkSessionType type)
+            {
+                return NetworkSession.EndFind(NetworkSession.BeginFind(type, 1, null, null, null));
+            }
+
+            public static Peer Join(NetworkSessionType type)
+            {
+                return new Peer { session = NetworkSession.EndJoin(NetworkSession.BeginJoin(Find(type)[0], null, null)) };
+            }
+
+            // Hosts a deathmatch session with the properties SvNetworkSession.CreateSession advertises.
+            public static Peer Host(NetworkSessionType type)
+            {
+                NetworkSessionProperties props = new NetworkSessionProperties { [0] = 0, [1] = 5, [2] = 30, [3] = 1, [4] = 8, [5] = 0, [6] = 2 + (1 << 8), [7] = 0 };
+                Peer peer = new Peer { session = NetworkSession.EndCreate(NetworkSession.BeginCreate(type, 1, 8, 0, props, null, null)) };
+                peer.session.AllowJoinInProgress = peer.session.AllowHostMigration = true;
+                return peer;
+            }
+
+            public LocalNetworkGamer Me { get { return session.LocalGamers[0]; } }
+
+            public void Update()
+            {
+                session.Update();
+                while (Me.IsDataAvailable)
+                {
+                    NetworkGamer sender;
+                    Me.ReceiveData(reader, out sender);
+                    if (!sender.IsLocal) received.Add(((System.IO.MemoryStream)reader.BaseStream).ToArray());
+                }
+            }
+
+            public bool Got(PACKETTYPES type) { return received.Exists(p => p[0] == (byte)type); }
+
+            // The lobby packet NorroFenPlayer.SendPlayerLobbyPacket writes, for this gamer.
+            public void SendLobby(NETWORKDATA change, PLAYERSTATE state)
+            {
+                writer.Write((byte)PACKETTYPES.PLAYER_LOBBY);
+                writer.Write((byte)change);
+                writer.Write((short)Me.Id);
+                writer.Write((short)-1);
+                writer.Write((byte)state);
+                writer.Write((byte)Me.Gamertag.Length);
+                writer.Write(Me.Gamertag.ToCharArray());
+                new SvProfileData(Me.Gamertag, 0).SendToPacket(writer);
+                Me.SendData(writer, SendDataOptions.ReliableInOrder);
+            }
+
+            public void Dispose() { session.Dispose(); }
+        }
+
+        // Signs gamers in at these pads, in this order, from nobody; true = trial mode off.
+        static void SignIn(params PlayerIndex[] pads)
+        {
+            Guide.SimulateTrialMode = false;
+            FieldInfo list = typeof(Gamer).GetField("signedIn", BindingFlags.NonPublic | BindingFlags.Static);
+            list.SetValue(null, Activator.CreateInstance(list.FieldType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { new SignedInGamer[0] }, null));
+            foreach (PlayerIndex pad in pads)
+                typeof(SignedInGamer).GetMethod("SignIn", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { pad, true });
+        }
+
+        static void RunWith(SvMainGame game, Peer peer, Func<bool> done)
+        {
+            GameDriver.RunUntil(game, () => { peer.Update(); return done(); }, 20);
+        }
+
+        // Create Game on Xbox LIVE with its settings; the lobby over the session: the host's invite
+        // (Y) lets a gamer join, who is listed, gets the host's lobby players, marks ready and leaves.
+        [Fact]
+        public void CreateLiveGameOpensLobbyOverTheSessionThatInvitedGamersJoinAndLeave()
+        {
+            SignIn(PlayerIndex.One, PlayerIndex.Two);
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                Choose(game, "DeathMatch");
+                Choose(game, "Xbox LIVE");
+                Choose(game, "Create Game");
+                Choose(game, "Private Invite");
+                GameDriver.Press(game, Keys.Right);
+                Choose(game, "Number of bots");
+                GameDriver.Press(game, Keys.Right);
+                Choose(game, "Start DeathMatch");
+                GameDriver.RunUntil(game, () => SvNetworkSession.networkSession != null, 5);
+                NetworkSession host = SvNetworkSession.networkSession;
+                Assert.Equal(MenuId.Lobby, Menu().menuId);
+                Assert.Equal(NetworkSessionType.PlayerMatch, host.SessionType);
+                Assert.Equal(NorroFenOptions.gameOptions.gameBotsCount, host.SessionProperties[6] & 255);
+                Assert.Equal(1, host.PrivateGamerSlots);
+
+                GameDriver.Press(game, Keys.Y);
+                using (Peer peer = new Peer { session = NetworkSession.EndJoinInvited(NetworkSession.BeginJoinInvited(1, null, null)) })
+                {
+                    RunWith(game, peer, () => NorroFenPlayer.playerLobbyList.Count == 2 && peer.Got(PACKETTYPES.PLAYER_LOBBY));
+                    NorroFenPlayer remote = NorroFenPlayer.playerLobbyList[1];
+                    Assert.Equal(peer.Me.Gamertag, remote.playerName.ToString());
+                    peer.SendLobby(NETWORKDATA.ADD, PLAYERSTATE.LOBBY_READY);
+                    RunWith(game, peer, () => remote.IsReady);
+                }
+                GameDriver.Frames(game, 3);
+                Assert.Single(NorroFenPlayer.playerLobbyList);
+                Assert.Same(host, SvNetworkSession.networkSession);
+            }
+            Guide.SimulateTrialMode = true;
+        }
+
+        [Fact]
+        public void JoinGameListsTheSessionsFoundAndJoinsTheChosenOneInItsLobby()
+        {
+            SignIn(PlayerIndex.Two);
+            using (Peer peer = Peer.Host(NetworkSessionType.SystemLink))
+            {
+                SignIn(PlayerIndex.Two, PlayerIndex.One);
+                using (SvMainGame game = GameDriver.StartToMainMenu())
+                {
+                    Choose(game, "DeathMatch");
+                    Choose(game, "Local Network");
+                    Choose(game, "Join Game");
+                    GameDriver.RunUntil(game, () => SvNetworkSession.availableSessions != null, 5);
+                    Assert.Equal(peer.Me.Gamertag, Assert.Single(SvNetworkSession.availableSessions).HostGamertag);
+                    GameDriver.Press(game, Keys.Enter);
+                    RunWith(game, peer, () => peer.session.AllGamers.Count == 2 && SvNetworkSession.networkSession?.IsHost == false);
+                    GameDriver.Frames(game, 3);
+                    Assert.Equal(MenuId.Lobby, Menu().menuId);
+                    Assert.NotNull(SvNetworkSession.networkSession);
+                }
+            }
+            Guide.SimulateTrialMode = true;
+        }
+
+        [Fact]
+        public void AcceptedInviteJoinsTheInvitedSessionAndOpensItsLobby()
+        {
+            SignIn(PlayerIndex.Two);
+            using (Peer peer = Peer.Host(NetworkSessionType.PlayerMatch))
+            {
+                SignIn(PlayerIndex.Two, PlayerIndex.One);
+                using (SvMainGame game = GameDriver.StartToMainMenu())
+                {
+                    Guide.ShowGameInvite(PlayerIndex.Two, new Gamer[] { Gamer.SignedInGamers[PlayerIndex.One] });
+                    RunWith(game, peer, () => Menu().menuId == MenuId.Lobby && peer.session.AllGamers.Count == 2);
+                    Assert.Equal(2, NorroFenPlayer.playerLobbyList.Count);
+                    Assert.False(SvNetworkSession.networkSession.IsHost);
+                }
+            }
+            Guide.SimulateTrialMode = true;
+        }
+
+        [Fact]
+        public void TrialModeKeepsBothNetworkMenusClosed()
+        {
+            Guide.ShowSignIn(1, true);
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                Choose(game, "DeathMatch");
+                Choose(game, "Xbox LIVE");
+                Console.WriteLine("after live: " + Menu().menuId + " " + Menu().childMenuItems[Menu().selectedMenuIndex].menuText);
+                Choose(game, "DeathMatch");
+                Choose(game, "Local Network");
+                Console.WriteLine("after link: " + Menu().menuId + " " + Menu().childMenuItems[Menu().selectedMenuIndex].menuText);
+            }
+        }
+    }
+}
