@@ -83,6 +83,25 @@ namespace NorroFen.Tests.Start
                 Me.SendData(writer, SendDataOptions.ReliableInOrder);
             }
 
+            // A player as NorroFenPlayer.WritePlayerUpdatePacket writes it (no full update).
+            public void WritePlayer(short id, Vector3 pos)
+            {
+                writer.Write(id);
+                writer.Write((byte)PLAYERSTATE.IDLE);
+                writer.Write(pos);
+                writer.Write(Vector3.Zero);
+                writer.Write(0f); writer.Write(0f);
+                writer.Write(Vector2.Zero); writer.Write(Vector2.Zero);
+                writer.Write(0f); writer.Write(0f); writer.Write(0f);
+                writer.Write((byte)0);
+            }
+
+            public void Send(NetworkGamer to = null)
+            {
+                if (to == null) Me.SendData(writer, SendDataOptions.ReliableInOrder);
+                else Me.SendData(writer, SendDataOptions.ReliableInOrder, to);
+            }
+
             public void Dispose() { session.Dispose(); }
         }
 
@@ -177,6 +196,45 @@ namespace NorroFen.Tests.Start
                     RunWith(game, peer, () => Menu().menuId == MenuId.Lobby && peer.session.AllGamers.Count == 2);
                     Assert.Equal(2, NorroFenPlayer.playerLobbyList.Count);
                     Assert.False(SvNetworkSession.networkSession.IsHost);
+                }
+            }
+            Guide.SimulateTrialMode = true;
+        }
+
+        [Fact]
+        public void HostedMatch()
+        {
+            SignIn(PlayerIndex.One, PlayerIndex.Two);
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                Choose(game, "DeathMatch");
+                Choose(game, "Local Network");
+                Choose(game, "Create Game");
+                Choose(game, "Start DeathMatch");
+                GameDriver.RunUntil(game, () => SvNetworkSession.networkSession != null, 5);
+                NetworkSession host = SvNetworkSession.networkSession;
+                using (Peer peer = Peer.Join(NetworkSessionType.SystemLink))
+                {
+                    RunWith(game, peer, () => NorroFenPlayer.playerLobbyList.Count == 2);
+                    peer.SendLobby(NETWORKDATA.ADD, PLAYERSTATE.LOBBY_READY);
+                    GameDriver.Press(game, Keys.X);
+                    RunWith(game, peer, () => peer.Got(PACKETTYPES.WORLD_CREATE_INFO));
+                    Console.WriteLine("create info; state " + NorroFenWorld.gameState + " " + host.SessionState);
+                    peer.writer.Write((byte)PACKETTYPES.PLAYER_WORLD_CREATED);
+                    peer.writer.Write((short)1);
+                    peer.writer.Write((short)peer.Me.Id);
+                    peer.Send(peer.session.Host);
+                    GameDriver.RunUntil(game, () => { peer.Update(); return peer.Got(PACKETTYPES.WORLD_START_GAME); }, 60);
+                    Console.WriteLine("start; state " + NorroFenWorld.gameState + " screen " + SvScreenManager.instance.currentScreen.GetType().Name);
+                    RunWith(game, peer, () => peer.Got(PACKETTYPES.PLAYER_UPDATE));
+                    NorroFenPlayer remote = NorroFenPlayer.GetPlayerFromListByPlayerId((short)peer.Me.Id);
+                    Console.WriteLine("remote " + remote + " pos " + remote?.playerPos);
+                    peer.writer.Write((byte)PACKETTYPES.PLAYER_UPDATE);
+                    peer.writer.Write((byte)1);
+                    peer.WritePlayer((short)peer.Me.Id, new Vector3(10, 0, 10));
+                    peer.Send();
+                    GameDriver.Frames(game, 10);
+                    Console.WriteLine("remote pos " + remote?.playerPos + " " + remote?.simulationState.playerPos);
                 }
             }
             Guide.SimulateTrialMode = true;
