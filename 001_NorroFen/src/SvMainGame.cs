@@ -35,7 +35,6 @@ namespace NorroFen
 			graphics.GraphicsProfile = GraphicsProfile.HiDef;
 			graphics.PreferredBackBufferWidth = 1280;
 			graphics.PreferredBackBufferHeight = 720;
-			graphics.GraphicsProfile = GraphicsProfile.HiDef;
 			Content.RootDirectory = "Content";
 		}
 

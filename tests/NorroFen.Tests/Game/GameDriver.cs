@@ -47,6 +47,8 @@ namespace NorroFen.Tests.Start
             typeof(SvMenuScreen).GetField("playerProfilesLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             typeof(Gamer).GetField("signedIn", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
                 Activator.CreateInstance(typeof(SignedInGamerCollection), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { new SignedInGamer[0] }, null));
+            // The menu adds its invite handler to the stand-in's static event at each start.
+            typeof(Microsoft.Xna.Framework.Net.NetworkSession).GetField("InviteAccepted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             SvMainGame game = new SvMainGame();
             game.RunOneFrame();
             return game;

@@ -10,12 +10,14 @@ using Xunit;
 
 namespace NorroFen.Tests.Start
 {
-    public class NetworkTests
+    // Behind the trial gate: each test turns trial mode off itself (SignIn) and back on here.
+    public class NetworkTests : IDisposable
     {
+        public void Dispose() { Guide.SimulateTrialMode = true; }
+
         static SvMenuItem Menu()
         {
-            return (SvMenuItem)typeof(SvMenuScreen).GetField("selectedMenu", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(SvScreenManager.instance.currentScreen);
+            return (SvMenuItem)GameDriver.Field(SvScreenManager.instance.currentScreen, "selectedMenu");
         }
 
         // Moves the focus down to the entry and selects it, as a user does with the arrows and Enter.
@@ -125,9 +127,9 @@ namespace NorroFen.Tests.Start
         [Fact]
         public void CreateLiveGameOpensLobbyOverTheSessionThatInvitedGamersJoinAndLeave()
         {
-            SignIn(PlayerIndex.One, PlayerIndex.Two);
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
+                SignIn(PlayerIndex.One, PlayerIndex.Two);
                 Choose(game, "DeathMatch");
                 Choose(game, "Xbox LIVE");
                 Choose(game, "Create Game");
@@ -156,18 +158,17 @@ namespace NorroFen.Tests.Start
                 Assert.Single(NorroFenPlayer.playerLobbyList);
                 Assert.Same(host, SvNetworkSession.networkSession);
             }
-            Guide.SimulateTrialMode = true;
         }
 
         [Fact]
         public void JoinGameListsTheSessionsFoundAndJoinsTheChosenOneInItsLobby()
         {
-            SignIn(PlayerIndex.Two);
-            using (Peer peer = Peer.Host(NetworkSessionType.SystemLink))
+            using (SvMainGame game = GameDriver.StartToMainMenu())
             {
-                SignIn(PlayerIndex.Two, PlayerIndex.One);
-                using (SvMainGame game = GameDriver.StartToMainMenu())
+                SignIn(PlayerIndex.Two);
+                using (Peer peer = Peer.Host(NetworkSessionType.SystemLink))
                 {
+                    SignIn(PlayerIndex.Two, PlayerIndex.One);
                     Choose(game, "DeathMatch");
                     Choose(game, "Local Network");
                     Choose(game, "Join Game");
@@ -180,33 +181,34 @@ namespace NorroFen.Tests.Start
                     Assert.NotNull(SvNetworkSession.networkSession);
                 }
             }
-            Guide.SimulateTrialMode = true;
         }
 
         [Fact]
         public void AcceptedInviteJoinsTheInvitedSessionAndOpensItsLobby()
         {
-            SignIn(PlayerIndex.Two);
-            using (Peer peer = Peer.Host(NetworkSessionType.PlayerMatch))
+            using (SvMainGame game = GameDriver.StartToMainMenu())
             {
-                SignIn(PlayerIndex.Two, PlayerIndex.One);
-                using (SvMainGame game = GameDriver.StartToMainMenu())
+                SignIn(PlayerIndex.Two);
+                using (Peer peer = Peer.Host(NetworkSessionType.PlayerMatch))
                 {
+                    SignIn(PlayerIndex.Two, PlayerIndex.One);
                     Guide.ShowGameInvite(PlayerIndex.Two, new Gamer[] { Gamer.SignedInGamers[PlayerIndex.One] });
                     RunWith(game, peer, () => Menu().menuId == MenuId.Lobby && peer.session.AllGamers.Count == 2);
                     Assert.Equal(2, NorroFenPlayer.playerLobbyList.Count);
                     Assert.False(SvNetworkSession.networkSession.IsHost);
                 }
             }
-            Guide.SimulateTrialMode = true;
         }
 
+        // The match on the host: the world is created and confirmed by the client, the start is
+        // broadcast, updates flow both ways, the host decides item picks and respawns, and the end
+        // of the match returns everybody to the lobby.
         [Fact]
-        public void HostedMatch()
+        public void HostedMatchRunsWithAClientAndReturnsToTheLobby()
         {
-            SignIn(PlayerIndex.One, PlayerIndex.Two);
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
+                SignIn(PlayerIndex.One, PlayerIndex.Two);
                 Choose(game, "DeathMatch");
                 Choose(game, "Local Network");
                 Choose(game, "Create Game");
@@ -215,37 +217,64 @@ namespace NorroFen.Tests.Start
                 NetworkSession host = SvNetworkSession.networkSession;
                 using (Peer peer = Peer.Join(NetworkSessionType.SystemLink))
                 {
+                    short id = peer.Me.Id;
                     RunWith(game, peer, () => NorroFenPlayer.playerLobbyList.Count == 2);
                     peer.SendLobby(NETWORKDATA.ADD, PLAYERSTATE.LOBBY_READY);
                     GameDriver.Press(game, Keys.X);
                     RunWith(game, peer, () => peer.Got(PACKETTYPES.WORLD_CREATE_INFO));
-                    Console.WriteLine("create info; state " + NorroFenWorld.gameState + " " + host.SessionState);
+                    Assert.Equal(NetworkSessionState.Playing, host.SessionState);
+                    Assert.False(peer.Got(PACKETTYPES.WORLD_START_GAME));
                     peer.writer.Write((byte)PACKETTYPES.PLAYER_WORLD_CREATED);
                     peer.writer.Write((short)1);
-                    peer.writer.Write((short)peer.Me.Id);
+                    peer.writer.Write(id);
                     peer.Send(peer.session.Host);
                     GameDriver.RunUntil(game, () => { peer.Update(); return peer.Got(PACKETTYPES.WORLD_START_GAME); }, 60);
-                    Console.WriteLine("start; state " + NorroFenWorld.gameState + " screen " + SvScreenManager.instance.currentScreen.GetType().Name);
                     RunWith(game, peer, () => peer.Got(PACKETTYPES.PLAYER_UPDATE));
-                    NorroFenPlayer remote = NorroFenPlayer.GetPlayerFromListByPlayerId((short)peer.Me.Id);
-                    Console.WriteLine("remote " + remote + " pos " + remote?.playerPos);
+                    NorroFenPlayer remote = NorroFenPlayer.GetPlayerFromListByPlayerId(id);
                     peer.writer.Write((byte)PACKETTYPES.PLAYER_UPDATE);
                     peer.writer.Write((byte)1);
-                    peer.WritePlayer((short)peer.Me.Id, new Vector3(10, 0, 10));
+                    peer.WritePlayer(id, new Vector3(10, 0, 10));
                     peer.Send();
-                    GameDriver.Frames(game, 10);
-                    Console.WriteLine("remote pos " + remote?.playerPos + " " + remote?.simulationState.playerPos);
+                    RunWith(game, peer, () => remote.simulationState.playerPos == new Vector3(10, 0, 10));
+
+                    SvGemItem item = SvGemItem.gemItemList.Find(i => i.gemItemState == GEMITEMSTATE.ACTIVE);
+                    Console.WriteLine("items " + SvGemItem.gemItemList.Count + " " + item?.gemItemType);
+                    if (item != null)
+                    {
+                        peer.writer.Write((byte)PACKETTYPES.ITEM_PICK);
+                        peer.writer.Write((byte)0);
+                        peer.writer.Write(item.gemItemId);
+                        peer.writer.Write(id);
+                        peer.writer.Write((short)0); peer.writer.Write((byte)0); peer.writer.Write((short)0);
+                        peer.Send(peer.session.Host);
+                        peer.received.Clear();
+                        RunWith(game, peer, () => peer.Got(PACKETTYPES.ITEM_UPDATE));
+                        Console.WriteLine("item state " + item.gemItemState);
+                    }
+
+                    // The host's player kills the client's: the host sends where it respawns.
+                    short killer = NorroFenPlayer.playerLobbyList.Find(p => p.playerType == PLAYERTYPE.LOCAL).playerId;
+                    peer.writer.Write((byte)PACKETTYPES.BULLET_UPDATE);
+                    peer.writer.Write((short)1);
+                    peer.writer.Write((short)BULLETSTATE.KILLED);
+                    peer.writer.Write((short)MODELITEM.NONE);
+                    peer.writer.Write(killer); peer.writer.Write((byte)10); peer.writer.Write(id); peer.writer.Write((short)100);
+                    peer.Send();
+                    RunWith(game, peer, () => peer.received.Exists(p => p[0] == (byte)PACKETTYPES.PLAYER_RESPAWN && BitConverter.ToInt16(p, 1) == id));
+
+                    NorroFenWorld.gameWorld.PlayerWinning(NorroFenPlayer.GetPlayerFromListByPlayerId(killer));
+                    GameDriver.RunUntil(game, () => { peer.Update(); return host.SessionState == NetworkSessionState.Lobby && SvScreenManager.instance.currentScreen is SvMenuScreen && Menu().menuId == MenuId.Lobby; }, 60);
+                    Assert.True(peer.Got(PACKETTYPES.PLAYER_GAMEOVER));
                 }
             }
-            Guide.SimulateTrialMode = true;
         }
 
         [Fact]
         public void TrialModeKeepsBothNetworkMenusClosed()
         {
-            Guide.ShowSignIn(1, true);
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
+                Guide.ShowSignIn(1, true);
                 Choose(game, "DeathMatch");
                 Choose(game, "Xbox LIVE");
                 Console.WriteLine("after live: " + Menu().menuId + " " + Menu().childMenuItems[Menu().selectedMenuIndex].menuText);
