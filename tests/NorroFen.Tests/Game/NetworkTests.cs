@@ -15,20 +15,6 @@ namespace NorroFen.Tests.Start
     {
         public void Dispose() { Guide.SimulateTrialMode = true; }
 
-        static SvMenuItem Menu()
-        {
-            return (SvMenuItem)GameDriver.Field(SvScreenManager.instance.currentScreen, "selectedMenu");
-        }
-
-        // Moves the focus down to the entry and selects it, as a user does with the arrows and Enter.
-        static void Choose(SvMainGame game, string text)
-        {
-            for (int i = 0; i < 10 && Menu().childMenuItems[Menu().selectedMenuIndex].menuText != text; i++)
-                GameDriver.Press(game, Keys.Down);
-            Assert.Equal(text, Menu().childMenuItems[Menu().selectedMenuIndex].menuText);
-            GameDriver.Press(game, Keys.Enter);
-        }
-
         // The other machine: a session object of its own that reads and writes the game's packets.
         sealed class Peer : IDisposable
         {
@@ -130,17 +116,17 @@ namespace NorroFen.Tests.Start
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
                 SignIn(PlayerIndex.One, PlayerIndex.Two);
-                Choose(game, "DeathMatch");
-                Choose(game, "Xbox LIVE");
-                Choose(game, "Create Game");
-                Choose(game, "Private Invite");
+                GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                GameDriver.SelectMenu(game, MenuId.XboxLIVENetwork);
+                GameDriver.SelectMenu(game, MenuId.CreateGameLive);
+                GameDriver.SelectMenu(game, MenuId.PrivateSlots);
                 GameDriver.Press(game, Keys.Right);
-                Choose(game, "Number of bots");
+                GameDriver.SelectMenu(game, MenuId.BotsCount);
                 GameDriver.Press(game, Keys.Right);
-                Choose(game, "Start DeathMatch");
+                GameDriver.SelectMenu(game, MenuId.StartGameLive);
                 GameDriver.RunUntil(game, () => SvNetworkSession.networkSession != null, 5);
                 NetworkSession host = SvNetworkSession.networkSession;
-                Assert.Equal(MenuId.Lobby, Menu().menuId);
+                Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
                 Assert.Equal(NetworkSessionType.PlayerMatch, host.SessionType);
                 Assert.Equal(NorroFenOptions.gameOptions.gameBotsCount, host.SessionProperties[6] & 255);
                 Assert.Equal(1, host.PrivateGamerSlots);
@@ -169,15 +155,15 @@ namespace NorroFen.Tests.Start
                 using (Peer peer = Peer.Host(NetworkSessionType.SystemLink))
                 {
                     SignIn(PlayerIndex.Two, PlayerIndex.One);
-                    Choose(game, "DeathMatch");
-                    Choose(game, "Local Network");
-                    Choose(game, "Join Game");
+                    GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                    GameDriver.SelectMenu(game, MenuId.LocalNetwork);
+                    GameDriver.SelectMenu(game, MenuId.JoinGameLink);
                     GameDriver.RunUntil(game, () => SvNetworkSession.availableSessions != null, 5);
                     Assert.Equal(peer.Me.Gamertag, Assert.Single(SvNetworkSession.availableSessions).HostGamertag);
                     GameDriver.Press(game, Keys.Enter);
                     RunWith(game, peer, () => peer.session.AllGamers.Count == 2 && SvNetworkSession.networkSession?.IsHost == false);
                     GameDriver.Frames(game, 3);
-                    Assert.Equal(MenuId.Lobby, Menu().menuId);
+                    Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
                     Assert.NotNull(SvNetworkSession.networkSession);
                 }
             }
@@ -193,7 +179,7 @@ namespace NorroFen.Tests.Start
                 {
                     SignIn(PlayerIndex.Two, PlayerIndex.One);
                     Guide.ShowGameInvite(PlayerIndex.Two, new Gamer[] { Gamer.SignedInGamers[PlayerIndex.One] });
-                    RunWith(game, peer, () => Menu().menuId == MenuId.Lobby && peer.session.AllGamers.Count == 2);
+                    RunWith(game, peer, () => GameDriver.MenuPage.menuId == MenuId.Lobby && peer.session.AllGamers.Count == 2);
                     Assert.Equal(2, NorroFenPlayer.playerLobbyList.Count);
                     Assert.False(SvNetworkSession.networkSession.IsHost);
                 }
@@ -209,10 +195,10 @@ namespace NorroFen.Tests.Start
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
                 SignIn(PlayerIndex.One, PlayerIndex.Two);
-                Choose(game, "DeathMatch");
-                Choose(game, "Local Network");
-                Choose(game, "Create Game");
-                Choose(game, "Start DeathMatch");
+                GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                GameDriver.SelectMenu(game, MenuId.LocalNetwork);
+                GameDriver.SelectMenu(game, MenuId.CreateGameLink);
+                GameDriver.SelectMenu(game, MenuId.StartGameLink);
                 GameDriver.RunUntil(game, () => SvNetworkSession.networkSession != null, 5);
                 NetworkSession host = SvNetworkSession.networkSession;
                 using (Peer peer = Peer.Join(NetworkSessionType.SystemLink))
@@ -237,20 +223,26 @@ namespace NorroFen.Tests.Start
                     peer.Send();
                     RunWith(game, peer, () => remote.simulationState.playerPos == new Vector3(10, 0, 10));
 
+                    // The client drops an ammo box and picks it up: the host adds it, decides the
+                    // pick and sends the item's change to all.
+                    peer.writer.Write((byte)PACKETTYPES.ITEM_ADD);
+                    peer.writer.Write((short)MODELITEM.AMMOBOX);
+                    peer.writer.Write(id);
+                    peer.writer.Write(new Vector3(10, 0, 10));
+                    peer.writer.Write(0f);
+                    peer.writer.Write((short)30);
+                    peer.Send(peer.session.Host);
+                    RunWith(game, peer, () => SvGemItem.gemItemList.Exists(i => i.gemItemState == GEMITEMSTATE.ACTIVE));
                     SvGemItem item = SvGemItem.gemItemList.Find(i => i.gemItemState == GEMITEMSTATE.ACTIVE);
-                    Console.WriteLine("items " + SvGemItem.gemItemList.Count + " " + item?.gemItemType);
-                    if (item != null)
-                    {
-                        peer.writer.Write((byte)PACKETTYPES.ITEM_PICK);
-                        peer.writer.Write((byte)0);
-                        peer.writer.Write(item.gemItemId);
-                        peer.writer.Write(id);
-                        peer.writer.Write((short)0); peer.writer.Write((byte)0); peer.writer.Write((short)0);
-                        peer.Send(peer.session.Host);
-                        peer.received.Clear();
-                        RunWith(game, peer, () => peer.Got(PACKETTYPES.ITEM_UPDATE));
-                        Console.WriteLine("item state " + item.gemItemState);
-                    }
+                    peer.writer.Write((byte)PACKETTYPES.ITEM_PICK);
+                    peer.writer.Write((byte)0);
+                    peer.writer.Write(item.gemItemId);
+                    peer.writer.Write(id);
+                    peer.writer.Write((short)0); peer.writer.Write((byte)0); peer.writer.Write((short)0);
+                    peer.Send(peer.session.Host);
+                    peer.received.Clear();
+                    RunWith(game, peer, () => item.gemItemState != GEMITEMSTATE.ACTIVE && peer.Got(PACKETTYPES.ITEM_UPDATE));
+                    Assert.DoesNotContain(item, SvGemItem.gemItemList);
 
                     // The host's player kills the client's: the host sends where it respawns.
                     short killer = NorroFenPlayer.playerLobbyList.Find(p => p.playerType == PLAYERTYPE.LOCAL).playerId;
@@ -263,7 +255,7 @@ namespace NorroFen.Tests.Start
                     RunWith(game, peer, () => peer.received.Exists(p => p[0] == (byte)PACKETTYPES.PLAYER_RESPAWN && BitConverter.ToInt16(p, 1) == id));
 
                     NorroFenWorld.gameWorld.PlayerWinning(NorroFenPlayer.GetPlayerFromListByPlayerId(killer));
-                    GameDriver.RunUntil(game, () => { peer.Update(); return host.SessionState == NetworkSessionState.Lobby && SvScreenManager.instance.currentScreen is SvMenuScreen && Menu().menuId == MenuId.Lobby; }, 60);
+                    GameDriver.RunUntil(game, () => { peer.Update(); return host.SessionState == NetworkSessionState.Lobby && SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby; }, 60);
                     Assert.True(peer.Got(PACKETTYPES.PLAYER_GAMEOVER));
                 }
             }
@@ -275,12 +267,14 @@ namespace NorroFen.Tests.Start
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
                 Guide.ShowSignIn(1, true);
-                Choose(game, "DeathMatch");
-                Choose(game, "Xbox LIVE");
-                Console.WriteLine("after live: " + Menu().menuId + " " + Menu().childMenuItems[Menu().selectedMenuIndex].menuText);
-                Choose(game, "DeathMatch");
-                Choose(game, "Local Network");
-                Console.WriteLine("after link: " + Menu().menuId + " " + Menu().childMenuItems[Menu().selectedMenuIndex].menuText);
+                foreach (MenuId network in new[] { MenuId.XboxLIVENetwork, MenuId.LocalNetwork })
+                {
+                    GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                    GameDriver.SelectMenu(game, network);
+                    Assert.Equal(MenuId.Empty, GameDriver.MenuPage.menuId);
+                    Assert.Equal(MenuId.UnlockFullGame, GameDriver.MenuPage.focusMenuId);
+                }
+                Assert.Null(SvNetworkSession.networkSession);
             }
         }
     }
