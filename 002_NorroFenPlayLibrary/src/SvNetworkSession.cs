@@ -32,7 +32,7 @@ namespace NorroFenPlayLibrary
 
         // joinInProgress values beyond 0..3, and the quick match state that starts loading
         public const int JOIN_IN_PROGRESS_NULL = 0;
-        public const int JOIN_AFTER_GAME_START = 1;
+        public const int JOIN_AFTER_GAME_START = 3;                 // the menu sets 3 once a late joiner builds its world
         public const int JOIN_IN_PROGRESS_INTERRUPT_HOST_CONGESTION = 4;
         public const int JOIN_INTERRUPT_RECEIVE_WORLD_INFO = 5;
         public const int JOIN_QUICK_MATCH_IN_LOBBY_SCREEN = 20;

@@ -72,10 +72,10 @@ namespace NorroFen.Tests.Start
             }
 
             // A player as NorroFenPlayer.WritePlayerUpdatePacket writes it (no full update).
-            public void WritePlayer(short id, Vector3 pos)
+            public void WritePlayer(short id, Vector3 pos, PLAYERSTATE state = PLAYERSTATE.IDLE)
             {
                 writer.Write(id);
-                writer.Write((byte)PLAYERSTATE.IDLE);
+                writer.Write((byte)state);
                 writer.Write(pos);
                 writer.Write(Vector3.Zero);
                 writer.Write(0f); writer.Write(0f);
@@ -258,6 +258,65 @@ namespace NorroFen.Tests.Start
                     GameDriver.RunUntil(game, () => { peer.Update(); return host.SessionState == NetworkSessionState.Lobby && SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby; }, 60);
                     Assert.True(peer.Got(PACKETTYPES.PLAYER_GAMEOVER));
                 }
+            }
+        }
+
+        // Quick Match finds a running match and joins it in progress: the host's world info builds
+        // the world, the client confirms it and starts on the host's start packet; when the host
+        // leaves, the client takes over as host.
+        [Fact]
+        public void QuickMatchJoinsARunningMatchInProgressAndTakesOverWhenTheHostLeaves()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                SignIn(PlayerIndex.Two);
+                Peer peer = Peer.Host(NetworkSessionType.PlayerMatch);
+                peer.session.SessionProperties[5] = 1;
+                peer.session.StartGame();
+                SignIn(PlayerIndex.Two, PlayerIndex.One);
+                GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                GameDriver.SelectMenu(game, MenuId.XboxLIVENetwork);
+                GameDriver.SelectMenu(game, MenuId.QuickMatch);
+                GameDriver.Press(game, Keys.X);
+                RunWith(game, peer, () => peer.session.AllGamers.Count == 2 && SvNetworkSession.joinQuickMatchState == SvNetworkSession.JOIN_QUICK_MATCH_IN_LOBBY_SCREEN);
+                Assert.Equal(1, SvNetworkSession.joinInProgress);
+                NetworkGamer client = peer.session.RemoteGamers[0];
+                NorroFenWorld world = NorroFenWorld.gameWorld;
+                peer.writer.Write((byte)PACKETTYPES.WORLD_CREATE_INFO);
+                peer.writer.Write((short)GAMETYPE.DEATHMATCH);
+                peer.writer.Write(world.mapIndexNumber);
+                peer.writer.Write((string)GameDriver.Field(world, "mapFileName"));
+                peer.writer.Write((string)GameDriver.Field(world, "worldBkgMusic"));
+                peer.writer.Write(0L);
+                peer.writer.Write((short)0);
+                peer.writer.Write((short)5);
+                peer.writer.Write(300f);
+                peer.writer.Write((short)30);
+                peer.Send(client);
+                GameDriver.RunUntil(game, () => { peer.Update(); return peer.Got(PACKETTYPES.PLAYER_WORLD_CREATED); }, 60);
+
+                peer.writer.Write((byte)PACKETTYPES.WORLD_START_GAME);
+                peer.writer.Write(0);
+                for (int i = 0; i < 11; i++) peer.writer.Write((short)0);
+                peer.writer.Write((byte)0);
+                peer.writer.Write("");
+                peer.writer.Write((byte)2);
+                foreach (NetworkGamer gamer in peer.session.AllGamers)
+                {
+                    peer.WritePlayer(gamer.Id, new Vector3(gamer.Id, 0, 5), PLAYERSTATE.DEAD);
+                    peer.writer.Write((byte)0);
+                    peer.writer.Write((byte)0);
+                    peer.writer.Write((byte)0);
+                }
+                peer.Send();
+                RunWith(game, peer, () => NorroFenWorld.gameState == WORLDSTATE.RUNNING && peer.Got(PACKETTYPES.PLAYER_UPDATE));
+                Assert.Equal(SvNetworkSession.JOIN_IN_PROGRESS_NULL, SvNetworkSession.joinInProgress);
+                Assert.False(world.isHost);
+
+                peer.Dispose();
+                GameDriver.RunUntil(game, () => world.isHost, 10);
+                Assert.True(SvNetworkSession.networkSession.IsHost);
+                Assert.Equal(WORLDSTATE.RUNNING, NorroFenWorld.gameState);
             }
         }
 
