@@ -15,6 +15,9 @@ namespace NorroFen.Tests.Start
     {
         public void Dispose() { Guide.SimulateTrialMode = true; }
 
+        // A game run earlier in this process left its session behind, with its events marked done.
+        public NetworkTests() { SvNetworkSession.EndSession(); }
+
         // The other machine: a session object of its own that reads and writes the game's packets.
         sealed class Peer : IDisposable
         {
