@@ -2302,7 +2302,7 @@ namespace NorroFen
 				case MenuId.StartGameLocal:
 
 					// Check map owned
-					if (IsGameMapValid(NorroFenOptions.gameOptions.gameMapIndex) != true)
+					if (NorroFenOptions.gameOptions.gameTypeOfGame != (int)GAMETYPE.MISSION && IsGameMapValid(NorroFenOptions.gameOptions.gameMapIndex) != true)
 					{
 						OnSelectedMenu(MenuId.Back);
 						break;
@@ -2869,7 +2869,7 @@ namespace NorroFen
 					}
 
 					//select lobby, cease of error in quick match that does not update global game data !
-					if (lobbyCause == (Int16)OnScreenCmdCause.CAUSE_JOINING_STARTED)
+					if (lobbyCause == (Int16)OnScreenCmdCause.CAUSE_JOINING_STARTED && SvNetworkSession.invitedSession != null)
 					{
 						// Handle always join game
 						OnSelectedMenu(MenuId.Empty);
