@@ -21,11 +21,16 @@ namespace NorroFen.Tests.Start
         }
 
         /// <summary>A bullet of shooter hits victim at this height (percent), as SvBulletShot reports it.</summary>
-        static void Shoot(NorroFenPlayer shooter, NorroFenPlayer victim, byte hitPoint, short damage)
+        /// <summary>Then runs check before the world ticks again.</summary>
+        static void Shoot(NorroFenPlayer shooter, NorroFenPlayer victim, byte hitPoint, short damage, Action check = null)
         {
             short id = 0;
-            GameDriver.InWorld(() => { lock (victim) victim.ObjectHitByBulletCallBack(shooter, (int)MODELITEM.BULLET, hitPoint, ref id, damage); });
+            GameDriver.InWorld(() => { lock (victim) victim.ObjectHitByBulletCallBack(shooter, (int)MODELITEM.BULLET, hitPoint, ref id, damage); check?.Invoke(); });
         }
+
+        /// <summary>Until both stand on the ground (a spawn can drop a player through the terrain).</summary>
+        static void Standing(SvMainGame game, params NorroFenPlayer[] players) =>
+            GameDriver.RunUntil(game, () => players.All(p => p.playerState != PLAYERSTATE.DEAD && p.playerState != PLAYERSTATE.JUMP && p.position.Y > -5), 20);
 
         // J37+J38: kill limit 1 with one bot; the first kill wins, "Victory", game over, and after
         // the results the game returns to the lobby.
@@ -49,6 +54,47 @@ namespace NorroFen.Tests.Start
                 GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen, 20);
                 GameDriver.Frames(game, 10);
                 Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+            }
+        }
+
+        // J33+J34: a hit takes HP and flashes the damage overlay; a head kill scores 50 and a
+        // kill, pops "+50" and puts killer, victim and headshot in the feed; the dead respawn
+        // after 2.5 s with full HP, a death counted.
+        [Fact]
+        public void HitsKillScoreFeedAndRespawn()
+        {
+            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => Setting(g, MenuId.BotsCount, Keys.Left, 6)))
+            {
+                GameDriver.Frames(game, 30);
+                GameDriver.Press(game, Keys.B);
+                NorroFenPlayer bot = Assert.Single(NorroFenPlayer.playerBotList);
+                Standing(game, Me, bot);
+                int hp = 100;
+                Shoot(bot, Me, 50, 5, () =>
+                {
+                    Assert.Equal(hp - 15, Me.playerHP);
+                    Assert.True((float)GameDriver.Field(Me, "damagedShow") > 0, "damage overlay");
+                });
+
+                long score = Me.playerScore, kills = Me.playerKills, deaths = Me.playerDeaths;
+                Shoot(Me, bot, 90, 100, () =>
+                {
+                    Assert.Equal(PLAYERSTATE.DEAD, bot.playerState);
+                    Assert.Equal(score + 50, Me.playerScore);
+                    Assert.Equal(kills + 1, Me.playerKills);
+                    Assert.Equal("+50", GameDriver.Field(Me, "hitScoreText"));
+                    NorroFenHitInfo feed = NorroFenPlayer.hitFeed[0];
+                    Assert.Equal((Me.playerName.ToString(), bot.playerName.ToString(), true), (feed.feedPlayer, feed.feedVictim, feed.headShot));
+                });
+
+                Shoot(bot, Me, 50, 200, () =>
+                {
+                    Assert.Equal(PLAYERSTATE.DEAD, Me.playerState);
+                    Assert.Equal(deaths + 1, Me.playerDeaths);
+                });
+                GameDriver.RunUntil(game, () => Me.playerState != PLAYERSTATE.DEAD && bot.playerState != PLAYERSTATE.DEAD, 10);
+                Assert.Equal(hp, Me.playerHP);
+                Assert.Equal("NorroFenPlayScreen", SvScreenManager.instance.currentScreen.GetType().Name);
             }
         }
     }
