@@ -45,6 +45,7 @@ namespace NorroFen.Tests.Start
             {
                 GameDriver.Frames(game, 30);
                 NorroFenPlayer bot = Assert.Single(NorroFenPlayer.playerBotList);
+                Standing(game, Me, bot);
                 Shoot(Me, bot, 90, 100);
                 GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER, 5);
                 Assert.Equal(1, Me.playerKills);
@@ -95,6 +96,44 @@ namespace NorroFen.Tests.Start
                 GameDriver.RunUntil(game, () => Me.playerState != PLAYERSTATE.DEAD && bot.playerState != PLAYERSTATE.DEAD, 10);
                 Assert.Equal(hp, Me.playerHP);
                 Assert.Equal("NorroFenPlayScreen", SvScreenManager.instance.currentScreen.GetType().Name);
+            }
+        }
+
+        // J36, J35, J42: Esc shows the live scoreboard (the killer first), B closes it; Space opens
+        // the player menu, Respawn kills and respawns (a death and a feed entry), Exit Game leaves
+        // the match for the lobby.
+        [Fact]
+        public void ScoreboardPlayerMenuRespawnAndExitGame()
+        {
+            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => Setting(g, MenuId.BotsCount, Keys.Left, 6)))
+            {
+                GameDriver.Frames(game, 30);
+                NorroFenPlayer bot = Assert.Single(NorroFenPlayer.playerBotList);
+                Standing(game, Me, bot);
+                if (Me.inGameMenu == PLAYERMENU.START)     // opens by itself at the first spawn
+                    GameDriver.Press(game, Keys.B);
+                Shoot(Me, bot, 90, 100);
+                GameDriver.Press(game, Keys.Escape);
+                Assert.Equal(PLAYERMENU.SCORE, Me.inGameMenu);
+                Assert.Equal(new[] { Me.playerId, bot.playerId }, SvHighScoreList.highScoreList.Select(h => h.playerId));
+                GameDriver.Press(game, Keys.B);
+                Assert.Equal(PLAYERMENU.PLAY, Me.inGameMenu);
+
+                Standing(game, Me);
+                long deaths = Me.playerDeaths;
+                GameDriver.Press(game, Keys.Space);
+                Assert.Equal(PLAYERMENU.START, Me.inGameMenu);
+                GameDriver.SelectMenuOf(game, Me, 2);
+                Assert.Equal(deaths + 1, Me.playerDeaths);
+                Assert.Equal(("", Me.playerName.ToString()), (NorroFenPlayer.hitFeed[0].feedPlayer, NorroFenPlayer.hitFeed[0].feedVictim));    // a skull
+                GameDriver.RunUntil(game, () => Me.playerState != PLAYERSTATE.DEAD, 10);
+
+                GameDriver.Press(game, Keys.Space);
+                Assert.Equal(PLAYERMENU.START, Me.inGameMenu);
+                GameDriver.SelectMenuOf(game, Me, 2);    // the focus stays on Respawn
+                GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen, 10);
+                GameDriver.Frames(game, 10);
+                Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
             }
         }
     }
