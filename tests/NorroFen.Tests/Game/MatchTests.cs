@@ -136,5 +136,41 @@ namespace NorroFen.Tests.Start
                 Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
             }
         }
+
+        // J29: walking onto an ammo box refills the primary's spare rounds, an axe and a grenade
+        // ("+10"); at a med kit the HUD offers it, and its pick (the pad's X, below the read) heals
+        // to full.
+        [Fact]
+        public void PlayerPicksUpAmmoAxeGrenadeAndMedKit()
+        {
+            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => Setting(g, MenuId.BotsCount, Keys.Left, 7)))
+            {
+                GameDriver.Frames(game, 30);
+                Standing(game, Me);
+                SvWeapon weapon = Me.playerWeapon;
+                int primary = (int)weapon.weaponNumber - 1, axe = (int)WEAPONITEM.WEAPON_HAND_THROWAXE - 1, grenade = (int)WEAPONITEM.WEAPON_HAND_GRENADE - 1;
+                GameDriver.InWorld(() =>
+                {
+                    weapon.bulletSpareCount[primary] = weapon.bulletLoadedCount[axe] = weapon.bulletLoadedCount[grenade] = 0;
+                    weapon.bulletsFull[primary] = weapon.bulletsFull[axe] = weapon.bulletsFull[grenade] = false;
+                    Vector3 at = Me.position;
+                    SvGemItem.AddGemItemAmmoBox(ref at, 0f, SvWeapon.CombineBulletsToInt16(10, 1, 1));
+                });
+                GameDriver.RunUntil(game, () => weapon.bulletSpareCount[primary] > 0, 5);
+                Assert.Equal((10, 1, 1), (weapon.bulletSpareCount[primary], weapon.bulletLoadedCount[axe], weapon.bulletLoadedCount[grenade]));
+                Assert.Equal("+10", GameDriver.Field(Me, "addAmmoText"));
+
+                Standing(game, Me);
+                GameDriver.InWorld(() =>
+                {
+                    Me.playerHP = 40;
+                    Vector3 at = Me.position;
+                    SvGemItem.AddGemItemPickItem(MODELITEM.MEDKIT, ref at, 0f, 1f);
+                });
+                GameDriver.RunUntil(game, () => Me.ItemToPick == MODELITEM.MEDKIT, 5);
+                GameDriver.InWorld(() => { lock (Me) Me.AddPickItem(MODELITEM.MEDKIT); });
+                GameDriver.RunUntil(game, () => Me.playerHP == Me.playerMaxHP, 10);
+            }
+        }
     }
 }
