@@ -172,5 +172,20 @@ namespace NorroFen.Tests.Start
                 GameDriver.RunUntil(game, () => Me.playerHP == Me.playerMaxHP, 10);
             }
         }
+
+        // J40 (3D display): with the option on, the match renders side by side (left and right eye)
+        // with a score menu for each half.
+        [Fact]
+        public void ThreeDDisplayRendersSideBySide()
+        {
+            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => NorroFenOptions.gameOptions.typeOf3DView = 1))
+            {
+                GameDriver.Frames(game, 30);
+                object screen = SvScreenManager.instance.currentScreen;
+                Assert.Equal(NorroFenRenderTarget.VIEWOPTION._010_DOUBLEVIEW_MIRROR_VERTICALLY_SPLIT_TO_2_VIEWPORTS, GameDriver.Field(GameDriver.Field(screen, "renderTarget"), "typeOfView"));
+                Assert.NotNull(GameDriver.Field(screen, "scoreMenuRight"));
+                NorroFenOptions.gameOptions.typeOf3DView = 0;
+            }
+        }
     }
 }
