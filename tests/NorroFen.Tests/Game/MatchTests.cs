@@ -33,13 +33,15 @@ namespace NorroFen.Tests.Start
             GameDriver.RunUntil(game, () => players.All(p => p.playerState != PLAYERSTATE.DEAD && p.playerState != PLAYERSTATE.JUMP && p.position.Y > -5), 20);
 
         // J37+J38: kill limit 1 with one bot; the first kill wins, "Victory", game over, and after
-        // the results the game returns to the lobby.
+        // the results the game returns to the lobby. X there starts the next match, which the time
+        // limit ends: the best score (the bot's, for a shot target) wins.
         [Fact]
-        public void KillLimitEndsTheMatchWithResultsAndReturnsToTheLobby()
+        public void KillLimitAndTimeLimitEndMatchesWithResultsBackToTheLobby()
         {
             using (SvMainGame game = GameDriver.StartLocalDeathmatch(g =>
             {
                 Setting(g, MenuId.BotsCount, Keys.Left, 6);
+                Setting(g, MenuId.TimeLimit, Keys.Left, 4);
                 Setting(g, MenuId.KillLimit, Keys.Left, 29);
             }))
             {
@@ -55,6 +57,15 @@ namespace NorroFen.Tests.Start
                 GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen, 20);
                 GameDriver.Frames(game, 10);
                 Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+
+                GameDriver.Press(game, Keys.X);
+                GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.RUNNING && SvScreenManager.instance.currentScreen.GetType().Name == "NorroFenPlayScreen", 120);
+                bot = Assert.Single(NorroFenPlayer.playerBotList);
+                Assert.InRange(NorroFenWorld.gameTimeCounter, 1f, 60f);
+                GameDriver.InWorld(() => { bot.AddScore("", 150, false, false); NorroFenWorld.gameTimeCounter = 0.5f; });
+                GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER, 5);
+                Assert.Equal(bot.playerId, NorroFenWorld.gameWorld.winnerId);
+                Assert.Equal("Defeated by " + bot.playerName, GameDriver.Field(Me, "gameOverText"));
             }
         }
 
