@@ -217,5 +217,24 @@ namespace NorroFen.Tests.Start
                 Assert.NotEqual(yaw, bot.cameraLeftRightAngle);
             }
         }
+
+        // J40 (split screen): three more players join the lobby (the Start of pads 2-4, below the pad
+        // read, as the lobby adds them); the match shows four views in a 2x2 grid.
+        [Fact]
+        public void FourLocalPlayersPlayInA2x2SplitScreen()
+        {
+            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => Setting(g, MenuId.BotsCount, Keys.Left, 7), g =>
+            {
+                for (int j = 1; j < 4; j++)
+                    NorroFenPlayer.AddPlayerToLobbyList(NorroFenWorld.gameWorld.content, (short)j, NorroFenPlayer.playerLobbyList[0].playerId, SvPlayerStatus.GetSignedInGamerTag((PlayerIndex)j), j);
+                GameDriver.Frames(g, 10);
+            }))
+            {
+                GameDriver.Frames(game, 30);
+                Assert.Equal(4, NorroFenPlayer.playerLocalList.Count);
+                object screen = SvScreenManager.instance.currentScreen;
+                Assert.Equal(NorroFenRenderTarget.VIEWOPTION._004_VIEWPORT_4_SPLITTED_MATRIXED, GameDriver.Field(GameDriver.Field(screen, "renderTarget"), "typeOfView"));
+            }
+        }
     }
 }
