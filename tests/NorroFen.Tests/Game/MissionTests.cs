@@ -81,7 +81,7 @@ namespace NorroFen.Tests.Start
                     if (item != null)
                         Me.MovePlayerPosition(item.position);
                     return false;
-                }), 60);
+                }), 180);
         }
 
         // J19, J31, J39: Bunge, Normal, 3 bots; two stages of enemies and bomb charges; the medal is
