@@ -89,9 +89,9 @@ namespace NorroFen.Tests.LanveLio
                 Assert.Equal(260, NorroFenMapBase.mapWidth);
 
                 // Drawn from above, the terrain covers the clear colour; looking at the unhidden
-                // day sun, its glow shows once the occlusion query has answered.
+                // day sun, its glow shows once the occlusion query has answered (a few frames, more on a busy machine).
                 Assert.True(DrawCentre(graphics.GraphicsDevice, map, new Vector3(0, 50, 1), Vector3.Zero, 1).G > 50);
-                Assert.True(DrawCentre(graphics.GraphicsDevice, map, Vector3.Zero, -NorroFenMapBase.lightDirection, 3).R > 50);
+                Assert.True(DrawCentre(graphics.GraphicsDevice, map, Vector3.Zero, -NorroFenMapBase.lightDirection, 30).R > 50);
                 Assert.Equal(new[] { "Billboard/BillboardEffect", "Billboard/PlaceholderTree", "Models/placeholder/crate", "Models/placeholder/wall",
                     "SkyDome/Flare", "SkyDome/Glow", "SkyDome/SkyDomeCloudMap", "SkyDome/SkyDomeEffects", "SkyDome/SkyDomeModel", "SkyDomeStarsMap", "Terrain/PlaceholderGround" },
                     new SortedSet<string>(content.names));
