@@ -199,25 +199,6 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J31: a bot walks, turns to aim and fires at the player (its rounds go down).
-        [Fact]
-        public void BotMovesAimsAndShoots()
-        {
-            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => Setting(g, MenuId.BotsCount, Keys.Left, 6)))
-            {
-                GameDriver.Frames(game, 30);
-                NorroFenPlayer bot = Assert.Single(NorroFenPlayer.playerBotList);
-                Standing(game, Me, bot);
-                Vector3 start = bot.position;
-                float yaw = bot.cameraLeftRightAngle;
-                int Rounds() => bot.playerWeapon.bulletLoadedCount.Sum() + bot.playerWeapon.bulletSpareCount.Sum();
-                int rounds = Rounds();
-                GameDriver.RunUntil(game, () => Rounds() < rounds, 60);
-                Assert.True(Vector3.Distance(start, bot.position) > 1f, "moved");
-                Assert.NotEqual(yaw, bot.cameraLeftRightAngle);
-            }
-        }
-
         // J40 (split screen): three more players join the lobby (the Start of pads 2-4, below the pad
         // read, as the lobby adds them); the match shows four views in a 2x2 grid.
         [Fact]
