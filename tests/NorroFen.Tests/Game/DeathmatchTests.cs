@@ -6,20 +6,12 @@ using NorroFenPlayLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static NorroFen.Tests.Start.GameDriver;
 
 namespace NorroFen.Tests.Start
 {
     public class DeathmatchTests
     {
-        static NorroFenPlayer Me => NorroFenPlayer.playerLocalList[0];
-
-        static void Setting(SvMainGame game, MenuId row, Keys key, int times)
-        {
-            GameDriver.SelectMenu(game, row);
-            for (int i = 0; i < times; i++)
-                GameDriver.Press(game, key);
-        }
-
         static void NoBots(SvMainGame game) => Setting(game, MenuId.BotsCount, Keys.Left, 7);
 
         /// <summary>Runs one pad action through the code the pad read calls (HandleInputCommon).</summary>

@@ -109,6 +109,17 @@ namespace NorroFen.Tests.Start
             return game;
         }
 
+        /// <summary>The first local player.</summary>
+        public static NorroFenPlayer Me => NorroFenPlayer.playerLocalList[0];
+
+        /// <summary>Moves the focus to a setting row and presses the key on it this many times.</summary>
+        public static void Setting(SvMainGame game, MenuId row, Keys key, int times)
+        {
+            SelectMenu(game, row);
+            for (int i = 0; i < times; i++)
+                Press(game, key);
+        }
+
         /// <summary>Moves the in-game menu of this player down to the entry and selects it (Enter).</summary>
         public static void SelectMenuOf(SvMainGame game, NorroFenPlayer player, int entry)
         {
@@ -118,10 +129,12 @@ namespace NorroFen.Tests.Start
         }
 
         /// <summary>Runs code on the match as a frame does: holding the lock the world worker ticks under.</summary>
-        public static void InWorld(Action action)
+        public static void InWorld(Action action) => InWorld(() => { action(); return 0; });
+
+        public static T InWorld<T>(Func<T> action)
         {
             typeof(SvMainGame).GetMethod("EnterLoadContentLock", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            try { action(); }
+            try { return action(); }
             finally { System.Threading.Monitor.Exit(NorroFenLib.lockGDILoadContent); }
         }
 

@@ -6,20 +6,12 @@ using NorroFenPlayLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static NorroFen.Tests.Start.GameDriver;
 
 namespace NorroFen.Tests.Start
 {
     public class MatchTests
     {
-        static NorroFenPlayer Me => NorroFenPlayer.playerLocalList[0];
-
-        static void Setting(SvMainGame game, MenuId row, Keys key, int times)
-        {
-            GameDriver.SelectMenu(game, row);
-            for (int i = 0; i < times; i++)
-                GameDriver.Press(game, key);
-        }
-
         /// <summary>A bullet of shooter hits victim at this height (percent), as SvBulletShot reports it.</summary>
         /// <summary>Then runs check before the world ticks again.</summary>
         static void Shoot(NorroFenPlayer shooter, NorroFenPlayer victim, byte hitPoint, short damage, Action check = null)
@@ -56,7 +48,7 @@ namespace NorroFen.Tests.Start
                 Assert.StartsWith("Defeated by ", (string)GameDriver.Field(bot, "gameOverText"));
                 GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen, 20);
                 GameDriver.Frames(game, 10);
-                Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+                Assert.Equal(MenuId.Lobby, MenuPage.menuId);
 
                 GameDriver.Press(game, Keys.X);
                 GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.RUNNING && SvScreenManager.instance.currentScreen.GetType().Name == "NorroFenPlayScreen", 120);
@@ -144,7 +136,7 @@ namespace NorroFen.Tests.Start
                 GameDriver.SelectMenuOf(game, Me, 2);    // the focus stays on Respawn
                 GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen, 10);
                 GameDriver.Frames(game, 10);
-                Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+                Assert.Equal(MenuId.Lobby, MenuPage.menuId);
             }
         }
 

@@ -10,21 +10,13 @@ using Microsoft.Xna.Framework.Input;
 using NorroFen;
 using NorroFenPlayLibrary;
 using Xunit;
+using static NorroFen.Tests.Start.GameDriver;
 
 namespace NorroFen.Tests.Start
 {
     public class MissionTests
     {
-        static NorroFenPlayer Me => NorroFenPlayer.playerLocalList[0];
         static bool Running => SvScreenManager.instance.currentScreen?.GetType().Name == "NorroFenPlayScreen" && NorroFenWorld.gameState == WORLDSTATE.RUNNING;
-
-        /// <summary>Runs the action between two world ticks, taking the world's lock the way the game's main thread does.</summary>
-        static T InWorld<T>(Func<T> action)
-        {
-            typeof(SvMainGame).GetMethod("EnterLoadContentLock", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            try { return action(); }
-            finally { Monitor.Exit(NorroFenLib.lockGDILoadContent); }
-        }
 
         /// <summary>
         /// Mission, Local, each setting row moved right the given times, Start Mission, X in the lobby;
@@ -46,13 +38,9 @@ namespace NorroFen.Tests.Start
             GameDriver.SelectMenu(game, MenuId.Mission);
             GameDriver.SelectMenu(game, MenuId.LocalPlay);
             foreach ((MenuId row, int right) in new[] { (MenuId.MissionMap, mapRight), (MenuId.MissionLevel, levelRight), (MenuId.MissionAddBots, botsRight) })
-            {
-                GameDriver.SelectMenu(game, row);
-                for (int i = 0; i < right; i++)
-                    GameDriver.Press(game, Keys.Right);
-            }
+                Setting(game, row, Keys.Right, right);
             GameDriver.SelectMenu(game, MenuId.StartGameLocal);
-            Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+            Assert.Equal(MenuId.Lobby, MenuPage.menuId);
             GameDriver.Press(game, Keys.X);
             GameDriver.RunUntil(game, () => Running, 120);
             return game;
@@ -118,7 +106,7 @@ namespace NorroFen.Tests.Start
                     Assert.Equal("Mission Success", GameDriver.Field(Me, "gameOverText"));
                     Assert.Equal((int)RANK_MEDALS.BUNGE, Me.playerMedals);
                     Assert.Equal(500, Me.playerOverAllScore);
-                    GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby, 20);
+                    GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && MenuPage.menuId == MenuId.Lobby, 20);
                     GameDriver.RunUntil(game, () => File.Exists(Path.Combine(folder, "PlayerProfiles")), 5);
                     Assert.Equal((int)RANK_MEDALS.BUNGE, SvPlayerProfiles.GetProfileExisting("Control1", PLAYERTYPE.LOCAL).playerMedals);
                 }
@@ -163,7 +151,7 @@ namespace NorroFen.Tests.Start
                 GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER, 5);
                 Assert.Equal("Mission failed", GameDriver.Field(Me, "gameOverText"));
                 Assert.Equal(PLAYERSTATE.DEAD, Me.playerState);
-                GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && GameDriver.MenuPage.menuId == MenuId.Lobby, 20);
+                GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && MenuPage.menuId == MenuId.Lobby, 20);
             }
             NorroFenObject.useGlobalFogEffect = false;      // Area-51's fog is static
         }
