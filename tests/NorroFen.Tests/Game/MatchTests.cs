@@ -20,7 +20,7 @@ namespace NorroFen.Tests.Start
             GameDriver.InWorld(() => { lock (victim) victim.ObjectHitByBulletCallBack(shooter, (int)MODELITEM.BULLET, hitPoint, ref id, damage); check?.Invoke(); });
         }
 
-        /// <summary>Until both stand on the ground (a spawn can drop a player through the terrain).</summary>
+        /// <summary>Until both stand on the ground after their spawn.</summary>
         static void Standing(SvMainGame game, params NorroFenPlayer[] players) =>
             GameDriver.RunUntil(game, () => players.All(p => p.playerState != PLAYERSTATE.DEAD && p.playerState != PLAYERSTATE.JUMP && p.position.Y > -5), 20);
 
@@ -173,6 +173,26 @@ namespace NorroFen.Tests.Start
                 GameDriver.RunUntil(game, () => Me.ItemToPick == MODELITEM.MEDKIT, 5);
                 GameDriver.InWorld(() => { lock (Me) Me.AddPickItem(MODELITEM.MEDKIT); });
                 GameDriver.RunUntil(game, () => Me.playerHP == Me.playerMaxHP, 10);
+            }
+        }
+
+        // J33/J25: a player spawned at any of the map's spawn points lands and stays on the terrain
+        // (a character of the placeholder's old 1-unit size got a 4 mm collision ellipsoid, which
+        // sank through the terrain at some of them and died of the fall).
+        [Fact]
+        public void EverySpawnPointHoldsAPlayerOnTheTerrain()
+        {
+            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => Setting(g, MenuId.BotsCount, Keys.Left, 7)))
+            {
+                NorroFenMap map = NorroFenWorld.gameWorld.mapGame;
+                foreach (SvSpawnPoint point in map.mapSpawnPlayerPoints)
+                    GameDriver.InWorld(() =>
+                    {
+                        Me.PlayerSpawn(map, point.position, point.rotation, false);
+                        for (int i = 0; i < 120; i++)
+                            Me.Update(1 / 60f, map);
+                        Assert.InRange(Me.position.Y - map.mapTerrain.GetTerrainHeight(Me.position.X, Me.position.Z), 0f, 0.01f);
+                    });
             }
         }
 
