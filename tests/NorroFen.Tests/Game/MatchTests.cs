@@ -196,6 +196,49 @@ namespace NorroFen.Tests.Start
             }
         }
 
+        /// <summary>Draws the bots' per-tick lucky number (of 1000) as 0, which starts none of their random
+        /// actions (run, jump, reload, swap, throw, a shot at nothing).</summary>
+        class NoLuck : Random
+        {
+            public override int Next(int max) => max == 1000 ? 0 : base.Next(max);
+        }
+
+        // J31: a bot set 8 m from the player, looking past it, finds it by its line-of-sight scan,
+        // turns to it, fires its primary at it and moves (its own AI on the world's ticks).
+        [Fact]
+        public void BotMovesAimsAndShoots()
+        {
+            Random random = NorroFenLib.random;
+            NorroFenLib.random = new NoLuck();
+            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => Setting(g, MenuId.BotsCount, Keys.Left, 6)))
+            {
+                GameDriver.Frames(game, 30);
+                NorroFenPlayer bot = Assert.Single(NorroFenPlayer.playerBotList);
+                Standing(game, Me, bot);
+                if (Me.inGameMenu == PLAYERMENU.START)
+                    GameDriver.Press(game, Keys.B);
+                GameDriver.Hold(game, 5, Keys.Down);     // any input ends the hidden spawn
+                Vector3 start = Vector3.Zero;
+                int primary = 0, rounds = 0;
+                GameDriver.InWorld(() =>
+                {
+                    Vector3 outward = Vector3.Normalize(new Vector3(Me.position.X, 0, Me.position.Z));
+                    start = Me.position + outward * 8;
+                    bot.PlayerSpawn(NorroFenWorld.gameWorld.mapGame, start, (float)Math.Atan2(-outward.Z, outward.X), false);
+                    foreach (var (name, value) in new (string, object)[] { ("botAction", 0), ("botAttackCheck", 0.01f) })
+                        bot.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(bot, value);
+                    primary = (int)bot.playerWeapon.weaponNumber - 1;
+                    rounds = bot.playerWeapon.bulletLoadedCount[primary];
+                });
+                float Facing() => Vector3.Dot(bot.cameraLookAtFront, Vector3.Normalize(Me.position - bot.position));
+                Assert.InRange(Facing(), -0.1f, 0.1f);
+                GameDriver.RunUntil(game, () => bot.playerWeapon.bulletLoadedCount[primary] < rounds, 60);
+                Assert.True(Facing() > 0.7f, "turned to the player");
+                GameDriver.RunUntil(game, () => Vector3.Distance(start, bot.position) > 1f, 20);
+            }
+            NorroFenLib.random = random;
+        }
+
         // J40 (3D display): with the option on, the match renders side by side (left and right eye)
         // with a score menu for each half.
         [Fact]
