@@ -239,25 +239,12 @@ namespace NorroFen.Tests.Start
             NorroFenLib.random = random;
         }
 
-        // J40 (3D display): with the option on, the match renders side by side (left and right eye)
-        // with a score menu for each half.
+        // J40: three more players join the lobby (the Start of pads 2-4, below the pad read, as the
+        // lobby adds them); the match shows four views in a 2x2 grid. The play screen picks its layout
+        // from the local player count and the 3D-display option: 2 and 3 players stacked (the third
+        // beside the second), 3D side by side with a score menu for each half, or a quarter per eye.
         [Fact]
-        public void ThreeDDisplayRendersSideBySide()
-        {
-            using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => NorroFenOptions.gameOptions.typeOf3DView = 1))
-            {
-                GameDriver.Frames(game, 30);
-                object screen = SvScreenManager.instance.currentScreen;
-                Assert.Equal(NorroFenRenderTarget.VIEWOPTION._010_DOUBLEVIEW_MIRROR_VERTICALLY_SPLIT_TO_2_VIEWPORTS, GameDriver.Field(GameDriver.Field(screen, "renderTarget"), "typeOfView"));
-                Assert.NotNull(GameDriver.Field(screen, "scoreMenuRight"));
-                NorroFenOptions.gameOptions.typeOf3DView = 0;
-            }
-        }
-
-        // J40 (split screen): three more players join the lobby (the Start of pads 2-4, below the pad
-        // read, as the lobby adds them); the match shows four views in a 2x2 grid.
-        [Fact]
-        public void FourLocalPlayersPlayInA2x2SplitScreen()
+        public void LocalPlayersSplitTheScreenAndThe3DModesDoubleIt()
         {
             using (SvMainGame game = GameDriver.StartLocalDeathmatch(g => Setting(g, MenuId.BotsCount, Keys.Left, 7), g =>
             {
@@ -268,8 +255,32 @@ namespace NorroFen.Tests.Start
             {
                 GameDriver.Frames(game, 30);
                 Assert.Equal(4, NorroFenPlayer.playerLocalList.Count);
-                object screen = SvScreenManager.instance.currentScreen;
+                SvScreenBase screen = SvScreenManager.instance.currentScreen;
                 Assert.Equal(NorroFenRenderTarget.VIEWOPTION._004_VIEWPORT_4_SPLITTED_MATRIXED, GameDriver.Field(GameDriver.Field(screen, "renderTarget"), "typeOfView"));
+
+                Rectangle s = NorroFenLib.titleSafeArea;
+                int w = NorroFenLib.device.PresentationParameters.BackBufferWidth / 2, h = NorroFenLib.device.PresentationParameters.BackBufferHeight / 2;
+                Rectangle Quarter(int x, int y) => new Rectangle(x, y, s.Width / 2, s.Height / 2);
+                Rectangle top = new Rectangle(s.X, s.Y, s.Width, s.Height / 2), left = new Rectangle(0, 0, w, 2 * h), right = new Rectangle(w, 0, w, 2 * h);
+                var players = NorroFenPlayer.playerLocalList.ToList();
+                foreach (var (count, mode, view, views) in new[] {
+                    (2, 0, NorroFenRenderTarget.VIEWOPTION._002_VIEWPORT_2_SPLITTED_HORIZONTALLY, new[] { top, new Rectangle(s.X, h, s.Width, s.Height / 2) }),
+                    (3, 0, NorroFenRenderTarget.VIEWOPTION._003_VIEWPORT_3_SPLITTED_HORIZONTALLY, new[] { top, Quarter(s.X, h), Quarter(w, h) }),
+                    (1, 1, NorroFenRenderTarget.VIEWOPTION._010_DOUBLEVIEW_MIRROR_VERTICALLY_SPLIT_TO_2_VIEWPORTS, new[] { left, right }),
+                    (2, 1, NorroFenRenderTarget.VIEWOPTION._011_DOUBLEVIEW_MIRROR_TRIANGLE_VERTICALLY_SPLIT_TO_2_VIEWPORTS, new[] { Quarter(s.X, s.Y), Quarter(w, s.Y), Quarter(s.X, h), Quarter(w, h) }),
+                    (2, 2, NorroFenRenderTarget.VIEWOPTION._012_DUALVIEW_VERTICALLY_SPLIT_TO_2_VIEWPORTS, new[] { left, right }) })
+                    GameDriver.InWorld(() =>
+                    {
+                        NorroFenOptions.gameOptions.typeOf3DView = mode;
+                        NorroFenPlayer.playerLocalList.Clear();
+                        NorroFenPlayer.playerLocalList.AddRange(players.Take(count));
+                        screen.LoadContent();
+                        object target = GameDriver.Field(screen, "renderTarget");
+                        Assert.Equal(view, GameDriver.Field(target, "typeOfView"));
+                        Assert.Equal(views, GameDriver.Field(target, "rectRenderTarget"));
+                        Assert.Equal(mode > 0, GameDriver.Field(screen, "scoreMenuRight") != null);
+                    });
+                NorroFenOptions.gameOptions.typeOf3DView = 0;
             }
         }
     }
