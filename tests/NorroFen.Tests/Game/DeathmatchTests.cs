@@ -35,6 +35,27 @@ namespace NorroFen.Tests.Start
             }
         }
 
+        // J24: B in the lobby (the keyboard reads as the first pad, whose B is the menu's back) leaves
+        // it for the match settings, all local players with it: the next lobby holds only the first.
+        [Fact]
+        public void BLeavesTheLobbyForTheSettings()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                GameDriver.SelectMenu(game, MenuId.LocalPlay);
+                GameDriver.SelectMenu(game, MenuId.StartGameLocal);
+                NorroFenPlayer.AddPlayerToLobbyList(NorroFenWorld.gameWorld.content, 1, NorroFenPlayer.playerLobbyList[0].playerId, SvPlayerStatus.GetSignedInGamerTag(PlayerIndex.Two), 1);
+                GameDriver.Frames(game, 10);
+                Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+                GameDriver.Press(game, Keys.B);
+                Assert.Equal(MenuId.LocalPlay, GameDriver.MenuPage.menuId);
+                GameDriver.SelectMenu(game, MenuId.StartGameLocal);
+                Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+                Assert.Equal(0, Assert.Single(NorroFenPlayer.playerLobbyList).playerIndex);
+            }
+        }
+
         // J25-J28: moving, looking and jumping on the terrain; firing, zoom, reload; Y swaps the
         // weapon, the in-game menu queues a loadout; axe, grenade and knife.
         [Fact]
