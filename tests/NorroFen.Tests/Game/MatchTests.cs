@@ -142,7 +142,8 @@ namespace NorroFen.Tests.Start
 
         // J29: walking onto an ammo box refills the primary's spare rounds, an axe and a grenade
         // ("+10"); at a med kit the HUD offers it, and its pick (the pad's X, below the read) heals
-        // to full.
+        // to full. A thrown axe lands and, walked onto, is picked up again ("Picked Axe"); at a
+        // grenade on the ground the HUD offers it, and its pick (the pad's RB) adds one.
         [Fact]
         public void PlayerPicksUpAmmoAxeGrenadeAndMedKit()
         {
@@ -173,6 +174,30 @@ namespace NorroFen.Tests.Start
                 GameDriver.RunUntil(game, () => Me.ItemToPick == MODELITEM.MEDKIT, 5);
                 GameDriver.InWorld(() => { lock (Me) Me.AddPickItem(MODELITEM.MEDKIT); });
                 GameDriver.RunUntil(game, () => Me.playerHP == Me.playerMaxHP, 10);
+
+                if (Me.inGameMenu == PLAYERMENU.START)
+                    GameDriver.Press(game, Keys.B);
+                SvGemItem Lying(MODELITEM type) => SvGemItem.gemItemList.FirstOrDefault(g => (MODELITEM)GameDriver.Field(g, "gemItemType") == type);
+                Vector2 none = Vector2.Zero;
+                GameDriver.RunUntil(game, () =>
+                {
+                    GameDriver.InWorld(() => { lock (Me) Me.HandleInputCommon(ref none, ref none, false, false, false, false, 0, 0, 1, 1 / 60f); });
+                    return weapon.bulletLoadedCount[axe] == 0;
+                }, 10);
+                GameDriver.RunUntil(game, () => Lying(MODELITEM.THROWAXE) != null, 20);
+                GameDriver.InWorld(() => Me.MovePlayerPosition(new Vector3(Lying(MODELITEM.THROWAXE).position.X, Me.position.Y, Lying(MODELITEM.THROWAXE).position.Z)));
+                GameDriver.RunUntil(game, () => weapon.bulletLoadedCount[axe] == 1, 5);
+                Assert.Null(Lying(MODELITEM.THROWAXE));
+                Assert.Equal("Picked Axe", GameDriver.Field(Me, "addAmmoText"));
+
+                GameDriver.InWorld(() =>
+                {
+                    Vector3 at = Me.position, turn = Vector3.Zero;
+                    SvGemItem.AddGemItemGrenade(ref at, ref turn, 10f, Me.playerId, 0);
+                });
+                GameDriver.RunUntil(game, () => Me.ItemToPick == MODELITEM.GRENADE, 5);
+                GameDriver.InWorld(() => { lock (Me) Me.AddExtraWeaponPicked(WEAPONITEM.WEAPON_HAND_GRENADE, 10f); });
+                Assert.Equal((2, "Picked Grenade"), (weapon.bulletLoadedCount[grenade], GameDriver.Field(Me, "addAmmoText")));
             }
         }
 
