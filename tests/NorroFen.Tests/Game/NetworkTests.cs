@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using NorroFenPlayLibrary;
 using Xunit;
+using static NorroFen.Tests.Start.GameDriver;
 
 namespace NorroFen.Tests.Start
 {
@@ -111,6 +112,50 @@ namespace NorroFen.Tests.Start
             GameDriver.RunUntil(game, () => { peer.Update(); return done(); }, 20);
         }
 
+        // The other machine hosts as pad Two's gamer; this one then has pads Two and One signed in.
+        static Peer HostElsewhere(NetworkSessionType type)
+        {
+            SignIn(PlayerIndex.Two);
+            Peer peer = Peer.Host(type);
+            SignIn(PlayerIndex.Two, PlayerIndex.One);
+            return peer;
+        }
+
+        // DeathMatch > Xbox LIVE|Local Network > Create Game > these settings > Start: the session made.
+        static NetworkSession CreateGame(SvMainGame game, bool live, Action settings = null)
+        {
+            SignIn(PlayerIndex.One, PlayerIndex.Two);
+            GameDriver.SelectMenu(game, MenuId.DeathMatch);
+            GameDriver.SelectMenu(game, live ? MenuId.XboxLIVENetwork : MenuId.LocalNetwork);
+            GameDriver.SelectMenu(game, live ? MenuId.CreateGameLive : MenuId.CreateGameLink);
+            settings?.Invoke();
+            GameDriver.SelectMenu(game, live ? MenuId.StartGameLive : MenuId.StartGameLink);
+            GameDriver.RunUntil(game, () => SvNetworkSession.networkSession != null, 5);
+            return SvNetworkSession.networkSession;
+        }
+
+        // DeathMatch > Xbox LIVE > Quick Match, then X in its lobby.
+        static void QuickMatch(SvMainGame game)
+        {
+            GameDriver.SelectMenu(game, MenuId.DeathMatch);
+            GameDriver.SelectMenu(game, MenuId.XboxLIVENetwork);
+            GameDriver.SelectMenu(game, MenuId.QuickMatch);
+            GameDriver.Press(game, Keys.X);
+        }
+
+        // A System Link game without bots that a peer joins and marks ready; X starts the loading,
+        // which waits for the peer's world.
+        static Peer LoadLinkGameWithPeer(SvMainGame game)
+        {
+            CreateGame(game, false, () => Setting(game, MenuId.BotsCount, Keys.Left, 7));
+            Peer peer = Peer.Join(NetworkSessionType.SystemLink);
+            RunWith(game, peer, () => NorroFenPlayer.playerLobbyList.Count == 2);
+            peer.SendLobby(NETWORKDATA.ADD, PLAYERSTATE.LOBBY_READY);
+            GameDriver.Press(game, Keys.X);
+            RunWith(game, peer, () => peer.Got(PACKETTYPES.WORLD_CREATE_INFO));
+            return peer;
+        }
+
         // Create Game on Xbox LIVE with its settings; the lobby over the session: the host's invite
         // (Y) lets a gamer join, who is listed, gets the host's lobby players, marks ready and leaves.
         [Fact]
@@ -118,17 +163,7 @@ namespace NorroFen.Tests.Start
         {
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
-                SignIn(PlayerIndex.One, PlayerIndex.Two);
-                GameDriver.SelectMenu(game, MenuId.DeathMatch);
-                GameDriver.SelectMenu(game, MenuId.XboxLIVENetwork);
-                GameDriver.SelectMenu(game, MenuId.CreateGameLive);
-                GameDriver.SelectMenu(game, MenuId.PrivateSlots);
-                GameDriver.Press(game, Keys.Right);
-                GameDriver.SelectMenu(game, MenuId.BotsCount);
-                GameDriver.Press(game, Keys.Right);
-                GameDriver.SelectMenu(game, MenuId.StartGameLive);
-                GameDriver.RunUntil(game, () => SvNetworkSession.networkSession != null, 5);
-                NetworkSession host = SvNetworkSession.networkSession;
+                NetworkSession host = CreateGame(game, true, () => { Setting(game, MenuId.PrivateSlots, Keys.Right, 1); Setting(game, MenuId.BotsCount, Keys.Right, 1); });
                 Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
                 Assert.Equal(NetworkSessionType.PlayerMatch, host.SessionType);
                 Assert.Equal(NorroFenOptions.gameOptions.gameBotsCount, host.SessionProperties[6] & 255);
@@ -154,10 +189,8 @@ namespace NorroFen.Tests.Start
         {
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
-                SignIn(PlayerIndex.Two);
-                using (Peer peer = Peer.Host(NetworkSessionType.SystemLink))
+                using (Peer peer = HostElsewhere(NetworkSessionType.SystemLink))
                 {
-                    SignIn(PlayerIndex.Two, PlayerIndex.One);
                     GameDriver.SelectMenu(game, MenuId.DeathMatch);
                     GameDriver.SelectMenu(game, MenuId.LocalNetwork);
                     GameDriver.SelectMenu(game, MenuId.JoinGameLink);
@@ -177,10 +210,8 @@ namespace NorroFen.Tests.Start
         {
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
-                SignIn(PlayerIndex.Two);
-                using (Peer peer = Peer.Host(NetworkSessionType.PlayerMatch))
+                using (Peer peer = HostElsewhere(NetworkSessionType.PlayerMatch))
                 {
-                    SignIn(PlayerIndex.Two, PlayerIndex.One);
                     Guide.ShowGameInvite(PlayerIndex.Two, new Gamer[] { Gamer.SignedInGamers[PlayerIndex.One] });
                     RunWith(game, peer, () => GameDriver.MenuPage.menuId == MenuId.Lobby && peer.session.AllGamers.Count == 2);
                     Assert.Equal(2, NorroFenPlayer.playerLobbyList.Count);
@@ -189,28 +220,34 @@ namespace NorroFen.Tests.Start
             }
         }
 
+        // B while the network game loads stops the world worker and ends the session, for the peer too.
+        [Fact]
+        public void BWhileANetworkGameLoadsStopsTheWorldAndEndsTheSession()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            using (Peer peer = LoadLinkGameWithPeer(game))
+            {
+                Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+                GameDriver.Press(game, Keys.B);
+                Assert.Null(SvNetworkSession.networkSession);
+                Assert.Equal(MenuId.CreateGameLink, GameDriver.MenuPage.menuId);
+                GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.WAITFORCREATE, 60);
+                Assert.Throws<NetworkException>(() => peer.session.Update());
+            }
+        }
+
         // The match on the host: the world is created and confirmed by the client, the start is
-        // broadcast, updates flow both ways, the host decides item picks and respawns, and the end
-        // of the match returns everybody to the lobby.
+        // broadcast, updates flow both ways (the host player's shot too), the host decides item
+        // picks and respawns, and the end of the match returns everybody to the lobby.
         [Fact]
         public void HostedMatchRunsWithAClientAndReturnsToTheLobby()
         {
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
-                SignIn(PlayerIndex.One, PlayerIndex.Two);
-                GameDriver.SelectMenu(game, MenuId.DeathMatch);
-                GameDriver.SelectMenu(game, MenuId.LocalNetwork);
-                GameDriver.SelectMenu(game, MenuId.CreateGameLink);
-                GameDriver.SelectMenu(game, MenuId.StartGameLink);
-                GameDriver.RunUntil(game, () => SvNetworkSession.networkSession != null, 5);
-                NetworkSession host = SvNetworkSession.networkSession;
-                using (Peer peer = Peer.Join(NetworkSessionType.SystemLink))
+                using (Peer peer = LoadLinkGameWithPeer(game))
                 {
+                    NetworkSession host = SvNetworkSession.networkSession;
                     short id = peer.Me.Id;
-                    RunWith(game, peer, () => NorroFenPlayer.playerLobbyList.Count == 2);
-                    peer.SendLobby(NETWORKDATA.ADD, PLAYERSTATE.LOBBY_READY);
-                    GameDriver.Press(game, Keys.X);
-                    RunWith(game, peer, () => peer.Got(PACKETTYPES.WORLD_CREATE_INFO));
                     Assert.Equal(NetworkSessionState.Playing, host.SessionState);
                     Assert.False(peer.Got(PACKETTYPES.WORLD_START_GAME));
                     peer.writer.Write((byte)PACKETTYPES.PLAYER_WORLD_CREATED);
@@ -225,6 +262,9 @@ namespace NorroFen.Tests.Start
                     peer.WritePlayer(id, new Vector3(10, 0, 10));
                     peer.Send();
                     RunWith(game, peer, () => remote.simulationState.playerPos == new Vector3(10, 0, 10));
+                    GameDriver.Press(game, Keys.B);       // closes the menu the first spawn opens
+                    GameDriver.Press(game, Keys.Down);    // input ends the hidden spawn, which holds fire
+                    RunWith(game, peer, () => { DeathmatchTests.Pad(Me, fire: 2); return peer.received.Exists(p => p[0] == (byte)PACKETTYPES.BULLET_UPDATE && BitConverter.ToInt16(p, 3) == (short)BULLETSTATE.SHOOT && BitConverter.ToInt16(p, 7) == Me.playerId); });
 
                     // The client drops an ammo box and picks it up: the host adds it, decides the
                     // pick and sends the item's change to all.
@@ -272,15 +312,10 @@ namespace NorroFen.Tests.Start
         {
             using (SvMainGame game = GameDriver.StartToMainMenu())
             {
-                SignIn(PlayerIndex.Two);
-                Peer peer = Peer.Host(NetworkSessionType.PlayerMatch);
+                Peer peer = HostElsewhere(NetworkSessionType.PlayerMatch);
                 peer.session.SessionProperties[5] = 1;
                 peer.session.StartGame();
-                SignIn(PlayerIndex.Two, PlayerIndex.One);
-                GameDriver.SelectMenu(game, MenuId.DeathMatch);
-                GameDriver.SelectMenu(game, MenuId.XboxLIVENetwork);
-                GameDriver.SelectMenu(game, MenuId.QuickMatch);
-                GameDriver.Press(game, Keys.X);
+                QuickMatch(game);
                 RunWith(game, peer, () => peer.session.AllGamers.Count == 2 && SvNetworkSession.joinQuickMatchState == SvNetworkSession.JOIN_QUICK_MATCH_IN_LOBBY_SCREEN);
                 Assert.Equal(1, SvNetworkSession.joinInProgress);
                 NetworkGamer client = peer.session.RemoteGamers[0];
@@ -320,6 +355,23 @@ namespace NorroFen.Tests.Start
                 GameDriver.RunUntil(game, () => world.isHost, 10);
                 Assert.True(SvNetworkSession.networkSession.IsHost);
                 Assert.Equal(WORLDSTATE.RUNNING, NorroFenWorld.gameState);
+            }
+        }
+
+        // Quick Match that finds no session hosts its own deathmatch (8 bots at level 2, 5 min,
+        // 30 kills, migration and join in progress on) and starts loading it.
+        [Fact]
+        public void QuickMatchWithNoSessionFoundHostsItsOwnMatchAndStartsIt()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                SignIn(PlayerIndex.One);
+                QuickMatch(game);
+                GameDriver.RunUntil(game, () => SvNetworkSession.networkSession?.SessionState == NetworkSessionState.Playing, 20);
+                NetworkSession host = SvNetworkSession.networkSession;
+                Assert.True(host.IsHost && host.AllowHostMigration && host.AllowJoinInProgress);
+                Assert.Equal(NetworkSessionType.PlayerMatch, host.SessionType);
+                Assert.Equal(new int?[] { 5, 30, 8 + (2 << 8), (int)GAMETYPE.DEATHMATCH }, new[] { host.SessionProperties[1], host.SessionProperties[2], host.SessionProperties[6], host.SessionProperties[7] });
             }
         }
 
