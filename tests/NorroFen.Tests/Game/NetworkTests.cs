@@ -134,6 +134,21 @@ namespace NorroFen.Tests.Start
             return SvNetworkSession.networkSession;
         }
 
+        // DeathMatch > Local Network > Join Game: the peer's session listed, Enter joins it, its lobby opens.
+        static void JoinGameLink(SvMainGame game, Peer peer)
+        {
+            GameDriver.SelectMenu(game, MenuId.DeathMatch);
+            GameDriver.SelectMenu(game, MenuId.LocalNetwork);
+            GameDriver.SelectMenu(game, MenuId.JoinGameLink);
+            GameDriver.RunUntil(game, () => SvNetworkSession.availableSessions != null, 5);
+            Assert.Equal(peer.Me.Gamertag, Assert.Single(SvNetworkSession.availableSessions).HostGamertag);
+            GameDriver.Press(game, Keys.Enter);
+            RunWith(game, peer, () => peer.session.AllGamers.Count == 2 && SvNetworkSession.networkSession?.IsHost == false);
+            GameDriver.Frames(game, 3);
+            Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+            Assert.NotNull(SvNetworkSession.networkSession);
+        }
+
         // DeathMatch > Xbox LIVE > Quick Match, then X in its lobby.
         static void QuickMatch(SvMainGame game)
         {
@@ -188,21 +203,8 @@ namespace NorroFen.Tests.Start
         public void JoinGameListsTheSessionsFoundAndJoinsTheChosenOneInItsLobby()
         {
             using (SvMainGame game = GameDriver.StartToMainMenu())
-            {
-                using (Peer peer = HostElsewhere(NetworkSessionType.SystemLink))
-                {
-                    GameDriver.SelectMenu(game, MenuId.DeathMatch);
-                    GameDriver.SelectMenu(game, MenuId.LocalNetwork);
-                    GameDriver.SelectMenu(game, MenuId.JoinGameLink);
-                    GameDriver.RunUntil(game, () => SvNetworkSession.availableSessions != null, 5);
-                    Assert.Equal(peer.Me.Gamertag, Assert.Single(SvNetworkSession.availableSessions).HostGamertag);
-                    GameDriver.Press(game, Keys.Enter);
-                    RunWith(game, peer, () => peer.session.AllGamers.Count == 2 && SvNetworkSession.networkSession?.IsHost == false);
-                    GameDriver.Frames(game, 3);
-                    Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
-                    Assert.NotNull(SvNetworkSession.networkSession);
-                }
-            }
+            using (Peer peer = HostElsewhere(NetworkSessionType.SystemLink))
+                JoinGameLink(game, peer);
         }
 
         [Fact]
@@ -372,6 +374,19 @@ namespace NorroFen.Tests.Start
                 Assert.True(host.IsHost && host.AllowHostMigration && host.AllowJoinInProgress);
                 Assert.Equal(NetworkSessionType.PlayerMatch, host.SessionType);
                 Assert.Equal(new int?[] { 5, 30, 8 + (2 << 8), (int)GAMETYPE.DEATHMATCH }, new[] { host.SessionProperties[1], host.SessionProperties[2], host.SessionProperties[6], host.SessionProperties[7] });
+            }
+        }
+
+        // Join Game on a session listed as running joins it in progress, in its lobby.
+        [Fact]
+        public void JoinGameOnARunningMatchJoinsItInProgress()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            using (Peer peer = HostElsewhere(NetworkSessionType.SystemLink))
+            {
+                peer.session.StartGame();
+                JoinGameLink(game, peer);
+                Assert.Equal(1, SvNetworkSession.joinInProgress);
             }
         }
 
