@@ -31,8 +31,8 @@ namespace NorroFenPlayLibrary
         private NorroFenPlayer playerOwner;
         public NorroFenObject playerHudWeaponObject;
         public NorroFenObject playerHudWeaponAddObject = null;
-        public WeaponData weaponData = null;             // extra weapon data, that may override certain values from real weapon
-        public WeaponData weaponExtraData = null;
+        public WeaponData weaponData;            // extra weapon data, that may override certain values from real weapon
+        public WeaponData weaponExtraData;
 
         public string showHudSelectedWeapon = "";
         public string showHudAmmoLeft = "";

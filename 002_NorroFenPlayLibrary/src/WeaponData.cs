@@ -15,7 +15,7 @@ namespace NorroFenPlayLibrary
 	/// Holds one weapon's setup plus the models, textures and animation state loaded for it, all
 	/// built in the constructor.
 	/// </summary>
-	public class WeaponData
+	public struct WeaponData
 	{
 		public WEAPONITEM modelEnum;
 		public WEAPONTYPE weaponType;

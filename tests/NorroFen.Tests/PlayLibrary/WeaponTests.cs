@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework.Graphics;
+using LanveLio;
 using NorroFenPlayLibrary;
 using Xunit;
 
@@ -10,14 +11,19 @@ namespace NorroFen.Tests.PlayLibrary
     [Collection("PlayLibrary statics")]
     public class WeaponTests
     {
-        [Fact]
-        public void MagazineEmptiesThenReloadRefillsItFromTheSpareAmmo()
+        static SvWeapon NewWeapon()
         {
             // the weapon skins and the sound list are filled by content loading; nothing is drawn or heard here
             typeof(SvWeapon).GetField("weaponModelSkins", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Texture2D[20]);
             FieldInfo sounds = typeof(SvSoundPlayList).GetField("soundList", BindingFlags.NonPublic | BindingFlags.Static);
             sounds.SetValue(null, sounds.GetValue(null) ?? Activator.CreateInstance(sounds.FieldType));
-            SvWeapon weapon = new SvWeapon(TestPlayers.Make(PLAYERTYPE.BOT, 4));
+            return new SvWeapon(TestPlayers.Make(PLAYERTYPE.BOT, 4));
+        }
+
+        [Fact]
+        public void MagazineEmptiesThenReloadRefillsItFromTheSpareAmmo()
+        {
+            SvWeapon weapon = NewWeapon();
             WeaponData rifle = (WeaponData)RuntimeHelpers.GetUninitializedObject(typeof(WeaponData));
             rifle.modelEnum = WEAPONITEM.WEAPON_RIFLE;
             rifle.weaponType = WEAPONTYPE.PRIMARY;
@@ -56,6 +62,21 @@ namespace NorroFen.Tests.PlayLibrary
             Assert.Equal(4, Play(10));
             Assert.True(weapon.IsWeaponEmpty(WEAPONITEM.WEAPON_RIFLE));
             Assert.False(weapon.FireWeapon(2, 0.05f));
+        }
+
+        // The end of a throw stops drawing the gun on the thrower's body; the loaded weapon that
+        // every holder copies keeps its model.
+        [Fact]
+        public void ThrowHidesTheCarriedGunOfTheThrowerOnly()
+        {
+            SvWeapon weapon = NewWeapon();
+            WeaponData loaded = (WeaponData)RuntimeHelpers.GetUninitializedObject(typeof(WeaponData));
+            loaded.weaponAnimObject = (NorroFenObject)RuntimeHelpers.GetUninitializedObject(typeof(NorroFenObject));
+            weapon.weaponData = loaded;
+            typeof(SvWeapon).GetField("animState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(weapon, SvWeapon.ANIMSTATE.THROW_SHOOT);
+            weapon.Update(0.5f);
+            Assert.Null(weapon.weaponData.weaponAnimObject);
+            Assert.NotNull(loaded.weaponAnimObject);
         }
     }
 }
