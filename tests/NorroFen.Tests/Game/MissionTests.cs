@@ -65,7 +65,7 @@ namespace NorroFen.Tests.Start
                     NorroFenPlayer enemy = NorroFenPlayer.playerList.FirstOrDefault(p => p.playerType == PLAYERTYPE.ENEMY && p.playerState != PLAYERSTATE.DEAD && p.collision.objectActive);
                     short hitId = -1;
                     enemy?.ObjectHitByBulletCallBack(Me, (int)MODELITEM.BULLET, 90, ref hitId, 1000);
-                    SvGemItem item = SvGemItem.gemItemList.FirstOrDefault(g => g.gemItemType == MODELITEM.PICKITEM && g.pickItemModelType == MODELITEM.WEAPON_AK74 && g.gemItemState == GEMITEMSTATE.ACTIVE);
+                    SvGemItem item = SvGemItem.gemItemList.FirstOrDefault(g => g.gemItemType == MODELITEM.PICKITEM && g.pickItemModelType == NorroFenPlayer.missionLevel.itemType && g.gemItemState == GEMITEMSTATE.ACTIVE);
                     if (item != null)
                         Me.MovePlayerPosition(item.position);
                     return false;
@@ -95,6 +95,19 @@ namespace NorroFen.Tests.Start
                     NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
                     InWorld(() => { enemy.MovePlayerPosition(NorroFenPlayer.playerList[1].playerPos + new Vector3(8, 0, 0)); return 0; });
                     GameDriver.RunUntil(game, () => (GameDriver.Field(enemy, "botAttackPlayer") as NorroFenPlayer)?.teamId == 1 && SvBulletShot.bulletList.Count > 0, 30);
+                    // Its bullet, shot level from its eye as it aims, hits a team-mate in the head.
+                    Assert.Equal(-50, InWorld(() =>
+                    {
+                        int health = Me.playerHP;
+                        enemy.cameraLeftRightAngle = -MathHelper.PiOver2;       // facing +X
+                        enemy.cameraUpDownAngle = 0;
+                        enemy.MovePlayerPosition(Me.playerPos - new Vector3(5, 0, 0));
+                        Vector3 eye = enemy.playerEye, still = Vector3.Zero;
+                        SvBulletShot.InitGameStart();
+                        SvBulletShot.FireNewBulletShot(MODELITEM.BULLET, ref eye, enemy.cameraLeftRightAngle, 0, 1, 0, 10, enemy, enemy.playerId, 1, ref still, 0, 1, 0);
+                        SvBulletShot.ListUpdate(0.02f, NorroFenMap.gameMap);
+                        return Me.playerHP - health;
+                    }));
 
                     PlayStage(game);
                     Assert.Equal("Attack 1/2 done", GameDriver.Field(Me, "gameOverText"));
@@ -114,6 +127,26 @@ namespace NorroFen.Tests.Start
             finally
             {
                 Guide.SimulateTrialMode = true;
+            }
+        }
+
+        // J39, J33: Donarium's last stage (reached from the first, the stage index set ahead) has
+        // one boss of 500 HP; shot dead it counts as the boss and respawns as a plain soldier.
+        [Fact]
+        public void DonariumBossRespawnsAsSoldier()
+        {
+            using (SvMainGame game = StartLocalMission(null, 2, 1, 0))
+            {
+                InWorld(() => typeof(NorroFenWorld).GetField("missionIndex", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(NorroFenWorld.gameWorld, 1));
+                PlayStage(game);
+                GameDriver.RunUntil(game, () => Running, 15);
+                NorroFenPlayer boss = NorroFenPlayer.playerList.Single(p => p.enemyBoss);
+                Assert.Equal((2, 500, 10), (NorroFenPlayer.missionLevel.missionIndex, boss.playerHP, boss.playerSkinType));
+                short hitId = -1;
+                InWorld(() => boss.ObjectHitByBulletCallBack(Me, (int)MODELITEM.BULLET, 90, ref hitId, 1000));
+                Assert.Equal("1/21", NorroFenPlayer.missionLevel.displayStringEnemyCount);
+                GameDriver.RunUntil(game, () => boss.playerState != PLAYERSTATE.DEAD, 30);
+                Assert.Equal((false, 100, 8), (boss.enemyBoss, boss.playerHP, boss.playerSkinType));
             }
         }
 
