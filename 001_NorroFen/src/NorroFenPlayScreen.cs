@@ -158,10 +158,8 @@ namespace NorroFen
 					// Read the input of every local player still in the game
 					foreach (NorroFenPlayer player in NorroFenPlayer.playerLocalList)
 					{
-						// A dead player waits for the respawn; one ended by GameEnd (NONE) is out.
-						if (player.playerState == PLAYERSTATE.DEAD)
-							activePlayer = player;
-						else if (player.playerState != PLAYERSTATE.NONE)
+						// A dead player is read too (it spectates); one ended by GameEnd (NONE) is out.
+						if (player.playerState != PLAYERSTATE.NONE)
 						{
 							player.playerInput.ReadInputStatus();
 							int inputResult = player.HandleInput((float)gameTime.ElapsedGameTime.TotalSeconds);

@@ -131,11 +131,12 @@ namespace NorroFen.Tests.Start
         }
 
         // J39, J33: Donarium's last stage (reached from the first, the stage index set ahead) has
-        // one boss of 500 HP; shot dead it counts as the boss and respawns as a plain soldier.
+        // one boss of 500 HP; shot dead it counts as the boss and respawns as a plain soldier. The
+        // player, dead, watches the team-mates and its keys are still read.
         [Fact]
-        public void DonariumBossRespawnsAsSoldier()
+        public void DonariumBossRespawnsAsSoldierAndTheDeadPlayerSpectates()
         {
-            using (SvMainGame game = StartLocalMission(null, 2, 1, 0))
+            using (SvMainGame game = StartLocalMission(null, 2, 1, 1))
             {
                 InWorld(() => typeof(NorroFenWorld).GetField("missionIndex", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(NorroFenWorld.gameWorld, 1));
                 PlayStage(game);
@@ -147,6 +148,13 @@ namespace NorroFen.Tests.Start
                 Assert.Equal("1/21", NorroFenPlayer.missionLevel.displayStringEnemyCount);
                 GameDriver.RunUntil(game, () => boss.playerState != PLAYERSTATE.DEAD, 30);
                 Assert.Equal((false, 100, 8), (boss.enemyBoss, boss.playerHP, boss.playerSkinType));
+
+                InWorld(() => Me.ObjectHitByBulletCallBack(boss, (int)MODELITEM.BULLET, 90, ref hitId, 1000));
+                GameDriver.RunUntil(game, () => Me.showSelectTeamPlayerCameraView, 10);
+                PLAYERMENU menu = Me.inGameMenu;
+                GameDriver.Press(game, Keys.Space);        // the in-game menu opens or closes
+                Assert.NotEqual(menu, Me.inGameMenu);
+                Assert.True(Running);
             }
         }
 
