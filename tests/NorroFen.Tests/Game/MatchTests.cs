@@ -41,7 +41,7 @@ namespace NorroFen.Tests.Start
                 NorroFenPlayer bot = Assert.Single(NorroFenPlayer.playerBotList);
                 Standing(game, Me, bot);
                 Shoot(Me, bot, 90, 100);
-                GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER, 5);
+                GameDriver.RunUntil(game, () => InWorld(() => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER), 5);   // read between ticks: the tick sets the texts after the state
                 Assert.Equal(1, Me.playerKills);
                 Assert.Equal(Me.playerId, NorroFenWorld.gameWorld.winnerId);
                 Assert.Equal("Victory", GameDriver.Field(Me, "gameOverText"));
@@ -55,7 +55,7 @@ namespace NorroFen.Tests.Start
                 bot = Assert.Single(NorroFenPlayer.playerBotList);
                 Assert.InRange(NorroFenWorld.gameTimeCounter, 1f, 60f);
                 GameDriver.InWorld(() => { bot.AddScore("", 150, false, false); NorroFenWorld.gameTimeCounter = 0.5f; });
-                GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER, 5);
+                GameDriver.RunUntil(game, () => InWorld(() => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER), 5);
                 Assert.Equal(bot.playerId, NorroFenWorld.gameWorld.winnerId);
                 Assert.Equal("Defeated by " + bot.playerName, GameDriver.Field(Me, "gameOverText"));
             }

@@ -53,8 +53,8 @@ namespace NorroFen.Tests.Start
         }
 
         /// <summary>
-        /// The local player shoots the enemies (through the bullet hit call) and walks onto the
-        /// objectives until the stage ends. The world's worker ticks under the lock taken here.
+        /// The local player, kept at full health, shoots the enemies (through the bullet hit call) and
+        /// walks onto the objectives until the stage ends. The world's worker ticks under the lock taken here.
         /// </summary>
         static void PlayStage(SvMainGame game)
         {
@@ -62,6 +62,7 @@ namespace NorroFen.Tests.Start
                 {
                     if (NorroFenWorld.gameState != WORLDSTATE.RUNNING)
                         return true;
+                    Me.playerHP = Me.playerMaxHP;       // the enemies' fire is not to end the mission first
                     NorroFenPlayer enemy = NorroFenPlayer.playerList.FirstOrDefault(p => p.playerType == PLAYERTYPE.ENEMY && p.playerState != PLAYERSTATE.DEAD && p.collision.objectActive);
                     short hitId = -1;
                     enemy?.ObjectHitByBulletCallBack(Me, (int)MODELITEM.BULLET, 90, ref hitId, 1000);
@@ -170,6 +171,7 @@ namespace NorroFen.Tests.Start
                 Assert.Equal("Maps/Navada", GameDriver.Field(world, "mapFileName"));
                 InWorld(() =>
                 {
+                    Me.playerHP = 1000000;     // the enemies' fire, which hits, is not to end the mission before its time
                     foreach (string timer in new[] { "timerBkgExplosionEvent", "timerDroneEvent", "timerDronePlaneEvent", "timerJetPlaneEvent", "timerSpaceShipBigEvent", "timerSpaceShipAlienEvent" })
                         typeof(NorroFenWorld).GetField(timer, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(world, 0f);
                     return 0;
@@ -188,8 +190,8 @@ namespace NorroFen.Tests.Start
                 }
 
                 NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
-                InWorld(() => { short hitId = -1; return Me.ObjectHitByBulletCallBack(enemy, (int)MODELITEM.BULLET, 90, ref hitId, 1000); });
-                GameDriver.RunUntil(game, () => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER, 5);
+                InWorld(() => { short hitId = -1; Me.playerHP = Me.playerMaxHP; return Me.ObjectHitByBulletCallBack(enemy, (int)MODELITEM.BULLET, 90, ref hitId, 1000); });
+                GameDriver.RunUntil(game, () => InWorld(() => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER), 5);   // read between ticks: the tick sets the texts after the state
                 Assert.Equal("Mission failed", GameDriver.Field(Me, "gameOverText"));
                 Assert.Equal(PLAYERSTATE.DEAD, Me.playerState);
                 GameDriver.RunUntil(game, () => SvScreenManager.instance.currentScreen is SvMenuScreen && MenuPage.menuId == MenuId.Lobby, 20);
