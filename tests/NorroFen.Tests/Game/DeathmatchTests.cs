@@ -14,13 +14,6 @@ namespace NorroFen.Tests.Start
     {
         static void NoBots(SvMainGame game) => Setting(game, MenuId.BotsCount, Keys.Left, 7);
 
-        /// <summary>Runs one pad action through the code the pad read calls (HandleInputCommon).</summary>
-        internal static void Pad(NorroFenPlayer player, bool jump = false, int fire = 0, float zoom = 0, int extra = 0)
-        {
-            Vector2 move = Vector2.Zero, look = Vector2.Zero;
-            GameDriver.InWorld(() => { lock (player) player.HandleInputCommon(ref move, ref look, false, jump, false, false, fire, zoom, extra, 1 / 60f); });
-        }
-
         // J18/J24: DeathMatch > Local > Start DeathMatch > lobby > X > loading > the match runs.
         [Fact]
         public void KeysReachALocalDeathmatchWithBots()

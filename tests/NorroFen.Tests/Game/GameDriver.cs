@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using LanveLio;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using NorroFenPlayLibrary;
@@ -118,6 +119,13 @@ namespace NorroFen.Tests.Start
             SelectMenu(game, row);
             for (int i = 0; i < times; i++)
                 Press(game, key);
+        }
+
+        /// <summary>Runs one pad action through the code the pad read calls (HandleInputCommon).</summary>
+        public static void Pad(NorroFenPlayer player, bool jump = false, int fire = 0, float zoom = 0, int extra = 0)
+        {
+            Vector2 move = Vector2.Zero, look = Vector2.Zero;
+            InWorld(() => { lock (player) player.HandleInputCommon(ref move, ref look, false, jump, false, false, fire, zoom, extra, 1 / 60f); });
         }
 
         /// <summary>Moves the in-game menu of this player down to the entry and selects it (Enter).</summary>

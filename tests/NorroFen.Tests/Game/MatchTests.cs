@@ -178,12 +178,7 @@ namespace NorroFen.Tests.Start
                 if (Me.inGameMenu == PLAYERMENU.START)
                     GameDriver.Press(game, Keys.B);
                 SvGemItem Lying(MODELITEM type) => SvGemItem.gemItemList.FirstOrDefault(g => (MODELITEM)GameDriver.Field(g, "gemItemType") == type);
-                Vector2 none = Vector2.Zero;
-                GameDriver.RunUntil(game, () =>
-                {
-                    GameDriver.InWorld(() => { lock (Me) Me.HandleInputCommon(ref none, ref none, false, false, false, false, 0, 0, 1, 1 / 60f); });
-                    return weapon.bulletLoadedCount[axe] == 0;
-                }, 10);
+                GameDriver.RunUntil(game, () => { Pad(Me, extra: 1); return weapon.bulletLoadedCount[axe] == 0; }, 10);
                 GameDriver.RunUntil(game, () => Lying(MODELITEM.THROWAXE) != null, 20);
                 GameDriver.InWorld(() => Me.MovePlayerPosition(new Vector3(Lying(MODELITEM.THROWAXE).position.X, Me.position.Y, Lying(MODELITEM.THROWAXE).position.Z)));
                 GameDriver.RunUntil(game, () => weapon.bulletLoadedCount[axe] == 1, 5);

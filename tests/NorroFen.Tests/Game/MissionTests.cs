@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using LanveLio;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -94,7 +93,7 @@ namespace NorroFen.Tests.Start
 
                     // An enemy brought near the team takes a team-mate in sight as its target and fires.
                     NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
-                    InWorld(() => { enemy.MovePlayerPosition(NorroFenPlayer.playerList[1].playerPos + new Vector3(8, 0, 0)); return 0; });
+                    InWorld(() => enemy.MovePlayerPosition(NorroFenPlayer.playerList[1].playerPos + new Vector3(8, 0, 0)));
                     GameDriver.RunUntil(game, () => (GameDriver.Field(enemy, "botAttackPlayer") as NorroFenPlayer)?.teamId == 1 && SvBulletShot.bulletList.Count > 0, 30);
                     // Its bullet, shot level from its eye as it aims, hits a team-mate in the head.
                     Assert.Equal(-50, InWorld(() =>
@@ -174,7 +173,6 @@ namespace NorroFen.Tests.Start
                     Me.playerHP = 1000000;     // the enemies' fire, which hits, is not to end the mission before its time
                     foreach (string timer in new[] { "timerBkgExplosionEvent", "timerDroneEvent", "timerDronePlaneEvent", "timerJetPlaneEvent", "timerSpaceShipBigEvent", "timerSpaceShipAlienEvent" })
                         typeof(NorroFenWorld).GetField(timer, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(world, 0f);
-                    return 0;
                 });
                 MODELITEM[] events = { MODELITEM.DRONE, MODELITEM.DRONEPLANE, MODELITEM.JETPLANE, MODELITEM.SPACESHIP_BIG };
                 GameDriver.RunUntil(game, () => events.All(e => SvGemItem.gemItemList.ToArray().Any(g => g.gemItemType == e)), 20);

@@ -266,7 +266,7 @@ namespace NorroFen.Tests.Start
                     RunWith(game, peer, () => remote.simulationState.playerPos == new Vector3(10, 0, 10));
                     GameDriver.Press(game, Keys.B);       // closes the menu the first spawn opens
                     GameDriver.Press(game, Keys.Down);    // input ends the hidden spawn, which holds fire
-                    RunWith(game, peer, () => { DeathmatchTests.Pad(Me, fire: 2); return peer.received.Exists(p => p[0] == (byte)PACKETTYPES.BULLET_UPDATE && BitConverter.ToInt16(p, 3) == (short)BULLETSTATE.SHOOT && BitConverter.ToInt16(p, 7) == Me.playerId); });
+                    RunWith(game, peer, () => { Pad(Me, fire: 2); return peer.received.Exists(p => p[0] == (byte)PACKETTYPES.BULLET_UPDATE && BitConverter.ToInt16(p, 3) == (short)BULLETSTATE.SHOOT && BitConverter.ToInt16(p, 7) == Me.playerId); });
 
                     // The client drops an ammo box and picks it up: the host adds it, decides the
                     // pick and sends the item's change to all.
