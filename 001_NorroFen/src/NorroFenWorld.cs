@@ -938,9 +938,10 @@ namespace NorroFen
                                     // still playing countdown
                                     if (currMissionLevel.addExtraMissionTime > 0)
                                     {
-                                        // Extra time goes into timeLimit, which is not the running
+                                        // Extra time goes into timeLimit and the running
                                         // gameTimeCounter.
                                         timeLimit += currMissionLevel.addExtraMissionTime;
+                                        gameTimeCounter += currMissionLevel.addExtraMissionTime;
                                         currMissionLevel.addExtraMissionTime = 0;
                                     }
                                 }
@@ -2910,6 +2911,7 @@ namespace NorroFen
 								if (player.playerId != gamer.Id)
 								{
 									player.networkGamer = gamer;
+									short oldPlayerId = player.playerId;
 									player.playerId = (short)gamer.Id;
 									if (SvNetworkSession.joinInProgress == SvNetworkSession.JOIN_IN_PROGRESS_NULL && !SvNetworkSession.joinQuickMatch)
 									{
@@ -2929,7 +2931,7 @@ namespace NorroFen
 										}
 									}
 
-									NorroFenPlayer.UpdatePlayerParentIdetities(player.playerId, (short)gamer.Id);
+									NorroFenPlayer.UpdatePlayerParentIdetities(oldPlayerId, (short)gamer.Id);
 								}
 								return;
 							}
