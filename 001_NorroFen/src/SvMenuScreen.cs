@@ -257,7 +257,7 @@ namespace NorroFen
 				// Its magnitude is used, and the Screen Area page opens first. Pressing back from
 				// that page goes to the root menu, because the menu stack is empty at this point.
 				screenManager.titleSafeArea.X = NorroFenOptions.gameOptions.titleSafeAreaX *= -1;
-				selectedMenu = new SvMenuItem("Screen Area", MenuId.ScreenSafeArea, MenuItemType.Root);
+				selectedMenu = new SvMenuItem("Screen Area", MenuId.ScreenSafeArea, MenuItemType.Hide);
 				menuHelpText = textBackToMenu;
 				showScreenSafeAreFirstTime = true;
 			}
@@ -2408,7 +2408,7 @@ namespace NorroFen
 								NorroFenOptions.gameOptions.gameTypeOfGame,
 								NorroFenOptions.gameOptions.gameMissionMapIndex,
 								(Int16)((NorroFenOptions.gameOptions.gameMissionAddBots == true) ? 3 : 0),
-								(Int16)(NorroFenOptions.gameOptions.gameMissionLevel),
+								(Int16)(NorroFenOptions.gameOptions.gameMissionLevel + 1),
 								0,
 								0,
 								4,
@@ -2498,7 +2498,7 @@ namespace NorroFen
 								NorroFenOptions.gameOptions.gameTypeOfGame,
 								NorroFenOptions.gameOptions.gameMissionMapIndex,
 								(Int16)((NorroFenOptions.gameOptions.gameMissionAddBots == true) ? 3 : 0),
-								(Int16)(NorroFenOptions.gameOptions.gameMissionLevel),
+								(Int16)(NorroFenOptions.gameOptions.gameMissionLevel + 1),
 								0,
 								0,
 								4,
@@ -3693,7 +3693,7 @@ namespace NorroFen
 					}
 					return true;
 
-				// The ranks needed to play a map here are not all the same as the ones shown in
+				// The ranks needed to play a map here are the same as the ones shown in
 				// GetGameMapText. Maps that are not listed are always allowed.
 				case (short)MapListOrder.Pripyat:
 					if (currentProfile != null && currentProfile.playerRank < 5)
@@ -3703,7 +3703,7 @@ namespace NorroFen
 					return true;
 
 				case (short)MapListOrder.Chimera:
-					if (currentProfile != null && currentProfile.playerRank < 8)
+					if (currentProfile != null && currentProfile.playerRank < 4)
 					{
 						return false;
 					}
