@@ -44,10 +44,10 @@ namespace NorroFenPlayLibrary
                 // With no input and a small speed, the speed snaps to zero instead of approaching
                 // it through endless lerp steps. Otherwise it eases 15% toward the input per
                 // frame, which depends on frame rate.
-                playerSpeed.X = (playerInputSpeed.X == 0.0f && playerSpeed.X < 0.5f) ?
+                playerSpeed.X = (playerInputSpeed.X == 0.0f && Math.Abs(playerSpeed.X) < 0.5f) ?
                     0.0f :
                     MathHelper.Lerp(playerSpeed.X, playerInputSpeed.X, 0.15f);
-                playerSpeed.Z = (playerInputSpeed.Z == 0.0f && playerSpeed.Z < 0.5f) ?
+                playerSpeed.Z = (playerInputSpeed.Z == 0.0f && Math.Abs(playerSpeed.Z) < 0.5f) ?
                     0.0f :
                     MathHelper.Lerp(playerSpeed.Z, playerInputSpeed.Z, 0.15f);
 
