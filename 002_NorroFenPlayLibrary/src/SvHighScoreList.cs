@@ -114,7 +114,7 @@ namespace NorroFenPlayLibrary
 								{
 									return 1;
 								}
-								else
+								else if (x.playerRank == y.playerRank)
 								{
 									// Equal on all four keys; List.Sort is not stable, so tied
 									// rows may come out in either order.
