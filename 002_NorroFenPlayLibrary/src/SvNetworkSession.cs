@@ -438,8 +438,9 @@ namespace NorroFenPlayLibrary
             try
             {
                 // EndFind must get the IAsyncResult returned by FindSession. On success the error
-                // flag keeps its earlier value.
+                // flag is cleared.
                 availableSessions = NetworkSession.EndFind(e.AsyncResult);
+                availableSessionsError = false;
 
             }
             catch (NetworkException ex)
@@ -653,6 +654,8 @@ namespace NorroFenPlayLibrary
 
             // Every failure path reaches this point and clears the invited gamer, and the caller
             // gets null.
+            if (showErrorMessagesEvent != null)
+                showErrorMessagesEvent("Failed joining the game session.");
             invitedGamer = null;
             return null;
         }
