@@ -271,9 +271,8 @@ namespace NorroFenPlayLibrary
 
         public static void SetEarPosition(int playerIndex, Vector3 earPosition, Vector3 earLookingAt)
         {
-            // A listener index of 0 is used for players without a slot, so an inactive player's
-            // call moves listener 0.
-            if(listenersArray!=null && listenersArray.Length>0)
+            // Players without an active slot have no listener, so their calls move nothing.
+            if(listenersArray!=null && listenersArray.Length>0 && earListener[playerIndex].activePlayer)
             {
                 int arrayIndex = earListener[playerIndex].listenerIndex;
                 listenersArray[arrayIndex].Position = earPosition;
@@ -293,6 +292,7 @@ namespace NorroFenPlayLibrary
         public static NorroFenSound PlaySoundEffektPlayList(String soundName, float fVolume, float Xpos)
         {
             lock (soundPlayList)
+            lock (soundList)
             {
                 if (soundList.ContainsKey(soundName))
                 {
@@ -329,6 +329,7 @@ namespace NorroFenPlayLibrary
         public static NorroFenSound PlaySoundEffektPlayList(String soundName, float fVolume, Vector3 soundPos)
         {
             lock (soundPlayList)
+            lock (soundList)
             {
                 if (soundList.ContainsKey(soundName))
                 {
@@ -364,6 +365,7 @@ namespace NorroFenPlayLibrary
         public static NorroFenSound PlaySoundEffektPlayListLooped(String soundName, float fVolume, Vector3 soundPos,bool looped)
         {
             lock (soundPlayList)
+            lock (soundList)
             {
                 if (soundList.ContainsKey(soundName))
                 {
@@ -403,6 +405,7 @@ namespace NorroFenPlayLibrary
         /// </summary>
         public static void PlaySoundBackground(String soundName, float fVolume)
         {
+            lock (soundList)
             if (soundList.ContainsKey(soundName))
             {
                 try
@@ -424,6 +427,7 @@ namespace NorroFenPlayLibrary
 
         public static void PlaySoundBackgroundNotLooped(String soundName, float fVolume)
         {
+            lock (soundList)
             if (soundList.ContainsKey(soundName))
             {
                 try
