@@ -99,9 +99,9 @@ namespace NorroFenPlayLibrary
             device.SetRenderTarget(renderTarget);
             device.Clear(Color.Transparent);
 
-            // With an Opaque blend, each string replaces the pixels it covers rather than blending
-            // with them, so the front-colour pass drawn last wins where the passes overlap.
-            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
+            // With an alpha blend, each string is blended over the pixels it covers, so the
+            // front-colour pass drawn last wins where the glyphs overlap.
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
             // create a border with the back color, then write in the front color
             spriteBatch.DrawString(font, text, new Vector2(-borderWidth, 0), colorBack);
@@ -128,13 +128,12 @@ namespace NorroFenPlayLibrary
             device.SetRenderTarget(renderTarget);
             device.Clear(Color.Transparent);
 
-            // SpriteBatch.Begin sets its own shaders. Drawing after pass.Apply only keeps the
-            // custom effect if the effect supplies a pixel shader that SpriteBatch leaves in
-            // place.
+            // SpriteBatch.Begin sets its own shaders. In immediate mode they are set at Begin, so
+            // applying the pass after Begin keeps the custom effect for the draw.
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
+                spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
                 pass.Apply();
-                spriteBatch.Begin();
                 spriteBatch.Draw(texture, Vector2.Zero, null, Color.White, 0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 1f);
                 spriteBatch.End();
             }
