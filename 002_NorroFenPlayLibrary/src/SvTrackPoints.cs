@@ -84,6 +84,7 @@ namespace NorroFenPlayLibrary
             Vector3 initPoint3 = new Vector3(-initPoint2.X, initPoint2.Y, -initPoint2.Z);
 
             initPoint0 += mapCenterPos;
+            initPoint1 += mapCenterPos;
             initPoint2 += mapCenterPos;
             initPoint3 += mapCenterPos;
 
