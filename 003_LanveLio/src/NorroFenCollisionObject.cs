@@ -711,18 +711,18 @@ namespace LanveLio
 
         private static int[] GetIndexArray(ModelMeshPart meshPart)
         {
-            int[] indexArray = new int[meshPart.IndexBuffer.IndexCount];
+            int[] indexArray = new int[meshPart.PrimitiveCount * 3];
             // 16-bit indices are widened to int so both index sizes share one path.
             if (meshPart.IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
             {
-                ushort[] tarray = new ushort[meshPart.IndexBuffer.IndexCount];
-                meshPart.IndexBuffer.GetData(tarray);
+                ushort[] tarray = new ushort[indexArray.Length];
+                meshPart.IndexBuffer.GetData(meshPart.StartIndex * 2, tarray, 0, tarray.Length);
                 for (int i = 0; i < tarray.Length; i++)
                     indexArray[i] = (int)tarray[i];
             }
             else
             {
-                meshPart.IndexBuffer.GetData(indexArray);
+                meshPart.IndexBuffer.GetData(meshPart.StartIndex * 4, indexArray, 0, indexArray.Length);
             }
             return indexArray;
         }
