@@ -265,6 +265,7 @@ namespace LanveLio
 
             newObject.typeOfObject = typeOfObject;
             newObject.objectHardness = objectHardness;
+            newObject.specularPower = specularPower;
             newObject.skeletonMatrix = skeletonMatrix;
             newObject.skeletonRenderMatrix = skeletonRenderMatrix;
             newObject.modelTransform = new Matrix[modelTransform.Length];
@@ -575,12 +576,15 @@ namespace LanveLio
                         effect.DirectionalLight0.Enabled = true;
                         effect.DirectionalLight0.Direction = lightDirection;
 
-                        // The emissive color is set only when enabled. Otherwise the effect keeps
-                        // whatever value it was last given, since effects are shared with other
-                        // draws of the same model.
+                        // The emissive color is set only when enabled. Otherwise it is reset to
+                        // black, since effects are shared with other draws of the same model.
                         if (useEmessiveColor == true)
                         {
                             effect.EmissiveColor = emessiveColor;
+                        }
+                        else
+                        {
+                            effect.EmissiveColor = Vector3.Zero;
                         }
 
                         // Per-object fog takes priority over global fog. Skinned meshes below use
