@@ -605,11 +605,11 @@ namespace LanveLio
                     continue;
                 }
 
-                // Scales velocity by its own length, so this point lies |vel|² along vel rather
-                // than at the move's end.
-                Vector3 point = (o + (velocityLength * collisionStatus.velocity)) - q;
+                // Centre at the collision distance along the unit direction; the contact lies one
+                // unit from it toward the other ellipsoid.
+                Vector3 point = (o + (distToCollision * n)) - q;
                 point = point / point.Length();
-                Vector3 newPoint = (o - point) + (velocityLength * collisionStatus.velocity);
+                Vector3 newPoint = (o - point) + (distToCollision * n);
 
                 if (!collisionStatus.foundCollision || distToCollision < collisionStatus.nearestDistance) {
                     collisionStatus.nearestDistance = distToCollision;
