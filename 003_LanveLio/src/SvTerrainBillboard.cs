@@ -409,8 +409,7 @@ namespace LanveLio
 
         /// <summary>
         /// An empty array would make the buffer constructors throw, so nothing is created and the
-        /// old buffers are kept. Each call replaces the buffers without disposing the previous
-        /// ones.
+        /// old buffers are kept. Each call disposes the previous buffers before replacing them.
         /// </summary>
         void CopyToBuffers(VertexTerrainBillboard[] vertices, int[] indices)
         {
@@ -418,9 +417,13 @@ namespace LanveLio
             if (vertices.Length == 0)
                 return;
                 
+            if (billboardVertexBuffer != null)
+                billboardVertexBuffer.Dispose();
             billboardVertexBuffer = new VertexBuffer(NorroFenLib.device, VertexTerrainBillboard.VertexDeclaration, vertices.Length, BufferUsage.WriteOnly);
             billboardVertexBuffer.SetData<VertexTerrainBillboard>(vertices);
 
+            if (billboardIndexBuffer != null)
+                billboardIndexBuffer.Dispose();
             billboardIndexBuffer = new IndexBuffer(NorroFenLib.device, typeof(int), indices.Length, BufferUsage.WriteOnly);
             billboardIndexBuffer.SetData<int>(indices);
         }
