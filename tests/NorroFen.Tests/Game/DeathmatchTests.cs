@@ -49,6 +49,22 @@ namespace NorroFen.Tests.Start
             }
         }
 
+        // A map starts from the rank its entry names: Chimera, "Unlocks at Rank 4", at rank 4.
+        [Fact]
+        public void MapStartsFromTheRankItsEntryNames()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                SvPlayerProfiles.GetProfileForLocalPlayer(SvPlayerStatus.GetSignedInGamerTag(), PLAYERTYPE.LOCAL).playerRank = 4;
+                GameDriver.SelectMenu(game, MenuId.DeathMatch);
+                GameDriver.SelectMenu(game, MenuId.LocalPlay);
+                Setting(game, MenuId.GameMap, Keys.Right, 3);
+                Assert.Equal((short)MapListOrder.Chimera, NorroFenOptions.gameOptions.gameMapIndex);
+                GameDriver.SelectMenu(game, MenuId.StartGameLocal);
+                Assert.Equal(MenuId.Lobby, GameDriver.MenuPage.menuId);
+            }
+        }
+
         // J25-J28: moving, looking and jumping on the terrain; firing, zoom, reload; Y swaps the
         // weapon, the in-game menu queues a loadout; axe, grenade and knife.
         [Fact]

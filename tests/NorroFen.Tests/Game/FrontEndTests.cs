@@ -139,6 +139,7 @@ namespace NorroFen.Tests.Start
             {
                 GameDriver.RunUntil(game, () => Screen is SvMenuScreen, 90);
                 Assert.Equal(MenuId.ScreenSafeArea, Menu.menuId);
+                Assert.Equal(MenuItemType.Hide, Menu.itemType);     // drawn as its page, not as an empty list
                 Assert.Equal(128, SvScreenManager.instance.titleSafeArea.X);
                 Press(game, Keys.Up, Keys.Left);
                 int grown = SvScreenManager.instance.titleSafeArea.X;

@@ -187,6 +187,11 @@ namespace NorroFen.Tests.Start
                     GameDriver.RunUntil(game, () => !SvGemItem.gemItemList.Contains(target), 20);
                 }
 
+                // The big ship's descent gives the team 30 s more on the running clock.
+                float left = InWorld(() => { NorroFenPlayer.missionLevel.addExtraMissionTime = 30f; return NorroFenWorld.gameTimeCounter; });
+                GameDriver.RunUntil(game, () => NorroFenPlayer.missionLevel.addExtraMissionTime == 0, 5);
+                Assert.InRange(NorroFenWorld.gameTimeCounter, left + 25, left + 30);
+
                 NorroFenPlayer enemy = NorroFenPlayer.playerList.First(p => p.playerType == PLAYERTYPE.ENEMY);
                 InWorld(() => { short hitId = -1; Me.playerHP = Me.playerMaxHP; return Me.ObjectHitByBulletCallBack(enemy, (int)MODELITEM.BULLET, 90, ref hitId, 1000); });
                 GameDriver.RunUntil(game, () => InWorld(() => NorroFenWorld.gameState == WORLDSTATE.GAMEOVER), 5);   // read between ticks: the tick sets the texts after the state

@@ -121,11 +121,11 @@ namespace NorroFen.Tests.Start
             return peer;
         }
 
-        // DeathMatch > Xbox LIVE|Local Network > Create Game > these settings > Start: the session made.
-        static NetworkSession CreateGame(SvMainGame game, bool live, Action settings = null)
+        // DeathMatch (or Mission) > Xbox LIVE|Local Network > Create Game > these settings > Start: the session made.
+        static NetworkSession CreateGame(SvMainGame game, bool live, Action settings = null, MenuId gameType = MenuId.DeathMatch)
         {
             SignIn(PlayerIndex.One, PlayerIndex.Two);
-            GameDriver.SelectMenu(game, MenuId.DeathMatch);
+            GameDriver.SelectMenu(game, gameType);
             GameDriver.SelectMenu(game, live ? MenuId.XboxLIVENetwork : MenuId.LocalNetwork);
             GameDriver.SelectMenu(game, live ? MenuId.CreateGameLive : MenuId.CreateGameLink);
             settings?.Invoke();
@@ -196,6 +196,17 @@ namespace NorroFen.Tests.Start
                 GameDriver.Frames(game, 3);
                 Assert.Single(NorroFenPlayer.playerLobbyList);
                 Assert.Same(host, SvNetworkSession.networkSession);
+            }
+        }
+
+        // A mission created on Xbox LIVE on Hard gives the session the level its world plays.
+        [Fact]
+        public void CreateLiveMissionGivesTheSessionItsLevel()
+        {
+            using (SvMainGame game = GameDriver.StartToMainMenu())
+            {
+                NetworkSession host = CreateGame(game, true, () => Setting(game, MenuId.MissionLevel, Keys.Right, 2), MenuId.Mission);
+                Assert.Equal(NorroFenPlayer.BOT_LEVEL_ENEMY_HARD, host.SessionProperties[SvNetworkSession.SessionPropertyGlobalData] >> 8);
             }
         }
 

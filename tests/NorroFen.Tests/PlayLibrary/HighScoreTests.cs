@@ -8,11 +8,12 @@ namespace NorroFen.Tests.PlayLibrary
     public class HighScoreTests
     {
         [Fact]
-        public void ListOrdersByKillsThenFewestDeathsAndTravelsToTheClients()
+        public void ListOrdersByKillsThenFewestDeathsThenLowestRankAndTravelsToTheClients()
         {
             SvHighScoreList.ClearPlayerToHighScoreList();
             SvHighScoreList.AddPlayerToHighScoreList(1, 0, "Few kills", 900, 2, 0);
             SvHighScoreList.AddPlayerToHighScoreList(2, 0, "Many deaths", 300, 5, 4);
+            SvHighScoreList.AddPlayerToHighScoreList(4, 3, "Best's tie of a higher rank", 300, 5, 1);
             SvHighScoreList.AddPlayerToHighScoreList(3, 0, "Best", 300, 5, 1);
             SvHighScoreList.SortHighScoreList();
 
@@ -26,9 +27,9 @@ namespace NorroFen.Tests.PlayLibrary
             reader.BaseStream.Position = 0;
 
             Assert.Equal(3, SvHighScoreList.ReadHighScoreList(reader));    // the winner's id
-            Assert.Equal(new[] { "Best", "Many deaths", "Few kills" },
+            Assert.Equal(new[] { "Best", "Best's tie of a higher rank", "Many deaths", "Few kills" },
                 SvHighScoreList.highScoreList.ConvertAll(entry => entry.playerName).ToArray());
-            Assert.Equal(5, SvHighScoreList.highScoreList[1].playerKills);
+            Assert.Equal(5, SvHighScoreList.highScoreList[2].playerKills);
         }
     }
 }
