@@ -69,7 +69,7 @@ namespace NorroFen.Tests.LanveLio
         [Fact]
         public void ShippedPlaceholderMapLoadsWithItsSpawnPoints()
         {
-            string file = Path.Combine(SourceFolder(), "../../../001_NorroFen/Content/Maps/placeholder.map");
+            string file = Path.Combine(SourceFolder(), "../../../NorroFen/Content/Maps/placeholder.map");
             using (Game game = new Game())
             {
                 GraphicsDeviceManager graphics = new GraphicsDeviceManager(game) { GraphicsProfile = GraphicsProfile.HiDef };
