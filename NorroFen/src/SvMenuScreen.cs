@@ -742,8 +742,8 @@ namespace NorroFen
 							{
 								// Reduce bots
 								NorroFenOptions.gameOptions.gameBotLevel--;
-								if (NorroFenOptions.gameOptions.gameBotLevel < 0)
-									NorroFenOptions.gameOptions.gameBotLevel = 0;
+								if (NorroFenOptions.gameOptions.gameBotLevel < NorroFenPlayer.BOT_LEVEL_HIDE)
+									NorroFenOptions.gameOptions.gameBotLevel = NorroFenPlayer.BOT_LEVEL_HIDE;
 								SvSoundPlayList.PlaySoundEffektPlayList("menu_select");
 							}
 							// Right
@@ -751,8 +751,8 @@ namespace NorroFen
 							{
 								// Increase bots
 								NorroFenOptions.gameOptions.gameBotLevel++;
-								if (NorroFenOptions.gameOptions.gameBotLevel > 4)
-									NorroFenOptions.gameOptions.gameBotLevel = 4;
+								if (NorroFenOptions.gameOptions.gameBotLevel > NorroFenPlayer.BOT_LEVEL_ENEMY_SNIPER)
+									NorroFenOptions.gameOptions.gameBotLevel = NorroFenPlayer.BOT_LEVEL_ENEMY_SNIPER;
 								SvSoundPlayList.PlaySoundEffektPlayList("menu_select");
 							}
 
@@ -1256,13 +1256,13 @@ namespace NorroFen
 										// No found, create game and wait
 										case 10:
 											// Create game
-											NorroFenWorld.gameWorld.SelectWorldParams(GAMETYPE.DEATHMATCH, (short)SvRandom.random.Next((SvMenuScreen.MapListOrderDeathMatch.Length)), (short)8, (short)2, (short)5, (short)30);
+											NorroFenWorld.gameWorld.SelectWorldParams(GAMETYPE.DEATHMATCH, (short)SvRandom.random.Next((SvMenuScreen.MapListOrderDeathMatch.Length)), (short)8, NorroFenPlayer.BOT_LEVEL_NORMAL, (short)5, (short)30);
 											asyncResult = SvNetworkSession.CreateSession(
 												NetworkSessionType.PlayerMatch,
 												(short)NorroFenWorld.typeOfGame,
 												(short)NorroFenWorld.gameWorld.mapIndexNumber,
 												(short)8,
-												(short)2,
+												NorroFenPlayer.BOT_LEVEL_NORMAL,
 												(short)5,
 												(short)30,
 												8,
@@ -2347,8 +2347,8 @@ namespace NorroFen
 					SvNetworkSession.IsLiveGame = true;
 
 					// Check values for safeness in network sync
-					if (NorroFenOptions.gameOptions.gameBotLevel == 0)
-						NorroFenOptions.gameOptions.gameBotLevel = 1;
+					if (NorroFenOptions.gameOptions.gameBotLevel == NorroFenPlayer.BOT_LEVEL_HIDE)
+						NorroFenOptions.gameOptions.gameBotLevel = NorroFenPlayer.BOT_LEVEL_PACIFIST;
 
 					// Start play and go to lobby for settings
 					selectedMenu.AddBegin();
@@ -2441,8 +2441,8 @@ namespace NorroFen
 					SvNetworkSession.IsLiveGame = false;
 
 					// Check values for safeness in network sync
-					if (NorroFenOptions.gameOptions.gameBotLevel == 0)
-						NorroFenOptions.gameOptions.gameBotLevel = 1;
+					if (NorroFenOptions.gameOptions.gameBotLevel == NorroFenPlayer.BOT_LEVEL_HIDE)
+						NorroFenOptions.gameOptions.gameBotLevel = NorroFenPlayer.BOT_LEVEL_PACIFIST;
 
 					// Start play and go to lobby for settings
 					selectedMenu.AddBegin();
@@ -3760,19 +3760,19 @@ namespace NorroFen
 			position.X = 500;
 			switch (NorroFenOptions.gameOptions.gameBotLevel)
 			{
-				case 0:
+				case NorroFenPlayer.BOT_LEVEL_HIDE:
 					text = "Friendly (No Score)";
 					break;
-				case 1:
+				case NorroFenPlayer.BOT_LEVEL_PACIFIST:
 					text = "Easy";
 					break;
-				case 2:
+				case NorroFenPlayer.BOT_LEVEL_NORMAL:
 					text = "Normal";
 					break;
-				case 3:
+				case NorroFenPlayer.BOT_LEVEL_ENEMY_HARD:
 					text = "Hard";
 					break;
-				case 4:
+				case NorroFenPlayer.BOT_LEVEL_ENEMY_SNIPER:
 					text = "Very Hard";
 					break;
 			}

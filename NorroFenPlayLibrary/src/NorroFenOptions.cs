@@ -52,7 +52,7 @@ namespace NorroFenPlayLibrary
             this.typeOf3DView = (int)0;
             this.gameMapIndex = (short)0;
             this.gameBotsCount = (short)7;
-            this.gameBotLevel = (short)2;
+            this.gameBotLevel = NorroFenPlayer.BOT_LEVEL_NORMAL;
             this.gameTimeLimit = (short)5;
             this.gameKillLimit = (short)30;
             this.gamePrivateGamerSlots = (short)0;
@@ -186,11 +186,11 @@ namespace NorroFenPlayLibrary
                         // constructor default.
                         savedGameOptions.gameBotsCount = 7;
                     }
-                    if (savedGameOptions.gameBotLevel < 0
-                        || savedGameOptions.gameBotLevel > 4)
+                    if (savedGameOptions.gameBotLevel < NorroFenPlayer.BOT_LEVEL_HIDE
+                        || savedGameOptions.gameBotLevel > NorroFenPlayer.BOT_LEVEL_ENEMY_SNIPER)
                     {
                         // The out-of-range reset here is 1, while the constructor default is 2.
-                        savedGameOptions.gameBotLevel = 1;
+                        savedGameOptions.gameBotLevel = NorroFenPlayer.BOT_LEVEL_PACIFIST;
                     }
 
                     // The upper bound is exclusive, so the accepted values are 0 to 59.

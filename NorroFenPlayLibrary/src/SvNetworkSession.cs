@@ -223,8 +223,8 @@ namespace NorroFenPlayLibrary
             LoadLobbyCallbackEvent loadLobbyScreenEvent, ShowErrorMessagesCallbackEvent showErrorMessagesEvent)
         {
             // Level 0 is replaced by 1, so the packed value always carries a level of at least 1.
-            if (botLevel == 0)
-                botLevel = 1;
+            if (botLevel == NorroFenPlayer.BOT_LEVEL_HIDE)
+                botLevel = NorroFenPlayer.BOT_LEVEL_PACIFIST;
  
                 SvNetworkSession.loadLobbyScreenEvent = loadLobbyScreenEvent;          // Load next screen
                 SvNetworkSession.showErrorMessagesEvent = showErrorMessagesEvent;      // If error then show it
