@@ -1587,7 +1587,7 @@ namespace NorroFen
                     NorroFenPlayer player = new NorroFenPlayer(content, null, 
 					   PLAYERTYPE.BOT_MACHINE, 
 					   false,
-					   (short)(NorroFenPlayer.PARENT_ID_BOT + i), (short)-1,
+					   (short)(NorroFenPlayer.PARENT_ID_BOT + i), NorroFenPlayer.PARENT_ID_NULL,
 					   profile.name, -1);
 
                     // force team id in team based mode
@@ -1615,7 +1615,7 @@ namespace NorroFen
 						NorroFenPlayer player = new NorroFenPlayer(content, null, 
 							PLAYERTYPE.ENEMY_MACHINE, 
 							false,
-							(short)(NorroFenPlayer.PARENT_ID_ENEMY + i), (short)-1,
+							(short)(NorroFenPlayer.PARENT_ID_ENEMY + i), NorroFenPlayer.PARENT_ID_NULL,
 							"Enemy", -1);
 
 						player.teamId = 10;
@@ -2360,7 +2360,7 @@ namespace NorroFen
 								NorroFenPlayer player = new NorroFenPlayer(content, null, 
 								   PLAYERTYPE.HUMAN_REMOTE, 
 								   false,
-								   (short)playerId, (short)-1,
+								   (short)playerId, NorroFenPlayer.PARENT_ID_NULL,
 								   "", -1);
 
 								player.playerState = PLAYERSTATE.DEAD;
@@ -2954,7 +2954,7 @@ namespace NorroFen
 
 							NorroFenPlayer newPlayer = new NorroFenPlayer(content, gamer, 
 								PLAYERTYPE.HUMAN_REMOTE, 
-								false, (short)gamer.Id, (short)-1, gamer.Gamertag, -1);
+								false, (short)gamer.Id, NorroFenPlayer.PARENT_ID_NULL, gamer.Gamertag, -1);
 
 							newPlayer.IsReady = gamer.IsReady;
 							NorroFenPlayer.playerLobbyList.Add(newPlayer);
@@ -2969,7 +2969,7 @@ namespace NorroFen
 					// game in progress, remote player are allowed to join. Use the "Last known state" packet to get in sync
 					NorroFenPlayer player = new NorroFenPlayer(content, gamer, 
 						PLAYERTYPE.HUMAN_REMOTE, 
-						false, (short)gamer.Id, (short)-1, gamer.Gamertag, -1);
+						false, (short)gamer.Id, NorroFenPlayer.PARENT_ID_NULL, gamer.Gamertag, -1);
 
 					lock(NorroFenPlayer.playerLobbyList)
 					{

@@ -1005,7 +1005,7 @@ namespace NorroFen
 											// gamer's id.
 											Int16 sid = (NorroFenPlayer.playerLobbyList.Count > 0)
 													? NorroFenPlayer.playerLobbyList[0].playerId
-													: (short)-1;
+													: NorroFenPlayer.PARENT_ID_NULL;
 
 											if (SvNetworkSession.networkSession != null)
 											{
@@ -2720,7 +2720,7 @@ namespace NorroFen
 				case MenuId.Customize:
 					{
 						// Spawn player skin
-						playerSkin = new NorroFenPlayer(content, null, PLAYERTYPE.Remote, true, (short)1, (short)-1, "", 0);
+						playerSkin = new NorroFenPlayer(content, null, PLAYERTYPE.Remote, true, (short)1, NorroFenPlayer.PARENT_ID_NULL, "", 0);
 						playerSkin.MovePlayerPosition(Vector3.Zero);
 						playerSkin.UpdatePosition();
 						playerSkin.playerWeapon.ChangeWeapon(WEAPONITEM.Machinegun, true);

@@ -473,7 +473,7 @@ namespace NorroFenPlayLibrary
             {
                 playerLobbyList.Clear();
 
-                NorroFenPlayer newPlayer = new NorroFenPlayer(content, null, PLAYERTYPE.LOCAL, true, (short)(int)SvPlayerStatus.GetCurrentPlayerIndex(), -1,
+                NorroFenPlayer newPlayer = new NorroFenPlayer(content, null, PLAYERTYPE.LOCAL, true, (short)(int)SvPlayerStatus.GetCurrentPlayerIndex(), PARENT_ID_NULL,
                     SvPlayerStatus.GetSignedInGamerTag(), (int)SvPlayerStatus.GetCurrentPlayerIndex());
 
                 playerLobbyList.Add(newPlayer);

@@ -431,7 +431,7 @@ namespace NorroFenPlayLibrary
         #endregion
         #region Public Field
         public short playerId = -1;
-        public short parentId = -1;
+        public short parentId = PARENT_ID_NULL;
 
         public StringBuilder playerName = new StringBuilder(30);
 
