@@ -3887,7 +3887,7 @@ namespace NorroFen
 				{
 					localPlayerSlotsAvailable++;
 				}
-				else if (player.playerType == PLAYERTYPE.Remote && player.playerId < 2048)
+				else if (player.playerType == PLAYERTYPE.Remote && player.playerId < NorroFenPlayer.PARENT_ID_BOT)
 				{
 					// Remote
 					networkPlayerSlotsAvailable++;
@@ -3939,7 +3939,7 @@ namespace NorroFen
 					if (joinInProgress == false || (joinInProgress == true && player.playerType == PLAYERTYPE.Local))
 					{
 						// Skip players outside the lobby id range
-						if (player.playerId >= 2048)
+						if (player.playerId >= NorroFenPlayer.PARENT_ID_BOT)
 						{
 							continue;
 						}

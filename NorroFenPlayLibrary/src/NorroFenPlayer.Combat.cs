@@ -957,7 +957,7 @@ namespace NorroFenPlayLibrary
         public void AddScoreAndHitFeedInfo(MODELITEM bulletType, NorroFenPlayer hitPlayer, int killScore, bool headShot)
         {
             // this is to prevent mom that cheat score on there own when using there own weapon
-            bool noRealScore = (settingAttackCheck == 0 && hitPlayer.playerId < 2048 && (playerType == PLAYERTYPE.BOT || playerId >= 2048));
+            bool noRealScore = (settingAttackCheck == 0 && hitPlayer.playerId < PARENT_ID_BOT && (playerType == PLAYERTYPE.BOT || playerId >= PARENT_ID_BOT));
             hitPlayer.AddScore("", killScore, true, noRealScore);
             if (settingTypeOfGame == GAMETYPE.MISSION)
             {
@@ -1017,7 +1017,7 @@ namespace NorroFenPlayLibrary
             if (killScore > 0 && hitPlayer!=null)
             {
                 // this is to prevent mom that cheat score on there own when using there own weapon
-                noRealScore = (settingAttackCheck == 0 && hitPlayer.playerId < 2048 && (playerType == PLAYERTYPE.BOT || playerId >= 2048));
+                noRealScore = (settingAttackCheck == 0 && hitPlayer.playerId < PARENT_ID_BOT && (playerType == PLAYERTYPE.BOT || playerId >= PARENT_ID_BOT));
                 hitPlayer.AddScore("", killScore, true, noRealScore);
             }
 
