@@ -423,7 +423,7 @@ namespace NorroFen
 						{
 							//
 							if (SvNetworkSession.joinInProgress == 1 || SvNetworkSession.joinInProgress == 2)
-								SvNetworkSession.joinInProgress = 3;
+								SvNetworkSession.joinInProgress = SvNetworkSession.JOIN_AFTER_GAME_START;
 
 							// Start worker thread
 							NorroFenWorld.gameWorld.CreateWorld(false);

@@ -57,7 +57,7 @@ namespace NorroFenPlayLibrary
         /// <summary>
         /// joinInProgress states: 0 not in progress, 1 in progress, 2 join success, 3 join error.
         /// </summary>
-        public static int joinInProgress = 0;       // 0 = not in progress, 1=in progress , 2=join success, 3=join error
+        public static int joinInProgress = JOIN_IN_PROGRESS_NULL;       // 0 = not in progress, 1=in progress , 2=join success, 3=join error
         public static bool joinQuickMatch = false;
         public static int joinQuickMatchState = 0;
         public static AvailableNetworkSession joinQuickMatchBestAvailableSession = null;
@@ -301,7 +301,7 @@ namespace NorroFenPlayLibrary
                 {
 
                     // A newly created session has no join in progress.
-                    SvNetworkSession.joinInProgress = 0;        // Join not in progress
+                    SvNetworkSession.joinInProgress = JOIN_IN_PROGRESS_NULL;        // Join not in progress
 
                     // Quick match sessions always allow migration and join in progress, whatever
                     // the game type.
