@@ -1179,7 +1179,7 @@ namespace NorroFenPlayLibrary
                     this.pickedPlayerId = ((NorroFenPlayer) playerObject).playerId;
                     ((NorroFenPlayer) playerObject).BlackBirdDestoyed();
                 }
-                if (bulletType == 0x44f)
+                if (bulletType == (int)MODELITEM.BULLET)
                 {
                     SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.DIRT, ref this.position, this.itemMoveVector * this.moveSpeed * 0.5f, 0f);
                 }
@@ -2691,7 +2691,7 @@ namespace NorroFenPlayLibrary
 
         public  bool ObjectHitByBulletCallBackSpaceShipAlien(object playerObject, int bulletType, byte hitPoint, ref short hitPlayerId, short bulletDamage)
         {
-            if ((bulletType == 1107) || (bulletDamage < 15))
+            if ((bulletType == (int)MODELITEM.LASERBEAM) || (bulletDamage < 15))
             {
                 return false;
             }
@@ -2739,7 +2739,7 @@ namespace NorroFenPlayLibrary
             Vector3 toTarget;
             foreach (NorroFenPlayer player in NorroFenPlayer.playerList)
             {
-                if (((int)player.playerState != 0) && (player.collision != explodingColObject))
+                if ((player.playerState != PLAYERSTATE.NONE) && (player.collision != explodingColObject))
                 {
                     toTarget = player.collision.boundingSphere.Center - explosionPos;
                     float distanceSquared = toTarget.LengthSquared();
@@ -2898,7 +2898,7 @@ namespace NorroFenPlayLibrary
                         if (gemItemNetworkList.Count > 0)
                         {
                             packetWriter.Position = 0;
-                            packetWriter.Write((byte) 13);
+                            packetWriter.Write((byte) PACKETTYPES.WORLD_ITEMS);
                             packetWriter.Write((short) gemItemNetworkList.Count);
                             foreach (SvGemItem networkItem in gemItemNetworkList)
                             {
@@ -3360,7 +3360,7 @@ namespace NorroFenPlayLibrary
             if (SvNetworkSession.networkSession != null)
             {
                 packetWriter.Position = 0;
-                packetWriter.Write((byte) 12);
+                packetWriter.Write((byte) PACKETTYPES.ITEM_PICK);
                 packetWriter.Write(pickType);
                 packetWriter.Write(this.gemItemId);
                 packetWriter.Write(playerId);
@@ -3572,7 +3572,7 @@ namespace NorroFenPlayLibrary
             lock (gemItemList)
             {
                 packetWriter.Position = 0;
-                packetWriter.Write((byte) 14);
+                packetWriter.Write((byte) PACKETTYPES.WORLD_SERVER_ITEMS);
                 packetWriter.Write((short) gemItemList.Count);
                 packetWriter.Write(hostMigrate ? ((byte) 1) : ((byte) 0));
                 foreach (SvGemItem item in gemItemList)
