@@ -378,7 +378,7 @@ namespace NorroFenPlayLibrary
 				//Create a new player 
 				if (oldPlayer == null)
 				{
-					if (lobbyChange == 0)
+					if (lobbyChange == PLAYER_LOBBY_INFORMED_GAMER_JOINED)
 					{
 						oldPlayer = new NorroFenPlayer(NorroFenLib.content, null, PLAYERTYPE.REMOTE, false, uniqueId, serverId, nameString.ToString(), -1);
 
