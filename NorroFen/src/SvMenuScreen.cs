@@ -777,8 +777,8 @@ namespace NorroFen
 							{
 								// Increase time limit
 								NorroFenOptions.gameOptions.gameTimeLimit++;
-								if (NorroFenOptions.gameOptions.gameTimeLimit > 60)
-									NorroFenOptions.gameOptions.gameTimeLimit = 60;
+								if (NorroFenOptions.gameOptions.gameTimeLimit > GameConstants.MAX_TIME_LIMIT)
+									NorroFenOptions.gameOptions.gameTimeLimit = GameConstants.MAX_TIME_LIMIT;
 								SvSoundPlayList.PlaySoundEffektPlayList("menu_select");
 							}
 
@@ -803,8 +803,8 @@ namespace NorroFen
 							{
 								// Increase kill limit
 								NorroFenOptions.gameOptions.gameKillLimit++;
-								if (NorroFenOptions.gameOptions.gameKillLimit > 100)
-									NorroFenOptions.gameOptions.gameKillLimit = 100;
+								if (NorroFenOptions.gameOptions.gameKillLimit > GameConstants.MAX_KILL_LIMIT)
+									NorroFenOptions.gameOptions.gameKillLimit = GameConstants.MAX_KILL_LIMIT;
 								SvSoundPlayList.PlaySoundEffektPlayList("menu_select");
 							}
 
