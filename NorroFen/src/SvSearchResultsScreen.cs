@@ -335,16 +335,16 @@ namespace NorroFen
                                 // -- for time and kills.
                                 if (advProperties.Count > 5)
                                 {
-                                    prop0 = (short)advProperties[0];
-                                    prop1 = (short)advProperties[1];
-                                    prop2 = (short)advProperties[2];
-                                    prop3 = (short)advProperties[3];
-                                    prop4 = (short)advProperties[4];
-                                    fPlaying = advProperties[5] == 0 ? false : true;
-                                    short propLevelMode = (short)((int)advProperties[6] & 255);
-                                    short propMaxLevels = (short)((int)advProperties[6] >> 8);
+                                    prop0 = (short)advProperties[(int)NetworkSessionIndexs.MAP_ID];
+                                    prop1 = (short)advProperties[(int)NetworkSessionIndexs.TIME];
+                                    prop2 = (short)advProperties[(int)NetworkSessionIndexs.KILLS];
+                                    prop3 = (short)advProperties[(int)NetworkSessionIndexs.JOIN_IN_PROGRESS];
+                                    prop4 = (short)advProperties[(int)NetworkSessionIndexs.MAX_PLAYERS];
+                                    fPlaying = advProperties[(int)NetworkSessionIndexs.STARTED] == 0 ? false : true;
+                                    short propLevelMode = (short)((int)advProperties[(int)NetworkSessionIndexs.BOTS] & 255);
+                                    short propMaxLevels = (short)((int)advProperties[(int)NetworkSessionIndexs.BOTS] >> 8);
 
-                                    short propGameType = (short)advProperties[7];
+                                    short propGameType = (short)advProperties[(int)NetworkSessionIndexs.TYPE_OF_GAME];
                                 }
 
                                 string levelMap = "";
