@@ -2456,7 +2456,7 @@ namespace NorroFen
 
 			packetWriter.Position = 0;
 			packetWriter.Write((byte)PACKETTYPES.WORLD_UPDATE);
-			packetWriter.Write((float)gameTimeCounter);
+			packetWriter.Write(gameTimeCounter);
 			packetWriter.Write((short)exposionRemoteEvent);
 			packetWriter.Write(exposionRemotePosition);
 			currMissionLevel.WriteMissionStatus(packetWriter);

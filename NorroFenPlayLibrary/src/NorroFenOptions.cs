@@ -49,7 +49,7 @@ namespace NorroFenPlayLibrary
             this.playerRotationSensitivity = 1.0f;
             this.playerUpDownInvert = false;
             this.playerVibration = true;
-            this.typeOf3DView = (int)0;
+            this.typeOf3DView = 0;
             this.gameMapIndex = (short)0;
             this.gameBotsCount = (short)7;
             this.gameBotLevel = NorroFenPlayer.BOT_LEVEL_NORMAL;

@@ -311,7 +311,7 @@ namespace NorroFenPlayLibrary
                 }
                 // The attack range is random in [range, 1.5 * range), so for a range of 40 it
                 // falls between 40 and 60.
-                botAttackRange = (float)settingAttackRange + ((float)NorroFenLib.random.NextDouble() * (float)settingAttackRange * 0.5f);
+                botAttackRange = settingAttackRange + ((float)NorroFenLib.random.NextDouble() * settingAttackRange * 0.5f);
                 switch (playerType)
                 {
                     case PLAYERTYPE.BOT:

@@ -603,13 +603,13 @@ namespace NorroFenPlayLibrary
                 
                 // Stage 0 means player models and animations are loaded; each stage runs only if
                 // loadStage asks for it and it has not run yet.
-                contentLoadStage = (int)0;
+                contentLoadStage = 0;
             }
 
 
             // Stage 1 loads the HUD textures and fonts; calling again with the same loadStage
             // loads nothing twice.
-            if (contentLoadStage < (int)1 && contentLoadStage < loadStage)
+            if (contentLoadStage < 1 && contentLoadStage < loadStage)
             {
                
                 frontFlash = NorroFenLib.LoadTextureThreadSafe(content, "Hud/frontFlash");

@@ -354,7 +354,7 @@ namespace NorroFenPlayLibrary
         {
             if (this.bulletSpeed > 0)
             {
-                this.bulletMoveVector.Y -= 9.82f * (float)elapsedTimeSeconds;
+                this.bulletMoveVector.Y -= 9.82f * elapsedTimeSeconds;
 
                 this.bulletMoveVector *= this.airFriction;
 
@@ -759,9 +759,9 @@ namespace NorroFenPlayLibrary
 
                     foreach (SvBulletShot bullet in bulletNetworkList)
                     {
-                        packetWriter.Write((short)(int)bullet.bulletState);
+                        packetWriter.Write((short)bullet.bulletState);
 
-                        packetWriter.Write((short)(int)bullet.bulletType);
+                        packetWriter.Write((short)bullet.bulletType);
 
                         switch (bullet.bulletState)
                         {

@@ -1837,7 +1837,7 @@ namespace NorroFenPlayLibrary
                     break;
 
                 case 1:
-                    this.itemMoveVector.Y -= 9.82f * ((float)elapsedTimeSeconds) ;
+                    this.itemMoveVector.Y -= 9.82f * elapsedTimeSeconds ;
                     this.itemMoveVector.X =(float) ((this.itemMoveVector.X * this.airFriction));
                     this.itemMoveVector.Z =(float)  ((this.itemMoveVector.Z * this.airFriction));
                     this.itemMoveVector.Y= (float)((this.itemMoveVector.Y * 0.99f));
@@ -1846,7 +1846,7 @@ namespace NorroFenPlayLibrary
                         if (this.CheckCollision(mapGame, ref this.position, ref moveVector))
                         {
                             moveVector.Normalize();
-                            moveVector = (Vector3) (moveVector * (collResult.distance - 0.005f));
+                            moveVector = moveVector * (collResult.distance - 0.005f);
                             this.position = this.position + moveVector;
                             this.itemHit = 2; 
                         }
@@ -1957,7 +1957,7 @@ namespace NorroFenPlayLibrary
             collResult.hardness = 0f;
             Vector3 vector = moveVector;
             vector.Normalize();
-            vector = (Vector3) (vector * collResult.distance);
+            vector = vector * collResult.distance;
             return NorroFenCollisionObject.CheckRayWithCollision(ref movePosition, ref vector, mapGame, collResult);
         }
 
@@ -2568,11 +2568,11 @@ namespace NorroFenPlayLibrary
                     this.animAngle = 0.1047198f;
                     this.itemUpVector = Vector3.TransformNormal(this.itemUpVector, Matrix.CreateRotationZ(this.animAngle));
                     {
-                        Vector3 moveVector = (Vector3) ((this.itemMoveVector * this.moveSpeed) * elapsedTimeSeconds);
+                        Vector3 moveVector = (this.itemMoveVector * this.moveSpeed) * elapsedTimeSeconds;
                         if (this.CheckCollision(mapGame, ref position, ref moveVector))
                         {
                             moveVector.Normalize();
-                            moveVector = (Vector3) (moveVector * (collResult.distance - 0.005f));
+                            moveVector = moveVector * (collResult.distance - 0.005f);
                             position = position + moveVector;
                             this.itemHit = 3;
                         }

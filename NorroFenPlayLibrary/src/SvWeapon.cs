@@ -158,7 +158,7 @@ namespace NorroFenPlayLibrary
                 {
                     weaponList.Clear();
                 }
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_PISTOL, WEAPONTYPE.SECONDARY, "Broomhandle", (int)0, 
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_PISTOL, WEAPONTYPE.SECONDARY, "Broomhandle", 0, 
                     "weapons/pistol/pistolStatic", "misc/snap_pistol_broomhandle", new Vector3(0.1f, -0.00f, -0.05f), new Vector3(-0.13f, -0.00f, 0.15f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
@@ -168,7 +168,7 @@ namespace NorroFenPlayLibrary
                     0.7f, "weapons/lowres/pistol/pistol_lowres", 3.07f, new Vector3(-131.799f, 183.901f, 9.5f), new Vector3(2.5918f, 5.0897f, -1.6862f), "Billboard/sideFlash",
                     0.7f, new Vector3(-40, 8, -0.5f), Vector3.Zero, 0.1f, 0.3f, 0.3f));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_REVOLVER, WEAPONTYPE.SECONDARY, "Highway Patrol", (int)20, 
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_REVOLVER, WEAPONTYPE.SECONDARY, "Highway Patrol", 20, 
                     "weapons/revolver/Revolver_GameReady", "misc/snap_revolver", new Vector3(0.2f, -0.00f, -0.05f), new Vector3(-0.13f, -0.00f, 0.15f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
@@ -178,7 +178,7 @@ namespace NorroFenPlayLibrary
                     0.7f, "weapons/lowres/revolver/revolver_lowres", 3.07f, new Vector3(-131.799f, 183.901f, 9.5f), new Vector3(2.5918f, 5.0897f, -1.6862f), "Billboard/sideFlash",
                     0.7f, new Vector3(-38, 8, -0.5f), Vector3.Zero, 0.1f, 0.3f, 0.3f));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_SHOTGUN, WEAPONTYPE.PRIMARY, "Bulldozer", (int)0,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_SHOTGUN, WEAPONTYPE.PRIMARY, "Bulldozer", 0,
                     "weapons/shotgun/shotgunStatic", "misc/snap_shotgun_bulldozer", new Vector3(0.05f, -0.00f, 0.1f), new Vector3(-0.135f, 0.02f, 0.2f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
@@ -188,7 +188,7 @@ namespace NorroFenPlayLibrary
                     1.5f, "weapons/lowres/shotgun/shotgun_lowres", 3.75f, new Vector3(-137.399f, 90.199f, 48.60f), new Vector3(2.9618f, 4.9697f, -1.7762f), "Billboard/sideFlash",
                     1.5f, new Vector3(-3, 1f, 0), Vector3.Zero, 0.2f, 1f, 0.0f));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_RIFLE, WEAPONTYPE.PRIMARY, "Tommy Gun", (int)1,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_RIFLE, WEAPONTYPE.PRIMARY, "Tommy Gun", 1,
                     "weapons/rifle/rifleStatic", "misc/snap_rifle_tommy gun", new Vector3(0.05f, -0.00f, 0.1f), new Vector3(-0.142f, 0.02f, 0.15f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
@@ -198,7 +198,7 @@ namespace NorroFenPlayLibrary
                     1.0f, "weapons/lowres/rifle/rifle_lowres", 3.17f, new Vector3(-128.798f, 62.299f, 54.7f), new Vector3(3.1018f, 5.0897f, -1.6862f), "Billboard/sideFlash",
                     1f, new Vector3(-16, 0, 0), Vector3.Zero, 0.15f, 0.8f, 0.2f));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_SNIPER, WEAPONTYPE.PRIMARY, "Sharp Shooter", (int)5,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_SNIPER, WEAPONTYPE.PRIMARY, "Sharp Shooter", 5,
                     "weapons/sniper/sniper2", "misc/snap_sniper_sharpshooter", new Vector3(0.00f, -0.00f, -0.05f), new Vector3(-0.168f, 0.03f, 0.05f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
@@ -208,7 +208,7 @@ namespace NorroFenPlayLibrary
                     1.0f, "weapons/lowres/sniper/sniper_lowres", 3.17f, new Vector3(-127.798f, 90.799f, 54.7f), new Vector3(3.1018f, 5.0897f, -1.6862f), "Billboard/sideFlash",
                     1.0f, new Vector3(-28, 0.0f, 0.5f), Vector3.Zero, 0.15f, 1f, 0.3f));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_HECATE, WEAPONTYPE.PRIMARY, "Hecate", (int)15,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_HECATE, WEAPONTYPE.PRIMARY, "Hecate", 15,
                     "weapons/sniperH/Hectate_GameReady", "misc/snap_hecate", new Vector3(0.00f, -0.00f, -0.05f), new Vector3(-0.22f, 0.01f, 0.05f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
@@ -218,7 +218,7 @@ namespace NorroFenPlayLibrary
                     1.0f, "weapons/lowres/sniperH/hecate_lowres", 9.0401f, new Vector3(-127.598f, 80.299f, 54.7f), new Vector3(3.1018f, 5.0897f, -1.6862f), "Billboard/sideFlash",
                     0.5f, new Vector3(-20, 0.0f, 0.5f), Vector3.Zero, 0.15f, 1f, 0.3f));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_BMCR, WEAPONTYPE.PRIMARY, "BMCR", (int)10,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_BMCR, WEAPONTYPE.PRIMARY, "BMCR", 10,
                     "weapons/bmcr/BMCR_GameReady", "misc/snap_bmcr", new Vector3(0.06f, -0.00f, 0.1f), new Vector3(-0.142f, 0.02f, 0.15f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
@@ -228,7 +228,7 @@ namespace NorroFenPlayLibrary
                     1.0f, "weapons/lowres/bmcr/bmcr_lowres", 4.07f, new Vector3(-127.798f, 63.799f, 54.7f), new Vector3(3.1018f, 5.0897f, -1.6862f), "Billboard/sideFlash",
                     1.0f, new Vector3(-3, -1f, 0.0f), Vector3.Zero, 0.15f, 1f, 0.3f));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_L96, WEAPONTYPE.PRIMARY, "L96", (int)25,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_L96, WEAPONTYPE.PRIMARY, "L96", 25,
                     "weapons/sniperL96/L96_GameReady", "misc/snap_l96", new Vector3(0.00f, 0.00f, 0.05f), new Vector3(-0.22f, 0.005f, 0.21f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
@@ -238,7 +238,7 @@ namespace NorroFenPlayLibrary
                     1.1f, "weapons/lowres/sniperL96/L96_lowres", 3.05f, new Vector3(-124.398f, 88.099f, 51.1f), new Vector3(3.1018f, 5.0897f, -1.6862f), "Billboard/sideFlash",
                     1.0f, new Vector3(-30, 0.0f, 0f), Vector3.Zero, 0.15f, 1f, 0.3f));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_HAND_THROWAXE, WEAPONTYPE.EXTRA, "Throwaxe", (int)0,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_HAND_THROWAXE, WEAPONTYPE.EXTRA, "Throwaxe", 0,
                     "weapons/hand/throwhand", "misc/snap_throwaxe", new Vector3(0.155f, 0.013f, 0.159f), new Vector3(0.155f, 0.013f, 0.159f),
                     new Vector3(0, 60, 0), "weapons/axe/throwaxe", "Joint.4",
                     1.15f, new Vector3(-185.5f, 119.9f, -55.0f), new Vector3(0.561f, 2.024f, -0.559f), "throw", "", 0.5f, 0.8f, MODELITEM.THROWAXE, false,
@@ -247,7 +247,7 @@ namespace NorroFenPlayLibrary
                     0.0f, "weapons/axe/throwaxe", 0.83f, new Vector3(-130.7987f, 163.0008f, 69.5999f), new Vector3(4.1818f, 4.9697f, -1.5562f), "",
                     0, Vector3.Zero, Vector3.Zero, 0, 0, 0));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_HAND_GRENADE, WEAPONTYPE.EXTRA, "Grenade", (int)0,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_HAND_GRENADE, WEAPONTYPE.EXTRA, "Grenade", 0,
                     "weapons/hand/throwhand", "misc/snap_grenade", new Vector3(0.155f, 0.013f, 0.159f), new Vector3(0.155f, 0.013f, 0.159f),
                     new Vector3(0, 60, 0), "weapons/grenade/grenade", "Joint.4",
                     1.40f, new Vector3(-177.0f, 42.0f, -6.0f), new Vector3(-0.843f, 0, -0.411f), "throw", "", 0.5f, 0.8f, MODELITEM.GRENADE, false,
@@ -256,7 +256,7 @@ namespace NorroFenPlayLibrary
                     0.0f, "weapons/grenade/grenade", 1.13f, new Vector3(-133.3989f, 175.0015f, 16.5f), new Vector3(2.5918f, 5.0897f, -1.6862f), "",
                     0, Vector3.Zero, Vector3.Zero, 0, 0, 0));
 
-                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_HAND_KNIFE, WEAPONTYPE.EXTRA, "Knife", (int)0,
+                weaponList.Add(new WeaponData(content, WEAPONITEM.WEAPON_HAND_KNIFE, WEAPONTYPE.EXTRA, "Knife", 0,
                     "weapons/hand_knife/hand_knife", "misc/snap_knife", new Vector3(0.00f, -0.38f, 0.5f), new Vector3(0, -0.259f, 0.5f),
                     Vector3.Zero, "", "",
                     1.0f, Vector3.Zero, Vector3.Zero,
