@@ -320,8 +320,7 @@ namespace NorroFenPlayLibrary
             }
             // An unknown id returns a default item with menuId 0 and a null menuList. Callers must
             // check for this before using the item.
-            MenuItem newMenuItem = new MenuItem();
-            return newMenuItem;
+            return new MenuItem();
         }
 
         /// <summary>

@@ -489,8 +489,7 @@ namespace NorroFenPlayLibrary
             {
                 // The callbacks are stored before the join starts, so FoundSessionJoined reports
                 // through the caller's handlers.
-                IAsyncResult result = NetworkSession.BeginJoin(availableSession, null, null);
-                return result;
+                return NetworkSession.BeginJoin(availableSession, null, null);
             }
             catch (NetworkException ex)
             {
