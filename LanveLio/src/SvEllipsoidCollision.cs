@@ -691,13 +691,13 @@ namespace LanveLio
             // Ray parameter where origin + t·vector meets the plane; -1 when parallel, which a
             // caller cannot tell apart from a real -1.
             float d = -Vector3.Dot(pNormal, pOrigin);
-            float num = Vector3.Dot(pNormal, rOrigin) + d;
-            float num2 = Vector3.Dot(pNormal, rVector);
-            if (num2 == 0.0f) // 接触していない
+            float originDistance = Vector3.Dot(pNormal, rOrigin) + d;
+            float normalDotVector = Vector3.Dot(pNormal, rVector);
+            if (normalDotVector == 0.0f) // 接触していない
             {
                 return -1.0f;
             }
-            return -(num / num2); // 近しかないので、遠い近いの判断はしなくていい
+            return -(originDistance / normalDotVector); // 近しかないので、遠い近いの判断はしなくていい
         }
         /// <summary>
         /// Distance along a unit ray rV to the near side of the sphere, or -1 when it misses.
