@@ -17,10 +17,10 @@ namespace LanveLio
             float lengthsquared = (vec.X * vec.X) + (vec.Y * vec.Y) + (vec.Z * vec.Z);
             if (lengthsquared != 0.0f)
             {
-                float num = 1.0f / (float)Math.Sqrt(lengthsquared);
-                vec.X *= num;
-                vec.Y *= num;
-                vec.Z *= num;
+                float inverseLength = 1.0f / (float)Math.Sqrt(lengthsquared);
+                vec.X *= inverseLength;
+                vec.Y *= inverseLength;
+                vec.Z *= inverseLength;
             }
         }
 
@@ -32,10 +32,10 @@ namespace LanveLio
             float lengthsquared = (vec.X * vec.X) + (vec.Y * vec.Y) + (vec.Z * vec.Z);
             if (lengthsquared != 0.0f)
             {
-                float num = 1.0f / (float)Math.Sqrt(lengthsquared);
-                vec.X *= num;
-                vec.Y *= num;
-                vec.Z *= num;
+                float inverseLength = 1.0f / (float)Math.Sqrt(lengthsquared);
+                vec.X *= inverseLength;
+                vec.Y *= inverseLength;
+                vec.Z *= inverseLength;
             }
 			return vec;
         }
