@@ -997,13 +997,13 @@ namespace NorroFen
 										if (SvPlayerStatus.IsCurrentPlayerIndexJoining((PlayerIndex)j))
 										{
 											// Join player to game
-											String tempString = SvPlayerStatus.GetSignedInGamerTag((PlayerIndex)j);
+											String gamerTag = SvPlayerStatus.GetSignedInGamerTag((PlayerIndex)j);
 											Int16 id = (short)j;
 											// The second id links this player to the first lobby
 											// entry, or is -1 when the lobby is empty. On a
 											// network session it is replaced by the first local
 											// gamer's id.
-											Int16 sid = (NorroFenPlayer.playerLobbyList.Count > 0)
+											Int16 parentId = (NorroFenPlayer.playerLobbyList.Count > 0)
 													? NorroFenPlayer.playerLobbyList[0].playerId
 													: NorroFenPlayer.PARENT_ID_NULL;
 
@@ -1012,7 +1012,7 @@ namespace NorroFen
 												// Local network
 												if (SignedInGamer.SignedInGamers[(PlayerIndex)j] == null)
 												{
-													tempString = SvNetworkSession.networkSession.LocalGamers[0].Gamertag + SvPlayerProfiles.localGamerTagNames[j];
+													gamerTag = SvNetworkSession.networkSession.LocalGamers[0].Gamertag + SvPlayerProfiles.localGamerTagNames[j];
 												}
 												// Player ids for local players in a network session
 												// are packed as 1024 + 256 * pad index + the gamer
@@ -1021,7 +1021,7 @@ namespace NorroFen
 												// 1024 + 768 + 255 = 2047, which stays under the
 												// 2048 cutoff used when the lobby is drawn.
 												id = (short)(1024 + (256 * j) + SvNetworkSession.networkSession.LocalGamers[0].Id);
-												sid = SvNetworkSession.networkSession.LocalGamers[0].Id;
+												parentId = SvNetworkSession.networkSession.LocalGamers[0].Id;
 											}
 											else if (SvNetworkSession.IsLiveGame == true)
 											{
@@ -1030,11 +1030,11 @@ namespace NorroFen
 												if (signInGamerLogin != null)
 												{
 													// Local gamer tag and signin gamer tag does not have to match
-													tempString = signInGamerLogin.Gamertag + SvPlayerProfiles.localGamerTagNames[j];
+													gamerTag = signInGamerLogin.Gamertag + SvPlayerProfiles.localGamerTagNames[j];
 												}
 											}
 											// Add player
-											NorroFenPlayer.AddPlayerToLobbyList(NorroFenWorld.gameWorld.content, id, sid, tempString, j);
+											NorroFenPlayer.AddPlayerToLobbyList(NorroFenWorld.gameWorld.content, id, parentId, gamerTag, j);
 										}
 									}
 								}
@@ -1900,7 +1900,7 @@ namespace NorroFen
 
 				// Serach sub item and enter, no back function for limited storage
 
-				bool flag = false;
+				bool childFound = false;
 
 				for (int i = 0; i < selectedMenu.childMenuItems.Count; i++)
 				{
@@ -1911,13 +1911,13 @@ namespace NorroFen
 						menuHelpText = "";
 						//
 						selectedMenu = selectedMenu.childMenuItems[i];
-						flag = true;
+						childFound = true;
 						break;
 					}
 				}
 				// An id that is not a child of the current menu resets to an empty item, which the
 				// switch below builds as the root menu.
-				if (flag == false)
+				if (childFound == false)
 					selectedMenu = new SvMenuItem();
 			}
 
