@@ -1546,9 +1546,9 @@ namespace NorroFenPlayLibrary
                     this.bombItem1.moveSpeed = this.moveSpeed;
                     this.bombItem2.MoveBombAfterPlane(ref this.itemMoveVector, ref this.itemUpVector, ref bomb2RelativPosJetPlane, ref position);
                     this.bombItem2.moveSpeed = this.moveSpeed;
-                    Vector3 vector = position - gemItemAddMapHeightCenter;
-                    vector.Y = 0f;
-                    if ((this.bombDropLengthSquared > 0f) && (vector.LengthSquared() < this.bombDropLengthSquared))
+                    Vector3 fromDropCenter = position - gemItemAddMapHeightCenter;
+                    fromDropCenter.Y = 0f;
+                    if ((this.bombDropLengthSquared > 0f) && (fromDropCenter.LengthSquared() < this.bombDropLengthSquared))
                     {
                         this.bombItem1.DropBombFromPlane(this.moveSpeed * 0.95f, 0f);
                         this.bombItem2.DropBombFromPlane(this.moveSpeed * 0.78f, 0.1f);
@@ -1791,12 +1791,12 @@ namespace NorroFenPlayLibrary
         {
             if (this.collisionAdjustVector)
             {
-                Vector3 vector = this.itemMoveVector;
-                vector.Normalize();
-                vector *= this.itemCollisionAdjustVector.X;
-                vector.Y = vector.Y + this.itemCollisionAdjustVector.Y;
-                this.collision.SetRelativePosition(ref this.position, ref vector);
-                this.drawBoundingSphere.Center = this.position + vector;
+                Vector3 collisionOffset = this.itemMoveVector;
+                collisionOffset.Normalize();
+                collisionOffset *= this.itemCollisionAdjustVector.X;
+                collisionOffset.Y = collisionOffset.Y + this.itemCollisionAdjustVector.Y;
+                this.collision.SetRelativePosition(ref this.position, ref collisionOffset);
+                this.drawBoundingSphere.Center = this.position + collisionOffset;
                 BoundingBox.CreateFromSphere(ref this.drawBoundingSphere, out this.drawBoundingBox);
             }
             else
@@ -1955,10 +1955,10 @@ namespace NorroFenPlayLibrary
         {
             collResult.InitForCollisionCheck(moveVector.Length());
             collResult.hardness = 0f;
-            Vector3 vector = moveVector;
-            vector.Normalize();
-            vector = vector * collResult.distance;
-            return NorroFenCollisionObject.CheckRayWithCollision(ref movePosition, ref vector, mapGame, collResult);
+            Vector3 moveRay = moveVector;
+            moveRay.Normalize();
+            moveRay = moveRay * collResult.distance;
+            return NorroFenCollisionObject.CheckRayWithCollision(ref movePosition, ref moveRay, mapGame, collResult);
         }
 
         public bool ObjectHitByBulletCallBackPlaneBomb(object playerObject, int bulletType, byte hitPoint, ref short hitPlayerId, short bulletDamage)
@@ -2298,44 +2298,44 @@ namespace NorroFenPlayLibrary
                     if (this.animTimer < 0f)
                     {
                         this.animTimer = 0.3f + (((float) NorroFenLib.random.NextDouble()) * 1f);
-                        Vector3 vector = Vector3.Zero;
-                        vector.Y += (((float) NorroFenLib.random.NextDouble()) * 30f);
+                        Vector3 explosionPosition = Vector3.Zero;
+                        explosionPosition.Y += (((float) NorroFenLib.random.NextDouble()) * 30f);
 
-                        vector.Z += (((float) NorroFenLib.random.NextDouble()) * 150f) - 75f;
-                        vector.X += (((float) NorroFenLib.random.NextDouble()) * 150f) - 75f;
-                        vector += shipPos;
-                        vector *= 0.5f;
+                        explosionPosition.Z += (((float) NorroFenLib.random.NextDouble()) * 150f) - 75f;
+                        explosionPosition.X += (((float) NorroFenLib.random.NextDouble()) * 150f) - 75f;
+                        explosionPosition += shipPos;
+                        explosionPosition *= 0.5f;
                         switch (NorroFenLib.random.Next(4))
                         {
                             case 0:
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSION, ref vector);
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSIONSMOKE, ref vector, NorroFenMapBase.windDirection, 0.3f);
-                                SvSoundPlayList.PlaySoundEffektPlayList("explosion_large1", 2f,vector);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSION, ref explosionPosition);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSIONSMOKE, ref explosionPosition, NorroFenMapBase.windDirection, 0.3f);
+                                SvSoundPlayList.PlaySoundEffektPlayList("explosion_large1", 2f,explosionPosition);
                                 break;
 
                             case 1:
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSION, ref vector);
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSIONSMOKE, ref vector, NorroFenMapBase.windDirection, 0.3f);
-                                SvSoundPlayList.PlaySoundEffektPlayList("explosion_large2", 2f, vector);
-                                vector = vector + new Vector3(-10f, -10f, -10f);
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSION, ref vector);
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSIONSMOKE, ref  vector, NorroFenMapBase.windDirection * 0.1f, 0.3f);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSION, ref explosionPosition);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSIONSMOKE, ref explosionPosition, NorroFenMapBase.windDirection, 0.3f);
+                                SvSoundPlayList.PlaySoundEffektPlayList("explosion_large2", 2f, explosionPosition);
+                                explosionPosition = explosionPosition + new Vector3(-10f, -10f, -10f);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSION, ref explosionPosition);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSIONSMOKE, ref  explosionPosition, NorroFenMapBase.windDirection * 0.1f, 0.3f);
                                 break;
 
                             case 2:
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSION, ref vector);
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSIONSMOKE, ref vector, NorroFenMapBase.windDirection, 0.3f);
-                                SvSoundPlayList.PlaySoundEffektPlayList("explosion_medium2", 2f, vector);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSION, ref explosionPosition);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.LARGEEXPLOSIONSMOKE, ref explosionPosition, NorroFenMapBase.windDirection, 0.3f);
+                                SvSoundPlayList.PlaySoundEffektPlayList("explosion_medium2", 2f, explosionPosition);
                                 break;
 
                             case 3:
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSION, ref vector);
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSIONSMOKE, ref vector, NorroFenMapBase.windDirection * 0.1f, 0.3f);
-                                SvSoundPlayList.PlaySoundEffektPlayList("explosion1", 2f, vector);
-                                vector = vector + new Vector3(10f, 10f, 10f);
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSION, ref vector);
-                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSIONSMOKE, ref vector, NorroFenMapBase.windDirection * 0.1f, 0.3f);
-                                SvSoundPlayList.PlaySoundEffektPlayList("explosion2", 2f, vector);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSION, ref explosionPosition);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSIONSMOKE, ref explosionPosition, NorroFenMapBase.windDirection * 0.1f, 0.3f);
+                                SvSoundPlayList.PlaySoundEffektPlayList("explosion1", 2f, explosionPosition);
+                                explosionPosition = explosionPosition + new Vector3(10f, 10f, 10f);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSION, ref explosionPosition);
+                                SvParticleEffect.RunParticleEffect(PARTICLEEFFECT.EXPLOSIONSMOKE, ref explosionPosition, NorroFenMapBase.windDirection * 0.1f, 0.3f);
+                                SvSoundPlayList.PlaySoundEffektPlayList("explosion2", 2f, explosionPosition);
                                 break;
                         }
                     }
