@@ -186,10 +186,10 @@ namespace NorroFenPlayLibrary
 
             float heightRatio = 0.5f;
 
-            Vector3 vector = Vector3.Zero;
-            vector.X += (float)Math.Cos(angle) * endRadius * 0.5f;
-            vector.Z += (float)Math.Sin(angle) * endRadius * 0.5f;
-            vector.Normalize();
+            Vector3 ringDriftDirection = Vector3.Zero;
+            ringDriftDirection.X += (float)Math.Cos(angle) * endRadius * 0.5f;
+            ringDriftDirection.Z += (float)Math.Sin(angle) * endRadius * 0.5f;
+            ringDriftDirection.Normalize();
 
             Vector3 trackPoint1 = spaceShipBigPos;
             trackPoint1.Y += 15;
@@ -233,7 +233,7 @@ namespace NorroFenPlayLibrary
                 CreatePointTrack(ref trackPoint5);
 
                 startRadius = MathHelper.Lerp(startRadius, endRadius, 0.05f);
-                trackPoint4 += vector * 0.2f;
+                trackPoint4 += ringDriftDirection * 0.2f;
             }
 
             CalculateNormalsTangents();
