@@ -220,10 +220,10 @@ namespace NorroFen
             Vector2 originController = new Vector2(0f, (controllerFont.LineSpacing / 2 - 20) * scale);
             for (int i = 0; i < controlText.Length; i++)
             {
-                string string1 = controlText.Substring(i, 1);
+                string character = controlText.Substring(i, 1);
 
                 // control char?
-                if (string1 == "¤")
+                if (character == "¤")
                 {
                     // yes print control icon
                     i++;
@@ -238,7 +238,7 @@ namespace NorroFen
                     // Moves to the icon character. The loop's i++ then steps past it.
                     i += 2;
 
-                    string1 = controlText.Substring(i, 1);
+                    character = controlText.Substring(i, 1);
 
 
 
@@ -247,15 +247,15 @@ namespace NorroFen
 
 
 
-                    spriteBatch.DrawString(controllerFont, string1, position, Color.White, 0.0f, originController, controlScale, SpriteEffects.None, 0.0f);
+                    spriteBatch.DrawString(controllerFont, character, position, Color.White, 0.0f, originController, controlScale, SpriteEffects.None, 0.0f);
 
                     // move to text printing position
-                    textPosition.X += controllerFont.MeasureString(string1).X * controlScale;
+                    textPosition.X += controllerFont.MeasureString(character).X * controlScale;
                 }
                 else
                 {
-                    spriteBatch.DrawString(menuFont, string1, textPosition, colorText, 0.0f, originStandard, scale, SpriteEffects.None, 0.0f);
-                    textPosition.X += menuFont.MeasureString(string1).X * scale;
+                    spriteBatch.DrawString(menuFont, character, textPosition, colorText, 0.0f, originStandard, scale, SpriteEffects.None, 0.0f);
+                    textPosition.X += menuFont.MeasureString(character).X * scale;
                 }
             }
         }
