@@ -322,11 +322,11 @@ namespace NorroFen
                             // number and session index can differ.
                             if (availableSession.CurrentGamerCount < 8)
                             {
-                                short prop0 = -1;
-                                short prop1 = -1;
-                                short prop2 = -1;
-                                short prop3 = (short)availableSession.CurrentGamerCount;
-                                short prop4 = 8;
+                                short propMapId = -1;
+                                short propTimeLimit = -1;
+                                short propKillLimit = -1;
+                                short propPlayerCount = (short)availableSession.CurrentGamerCount;
+                                short propMaxPlayers = 8;
                                 bool fPlaying = false;
                                 NetworkSessionProperties advProperties = availableSession.SessionProperties;
 
@@ -335,11 +335,11 @@ namespace NorroFen
                                 // -- for time and kills.
                                 if (advProperties.Count > 5)
                                 {
-                                    prop0 = (short)advProperties[(int)NetworkSessionIndexs.MAP_ID];
-                                    prop1 = (short)advProperties[(int)NetworkSessionIndexs.TIME];
-                                    prop2 = (short)advProperties[(int)NetworkSessionIndexs.KILLS];
-                                    prop3 = (short)advProperties[(int)NetworkSessionIndexs.JOIN_IN_PROGRESS];
-                                    prop4 = (short)advProperties[(int)NetworkSessionIndexs.MAX_PLAYERS];
+                                    propMapId = (short)advProperties[(int)NetworkSessionIndexs.MAP_ID];
+                                    propTimeLimit = (short)advProperties[(int)NetworkSessionIndexs.TIME];
+                                    propKillLimit = (short)advProperties[(int)NetworkSessionIndexs.KILLS];
+                                    propPlayerCount = (short)advProperties[(int)NetworkSessionIndexs.JOIN_IN_PROGRESS];
+                                    propMaxPlayers = (short)advProperties[(int)NetworkSessionIndexs.MAX_PLAYERS];
                                     fPlaying = advProperties[(int)NetworkSessionIndexs.STARTED] == 0 ? false : true;
                                     short propLevelMode = (short)((int)advProperties[(int)NetworkSessionIndexs.BOTS] & 255);
                                     short propMaxLevels = (short)((int)advProperties[(int)NetworkSessionIndexs.BOTS] >> 8);
@@ -348,7 +348,7 @@ namespace NorroFen
                                 }
 
                                 string levelMap = "";
-                                switch (prop0)
+                                switch (propMapId)
                                 {
                                     case 0:
                                         levelMap = "Bunge";
@@ -399,9 +399,9 @@ namespace NorroFen
                                 spriteBatch.Draw(grayTexture, posVisited, colorMineBackGroundNormal);
                                 spriteBatch.DrawString(menuFont, availableSession.HostGamertag, new Vector2(posVisited.X + 100 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
                                 spriteBatch.DrawString(menuFont, levelMap, new Vector2(posVisited.X + 350 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
-                                spriteBatch.DrawString(menuFont, prop3 + "/" + prop4, new Vector2(posVisited.X + 620 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
-                                spriteBatch.DrawString(menuFont, prop1 > 0 ? prop1.ToString() : "--", new Vector2(posVisited.X + 720 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
-                                spriteBatch.DrawString(menuFont, prop2 > 0 ? prop2.ToString() : "--", new Vector2(posVisited.X + 840 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
+                                spriteBatch.DrawString(menuFont, propPlayerCount + "/" + propMaxPlayers, new Vector2(posVisited.X + 620 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
+                                spriteBatch.DrawString(menuFont, propTimeLimit > 0 ? propTimeLimit.ToString() : "--", new Vector2(posVisited.X + 720 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
+                                spriteBatch.DrawString(menuFont, propKillLimit > 0 ? propKillLimit.ToString() : "--", new Vector2(posVisited.X + 840 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
                                 spriteBatch.DrawString(menuFont, ping, new Vector2(posVisited.X + 920 * scaleGUI.X, posVisited.Y + 5 * scaleFontChange), color, 0, Vector2.Zero, menuFontScaleSmall, SpriteEffects.None, 0);
 
                                 offsetY += basicOffset;
