@@ -916,7 +916,7 @@ namespace NorroFenPlayLibrary
                         SvSoundPlayList.PlaySoundEffektPlayList(weaponData.shootSound);
                     }
 
-                    Vector3 refVector2 = Vector3.Zero;
+                    Vector3 moveVector = Vector3.Zero;
                     Vector3 tempEye = playerOwner.playerEye;
                     // The throw starts 0.2 above the eye and 5 degrees higher than the view, and
                     // the angle is clamped to -90..80 degrees.
@@ -931,7 +931,7 @@ namespace NorroFenPlayLibrary
                         shootDirectionLeftRight, shootDirectionUpDownAngle,
                         weaponExtraData.clusterCount, weaponExtraData.precisionWeaponUnScoped, weaponExtraData.bulletDamage,
                         playerOwner, playerOwner.playerId, (byte)weaponExtraData.modelEnum,
-                        ref refVector2, explodeTime, velocityAdjust, 0);
+                        ref moveVector, explodeTime, velocityAdjust, 0);
 
                     // The carried object leaves the hand as the projectile is spawned.
                     playerHudWeaponAddObject = null;
