@@ -831,7 +831,7 @@ namespace NorroFenPlayLibrary
 			}
 		}
 
-		public void SendPlayerAddGemItem(MODELITEM gemItemType, ref Vector3 position, ref Vector3 rotation, float param1, int param2, byte param3)
+		public void SendPlayerAddGemItem(MODELITEM gemItemType, ref Vector3 position, ref Vector3 rotation, float explodeTimeOrRotationY, int combinedBulletCount, byte bulletId)
 		{
 			if (SvNetworkSession.networkSession != null)
 			{
@@ -850,19 +850,19 @@ namespace NorroFenPlayLibrary
 					case MODELITEM.THROWAXE:
 						packetWriter.Write(rotation);
 
-						packetWriter.Write(param3); //Move Direction
+						packetWriter.Write(bulletId); //Bullet id
 						break;
 					case MODELITEM.GRENADE:
 						packetWriter.Write(rotation);
 
-						packetWriter.Write(param1); //Launch Force
+						packetWriter.Write(explodeTimeOrRotationY); //Explode time
 
-						packetWriter.Write(param3); //Move Direction
+						packetWriter.Write(bulletId); //Bullet id
 						break;
 					case MODELITEM.AMMOBOX:
-						packetWriter.Write(param1); //How Long to Wait till Grows
+						packetWriter.Write(explodeTimeOrRotationY); //Rotation Y
 
-						packetWriter.Write((short)param2); //How Much Ammo to Deliver
+						packetWriter.Write((short)combinedBulletCount); //How Much Ammo to Deliver
 						break;
 				}
 
