@@ -101,7 +101,7 @@ namespace NorroFen
 		// Updates this instance.
 		public void Update(GameTime gameTime)
 		{
-			bool otherScreenHasFocus = false;
+			bool currentScreenUpdated = false;
 			// Update the first screen
 			if (screenAnimation != null && screenAnimation.AnimState > 0)
 				Transition(gameTime);
@@ -110,7 +110,7 @@ namespace NorroFen
 				currentScreen.Update(gameTime);
 				// The current screen takes input only when it was updated this frame, which never
 				// happens during a fade.
-				otherScreenHasFocus = true;
+				currentScreenUpdated = true;
 			}
 
 			//Read Input only if first screen has focus
@@ -148,7 +148,7 @@ namespace NorroFen
 			}
 
 			//Update Input only if currentscreen has focus
-			if (otherScreenHasFocus && !coveredByOtherScreen)
+			if (currentScreenUpdated && !coveredByOtherScreen)
 			{
 				currentScreen.UpdateGameInput(gameTime);
 				currentScreen.UpdateGamerPresenceMode();
