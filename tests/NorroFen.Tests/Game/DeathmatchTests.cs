@@ -14,7 +14,7 @@ namespace NorroFen.Tests.Start
     {
         static void NoBots(SvMainGame game) => Setting(game, MenuId.BotsCount, Keys.Left, 7);
 
-        // J18/J24: DeathMatch > Local > Start DeathMatch > lobby > X > loading > the match runs.
+        // DeathMatch > Local > Start DeathMatch > lobby > X > loading > the match runs.
         [Fact]
         public void KeysReachALocalDeathmatchWithBots()
         {
@@ -28,7 +28,7 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J24: B in the lobby (the keyboard reads as the first pad, whose B is the menu's back) leaves
+        // B in the lobby (the keyboard reads as the first pad, whose B is the menu's back) leaves
         // it for the match settings, all local players with it: the next lobby holds only the first.
         [Fact]
         public void BLeavesTheLobbyForTheSettings()
@@ -65,7 +65,7 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J25-J28: moving, looking and jumping on the terrain; firing, zoom, reload; Y swaps the
+        // Moving, looking and jumping on the terrain; firing, zoom, reload; Y swaps the
         // weapon, the in-game menu queues a loadout; axe, grenade and knife.
         [Fact]
         public void PlayerMovesLooksJumpsShootsSwitchesAndThrows()

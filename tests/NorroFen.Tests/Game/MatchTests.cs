@@ -24,7 +24,7 @@ namespace NorroFen.Tests.Start
         static void Standing(SvMainGame game, params NorroFenPlayer[] players) =>
             GameDriver.RunUntil(game, () => players.All(p => p.playerState != PLAYERSTATE.DEAD && p.playerState != PLAYERSTATE.JUMP && p.position.Y > -5), 20);
 
-        // J37+J38: kill limit 1 with one bot; the first kill wins, "Victory", game over, and after
+        // Kill limit 1 with one bot; the first kill wins, "Victory", game over, and after
         // the results the game returns to the lobby. X there starts the next match, which the time
         // limit ends: the best score (the bot's, for a shot target) wins.
         [Fact]
@@ -61,7 +61,7 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J33+J34: a hit takes HP and flashes the damage overlay; a head kill scores 50 and a
+        // A hit takes HP and flashes the damage overlay; a head kill scores 50 and a
         // kill, pops "+50" and puts killer, victim and headshot in the feed; the dead respawn
         // after 2.5 s with full HP, a death counted.
         [Fact]
@@ -102,7 +102,7 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J36, J35, J42: Esc shows the live scoreboard (the killer first), B closes it; Space opens
+        // Esc shows the live scoreboard (the killer first), B closes it; Space opens
         // the player menu, Respawn kills and respawns (a death and a feed entry), Exit Game leaves
         // the match for the lobby.
         [Fact]
@@ -140,7 +140,7 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J29: walking onto an ammo box refills the primary's spare rounds, an axe and a grenade
+        // Walking onto an ammo box refills the primary's spare rounds, an axe and a grenade
         // ("+10"); at a med kit the HUD offers it, and its pick (the pad's X, below the read) heals
         // to full. A thrown axe lands and, walked onto, is picked up again ("Picked Axe"); at a
         // grenade on the ground the HUD offers it, and its pick (the pad's RB) adds one.
@@ -196,7 +196,7 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J33/J25: a player spawned at any of the map's spawn points lands and stays on the terrain
+        // A player spawned at any of the map's spawn points lands and stays on the terrain
         // (a character of the placeholder's old 1-unit size got a 4 mm collision ellipsoid, which
         // sank through the terrain at some of them and died of the fall).
         [Fact]
@@ -223,7 +223,7 @@ namespace NorroFen.Tests.Start
             public override int Next(int max) => max == 1000 ? 0 : base.Next(max);
         }
 
-        // J31: a bot set 8 m from the player, looking past it, finds it by its line-of-sight scan,
+        // A bot set 8 m from the player, looking past it, finds it by its line-of-sight scan,
         // turns to it, fires its primary at it and moves (its own AI on the world's ticks).
         [Fact]
         public void BotMovesAimsAndShoots()
@@ -259,7 +259,7 @@ namespace NorroFen.Tests.Start
             NorroFenLib.random = random;
         }
 
-        // J40: three more players join the lobby (the Start of pads 2-4, below the pad read, as the
+        // Three more players join the lobby (the Start of pads 2-4, below the pad read, as the
         // lobby adds them); the match shows four views in a 2x2 grid. The play screen picks its layout
         // from the local player count and the 3D-display option: 2 and 3 players stacked (the third
         // beside the second), 3D side by side with a score menu for each half, or a quarter per eye.

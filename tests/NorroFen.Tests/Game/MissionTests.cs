@@ -72,7 +72,7 @@ namespace NorroFen.Tests.Start
                 }), 180);
         }
 
-        // J19, J31, J39: Bunge, Normal, 3 bots; two stages of enemies and bomb charges; the medal is
+        // Bunge, Normal, 3 bots; two stages of enemies and bomb charges; the medal is
         // saved to the profile out of trial mode and the game returns to the lobby.
         [Fact]
         public void LocalMissionIsPlayedThroughItsStagesToTheMedal()
@@ -130,7 +130,7 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J39, J33: Donarium's last stage (reached from the first, the stage index set ahead) has
+        // Donarium's last stage (reached from the first, the stage index set ahead) has
         // one boss of 500 HP; shot dead it counts as the boss and respawns as a plain soldier. The
         // player, dead, watches the team-mates and its keys are still read.
         [Fact]
@@ -158,7 +158,7 @@ namespace NorroFen.Tests.Start
             }
         }
 
-        // J32, J33: on the Area-51 mission (started while the deathmatch map is a locked one) the
+        // On the Area-51 mission (started while the deathmatch map is a locked one) the
         // world's events come when due, the big ship and its aliens too, and are shot down; with the
         // whole team dead the mission is lost, back to the lobby.
         [Fact]
